@@ -1,0 +1,184 @@
+using System;
+using System.Data;
+using System.Data.Common;
+using System.Data.OleDb;
+using System.Data.Odbc;
+using System.Data.OracleClient;
+using System.Data.SqlClient;
+using System.Globalization;
+
+namespace Pelrovan.Common.Data
+{
+	public class GenericDataAccess
+	{
+		private static Type[] m_connectionTypes = new[]
+													{
+														typeof (SqlConnection),
+														typeof (OracleConnection),
+														typeof (OleDbConnection),
+														typeof (OdbcConnection),
+														typeof (OdbcConnection)
+													};
+
+		private static Type[] m_commandTypes = new[]
+												{
+													typeof (SqlCommand),
+													typeof (OracleCommand),
+													typeof (OleDbCommand),
+													typeof (OdbcCommand),
+													typeof (OdbcCommand)
+												};
+
+		public static DbConnection CreateConnection(ProviderType providerType)
+		{
+			try
+			{
+
+				var dbConn = (DbConnection)Activator.CreateInstance(m_connectionTypes[(int)providerType]);
+
+
+				return dbConn;
+			}
+			catch (Exception)
+			{
+
+				throw;
+			}
+		}
+
+		public static DbConnection CreateConnection(ProviderType providerType, string connectionString)
+		{
+			try
+			{
+				var paramObj=new object[]{connectionString};
+                var dbConn = (DbConnection)Activator.CreateInstance(m_connectionTypes[(int)providerType], paramObj);
+				return dbConn;
+			}
+			catch(Exception)
+			{
+
+				throw;
+			}
+		}
+
+
+		public static DbCommand CreateCommand(ProviderType providerType)
+		{
+			try
+			{
+				var dbCmd = (DbCommand)Activator.CreateInstance(m_commandTypes[(int)providerType]);
+
+				return dbCmd;
+			}
+			catch (Exception)
+			{
+
+				throw;
+			}
+		}
+
+
+		public static DbCommand CreateCommand(ProviderType providerType, string commandText)
+		{
+			try
+			{
+				var paramObj = new object[] { commandText };
+                var dbCmd = (DbCommand)Activator.CreateInstance(m_commandTypes[(int)providerType], paramObj);
+				return dbCmd;
+			}
+			catch (Exception)
+			{
+				throw;
+			}
+		}
+
+
+		public static object ExecuteScalar(DbCommand cmd, DbConnection conn)
+		{
+			try
+			{
+				ConnectionState prevConnState = conn.State;
+				if((conn.State&ConnectionState.Open)!=ConnectionState.Open)
+				{
+					conn.Open();
+				}
+				
+				try
+				{
+					cmd.Connection = conn;
+					return cmd.ExecuteScalar();
+				}
+				finally
+				{
+					if(prevConnState==ConnectionState.Closed)
+					{
+						conn.Close();
+					}
+				}
+			}
+			catch(Exception)
+			{
+				throw;
+			}
+		}
+
+		public static object ExecuteScalar(DbCommand cmd)
+		{
+			return null;
+		}
+
+		public static int ExecuteNonQuery(DbCommand cmd, DbConnection conn)
+		{
+			return 0;
+		}
+
+		public static int ExecuteNonQuery(DbCommand cmd)
+		{
+			return 0;
+		}
+
+		public static IDataReader ExecuteReader(DbCommand cmd, DbConnection conn)
+		{
+			return null;
+		}
+
+		public static IDataReader ExecuteReader(DbCommand cmd)
+		{
+			return null;
+		}
+
+		public static DataTable GetDataTable(string sqlQuery, ProviderType type, string connectionStr)
+		{
+			try
+			{
+				using (DbConnection dbConn = CreateConnection(type, connectionStr))
+				{
+					dbConn.Open();
+
+					using (DbCommand cmd = CreateCommand(type, sqlQuery))
+					{
+						cmd.CommandTimeout = 3600;
+						cmd.Connection = dbConn;
+						using (DbDataReader dataRdr = cmd.ExecuteReader())
+						{
+
+
+							var dataTable = new DataTable { Locale = CultureInfo.InvariantCulture };
+							dataTable.Load(dataRdr);
+
+							return dataTable;
+
+						}
+					}
+				}
+			}
+			catch (Exception)
+			{
+				throw;
+			}
+		}
+
+
+		
+	}
+}
