@@ -188,6 +188,18 @@ namespace PS6DataflowConverter
 
         private void ShowHelp()
         {
+            MessageBox.Show(
+                "1. \"Connect to Server\": enter the SQL Server and the login; the 6.x solutions of all pbSol* databases are listed." + Environment.NewLine +
+                "2. \"Select solution\": pick the solution to convert." + Environment.NewLine + Environment.NewLine +
+                "Manual tab: select a dataflow, then one of its steps to replace; \"Try convert Dataflow Step\" shows the new command(s), " +
+                "\"Save\" writes them into the dataflow." + Environment.NewLine + Environment.NewLine +
+                "Automatic tab: check the dataflows (right-click: select/deselect all) and choose the options: " +
+                "\"Substitute obsolete commands\" converts and saves every step that can be converted, " +
+                "\"Also convert LoadSourceDataCommand ...\" includes those steps, " +
+                "\"Check command connection parameters\" sets SolutionDb and SolutionId in every step. " +
+                "\"Convert selected dataflows\" runs them; \"Validate selected dataflows\" marks them as done." + Environment.NewLine + Environment.NewLine +
+                "Log tab: what was done; right-click to copy it to the clipboard or clear it.",
+                "How to use " + Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
         private void FillManualDataflows()
