@@ -1027,11 +1027,11 @@ namespace PS6DataflowConverter
             {
                 var currentStep = batchStepList[i];
 
-                currentStep.GoNextConditions = FixGoNextConditionsStepId(currentCondition.Trim(), currentBatchStepId + "_" + (i + 1).ToString());
+                currentStep.GoNextConditions = FixGoNextConditionsStepId(currentCondition?.Trim(), currentBatchStepId + "_" + (i + 1).ToString());
 
                 if (i == 1)
                 {
-                    firstStep.GoNextConditions = FixGoNextConditionsStepId(currentCondition.Trim(), currentStep.NewBatchStepId);
+                    firstStep.GoNextConditions = FixGoNextConditionsStepId(currentCondition?.Trim(), currentStep.NewBatchStepId);
                 }
 
                 if (i == batchStepList.Count - 1)
