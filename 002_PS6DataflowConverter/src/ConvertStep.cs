@@ -1018,7 +1018,7 @@ namespace PS6DataflowConverter
             }
 
             /// Ensure corrrect connecton in solutionDb string
-            solutionDb = CheckSolutionDbName(aFact.SolutionDB, conSb);
+            solutionDb = CheckSolutionDbName(aFact.SolutionDb, conSb);
                       
             bool firstStep = false;
             bs.Message = "Converting step " + bs.Name + " - " + aFact.CommandName;
