@@ -26,7 +26,7 @@ namespace System
 
         public static long ToLong(Nullable<Int64> value)
         {
-            return (value.HasValue) ? value.Value : 1;
+            return (value.HasValue) ? value.Value : 0;
         }
 
         public static DateTime ToDateTime(Nullable<DateTime> value)

@@ -68,7 +68,7 @@ namespace Pelrovan.Common
             // NamespaceName.
             _pelroVanMessage = info.GetString("PelroVanMessage");
             _methodName = info.GetString("MethodName");
-            _className = info.GetString("ClassName");
+            _className = info.GetString("PelroVanClassName");
             _Namespace = info.GetString("NamespaceName");
         }
 
@@ -137,7 +137,7 @@ namespace Pelrovan.Common
             // Add the exception properties to serialization info
             info.AddValue("PelroVanMessage", _pelroVanMessage);
             info.AddValue("MethodName", _methodName);
-            info.AddValue("ClassName", _className);
+            info.AddValue("PelroVanClassName", _className);
             info.AddValue("NamespaceName", _Namespace);
         }
 
