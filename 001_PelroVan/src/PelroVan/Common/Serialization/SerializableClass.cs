@@ -150,6 +150,8 @@ namespace PelroVan.Common.Serialization
                   serializer.WriteObject(serializerStream, this);
 
                 byte[] buffer = new byte[1024];
+                Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
+                char[] chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(buffer.Length)];
                 StringBuilder sbOut = new StringBuilder();
                 int amtRead = 0;
 
@@ -157,7 +159,7 @@ namespace PelroVan.Common.Serialization
                 do
                 {
                     amtRead = serializerStream.Read(buffer, 0, buffer.Length);
-                    sbOut.AppendFormat("{0}", System.Text.Encoding.UTF8.GetString(buffer, 0, amtRead));
+                    sbOut.Append(chars, 0, decoder.GetChars(buffer, 0, amtRead, chars, 0));
 
 
                 } while (serializerStream.Position < serializerStream.Length);
