@@ -139,7 +139,8 @@ namespace PelroVan.Common.Tests.Core
             table.Columns.Add("VerID", typeof(int));
             table.Columns.Add("City", typeof(string));
             table.Columns.Add("Visits", typeof(string));
-            var row = table.Rows.Add("Acme", DBNull.Value, new DateTime(2020, 5, 6), 7, DBNull.Value, "x");
+            table.Columns.Add("LastChanged", typeof(string));
+            var row = table.Rows.Add("Acme", DBNull.Value, new DateTime(2020, 5, 6, 7, 8, 9, 123), 7, DBNull.Value, "x", "2021-07-08");
 
             var c = new Customer("C9", "old");
             c.Load(row);
@@ -147,11 +148,11 @@ namespace PelroVan.Common.Tests.Core
             Assert.Equal("C9", c.Id);
             Assert.Equal("Acme", c.Name);
             Assert.Null(c.Description);
-            Assert.Equal(new DateTime(2020, 5, 6), c.Created);
+            Assert.Equal(new DateTime(2020, 5, 6, 7, 8, 9, 123), c.Created);
             Assert.Equal("7", c.VersionId);
             Assert.Equal("unknown", c.City);
             Assert.Equal(-1, c.Visits);
-            Assert.Equal(new DateTime(0001, 1, 1), c.LastChanged);
+            Assert.Equal(new DateTime(2021, 7, 8), c.LastChanged);
             Assert.Equal(new object[] { "C9", "Acme", "unknown" }, c.ToItemArray());
         }
     }

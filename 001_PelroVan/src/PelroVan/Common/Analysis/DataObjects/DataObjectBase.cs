@@ -520,7 +520,7 @@ namespace PelroVan.Common.Analysis.DataObjects
 				DateTime dateTime;
 				if (DateTime.TryParse(obj.ToString(), out dateTime))
 				{
-					return (DateTime)obj;
+					return obj is DateTime ? (DateTime)obj : dateTime;
 				}
 				else
 				{
@@ -545,7 +545,7 @@ namespace PelroVan.Common.Analysis.DataObjects
                 DateTime dateTime;
                 if (DateTime.TryParse(obj.ToString(), out dateTime))
                 {
-                    return (DateTime)obj;
+                    return obj is DateTime ? (DateTime)obj : dateTime;
                 }
                 else
                 {
