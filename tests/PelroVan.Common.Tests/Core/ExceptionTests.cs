@@ -1,4 +1,6 @@
 using System;
+using System.Data.SqlClient;
+using System.Reflection;
 using Pelrovan.Common;
 using Xunit;
 
@@ -23,6 +25,31 @@ namespace PelroVan.Common.Tests.Core
             Assert.Contains("Inner Exception:" + nl + "Disk full" + nl, text);
             Assert.True(text.IndexOf("Write failed") < text.IndexOf("Disk full"));
             Assert.Equal(string.Empty, ((Exception)null).BuildExceptionString());
+        }
+
+        // L1: a SQL error anywhere in the chain is shown with server, procedure and number.
+        [Fact]
+        public void SqlErrorTextHoldsServerDetails()
+        {
+            var errors = (SqlErrorCollection)Activator.CreateInstance(typeof(SqlErrorCollection), true);
+            var error = (SqlError)typeof(SqlError).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null,
+                new[] { typeof(int), typeof(byte), typeof(byte), typeof(string), typeof(string), typeof(string), typeof(int), typeof(Exception) }, null)
+                .Invoke(new object[] { 208, (byte)1, (byte)16, "db01", "Invalid object name 'T'.", "pLoad", 3, null });
+            typeof(SqlErrorCollection).GetMethod("Add", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(errors, new object[] { error });
+            var sql = (SqlException)typeof(SqlException).GetMethod("CreateException", BindingFlags.NonPublic | BindingFlags.Static,
+                null, new[] { typeof(SqlErrorCollection), typeof(string) }, null).Invoke(null, new object[] { errors, "11.0" });
+
+            string nl = Environment.NewLine;
+            string text = sql.BuildExceptionString();
+            Assert.StartsWith("Invalid object name 'T'.", text);
+            Assert.Contains(nl + "Server: db01" + nl, text);
+            Assert.Contains(nl + "Procedure: pLoad" + nl + "Error Code: 208" + nl, text);
+
+            // In a chain the SQL block stands without the "Inner Exception:" label.
+            string wrapped = new Exception("Load failed", sql).BuildExceptionString();
+            Assert.StartsWith("Load failed" + nl + "Invalid object name 'T'.", wrapped);
+            Assert.Contains("Error Code: 208", wrapped);
+            Assert.DoesNotContain("Inner Exception:", wrapped);
         }
 
         // L2 and L1: a failing call wrapped with its location, then shown as text.
