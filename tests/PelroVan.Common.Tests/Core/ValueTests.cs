@@ -92,6 +92,7 @@ namespace PelroVan.Common.Tests.Core
             Assert.Null(XmlDataConverter.ConvertFromXmlToNullable(null, typeof(int?)));
             Assert.Equal("", XmlDataConverter.ConvertFromXmlToNullable("", typeof(string)));
             Assert.Equal(7, XmlDataConverter.ConvertFromXmlToNullable("7", typeof(int)));
+            Assert.Equal(7, XmlDataConverter.ConvertFromXmlToNullable("7", typeof(int?)));
             Assert.Empty((int[])XmlDataConverter.ConvertFromXml(null, typeof(int[])));
             Assert.Throws<FormatException>(() => XmlDataConverter.ConvertFromXml("1,5", typeof(double)));
             var ex = Assert.Throws<NotSupportedException>(() => XmlDataConverter.ConvertFromXml("x", typeof(Version)));

@@ -58,6 +58,7 @@ namespace Pelrovan.Common.Xml
 				return Activator.CreateInstance(typeof(Nullable<>).MakeGenericType(targetType));
 			}
 
+			targetType = Nullable.GetUnderlyingType(targetType) ?? targetType;
 			Type nullableType = typeof (Nullable<>).MakeGenericType (targetType);
 
 			Object actValue = ConvertFromXml(value, targetType.FullName);
