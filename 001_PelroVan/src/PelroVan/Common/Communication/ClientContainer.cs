@@ -65,7 +65,7 @@ namespace Pelrovan.Common.Communication
                             // The dictionary stores channels as object, so Close is looked up by
                             // name as a public instance method and invoked through reflection
                             // instead of by a typed call.
-                            typeof(ClientChannel<>).InvokeMember("Close",
+                            clientChannel.Value.GetType().InvokeMember("Close",
                             BindingFlags.Public | BindingFlags.InvokeMethod |
                                BindingFlags.Instance, null, clientChannel.Value, null);
 
@@ -147,7 +147,7 @@ namespace Pelrovan.Common.Communication
             {
                 var clientChannel = _serviceChannels[instance];
 
-                typeof(ClientChannel<>).InvokeMember("Close",
+                clientChannel.GetType().InvokeMember("Close",
                                                     BindingFlags.Public | BindingFlags.InvokeMethod |
                                                        BindingFlags.Instance, null, clientChannel, null);
 

@@ -10,6 +10,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
     public enum PathTokenParseStrategy
     {
         ThrowOnNotFound,
-        CreateOnNotFound
+        CreateOnNotFound,
+        AssumeExist = ThrowOnNotFound
     };
 }
