@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml.Linq;
 
 namespace Pelrovan.Common.Communication.Network
@@ -232,7 +233,7 @@ namespace Pelrovan.Common.Communication.Network
 
                     try
                     {
-                        _data = versionInfoElement.Element("Data");
+                        _data = versionInfoElement.Elements("Data").Elements().FirstOrDefault();
                     }
                     catch {}
                 }

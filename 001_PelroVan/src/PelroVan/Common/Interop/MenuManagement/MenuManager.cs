@@ -299,13 +299,14 @@ namespace Pelrovan.Common.Interop.MenuManagement
             if (!IsListSequential(pairs) && pairs.Count > 0)
                 {
                 int nextIndex = 1;
-                for (int i = pairs[0].index + 1; i < dropDownItems.Count; i++)
+                for (int i = pairs[0].index + 1; i < dropDownItems.Count && nextIndex < pairs.Count; i++)
                 {
                     if (!dropDownItems[i].Equals(pairs[nextIndex].item))
                         {
                         SwapItemsAtIndexes(dropDownItems, i, pairs[nextIndex].index);
-                        nextIndex++;
+                        pairs[nextIndex] = new IndexedItem(pairs[nextIndex].groupName, i, pairs[nextIndex].item);
                     }
+                    nextIndex++;
                 }
             }
             
@@ -494,8 +495,8 @@ namespace Pelrovan.Common.Interop.MenuManagement
             ToolStripItem item1 = dropDownItems[index1];
             ToolStripItem item2 = dropDownItems[index2];
 
-            dropDownItems.RemoveAt(index1);
             dropDownItems.RemoveAt(index2);
+            dropDownItems.RemoveAt(index1);
 
             dropDownItems.Insert(index1, item2);
             dropDownItems.Insert(index2, item1);
@@ -705,7 +706,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
                 return true;
             }
 
-            for (int i = 1; i < list.Count - 1; i++)
+            for (int i = 1; i < list.Count; i++)
             {
                 if (list[i].index != list[i - 1].index + 1)
                 {
