@@ -17,11 +17,25 @@ namespace Pelrovan.Common.Communication
     public class ClientChannel<T> : ChannelFactory<T>
     {
         private string _configFileName;
+        private bool _closed;
 
         public ClientChannel(string configPath) : base(typeof(T))
         {
             _configFileName = Path.GetFullPath(configPath);
             InitializeEndpoint((string)null, null);
+        }
+
+        /// <summary>
+        /// ClientContainer closes a channel and then disposes it; Mono runs OnClose again for a
+        /// factory that is already closed, which throws, so the second close does nothing.
+        /// </summary>
+        protected override void OnClose(TimeSpan timeout)
+        {
+            if (!_closed)
+            {
+                _closed = true;
+                base.OnClose(timeout);
+            }
         }
 
         /// <summary>

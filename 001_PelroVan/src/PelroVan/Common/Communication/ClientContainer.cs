@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace Pelrovan.Common.Communication
 {
@@ -31,7 +32,24 @@ namespace Pelrovan.Common.Communication
         /// <summary>
         /// A dictionary contains the instances of the services created by this container
         /// </summary>
-        private Dictionary<object, object> _serviceChannels = new Dictionary<object, object>();
+        private Dictionary<object, object> _serviceChannels = new Dictionary<object, object>(new ReferenceComparer());
+
+        /// <summary>
+        /// Keys proxies by reference: under Mono a WCF proxy forwards Equals to its channel and so
+        /// is not Equal to itself.
+        /// </summary>
+        private sealed class ReferenceComparer : IEqualityComparer<object>
+        {
+            bool IEqualityComparer<object>.Equals(object x, object y)
+            {
+                return ReferenceEquals(x, y);
+            }
+
+            public int GetHashCode(object obj)
+            {
+                return RuntimeHelpers.GetHashCode(obj);
+            }
+        }
 
         /// <summary>
         /// Constructor

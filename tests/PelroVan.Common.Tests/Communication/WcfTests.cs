@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.ServiceModel;
+using System.Threading;
+using System.Xml.Linq;
+using Pelrovan.Common.Communication;
+using Pelrovan.Common.Communication.Command;
+using Pelrovan.Common.Communication.Metadata;
+using Xunit;
+
+namespace PelroVan.Common.Tests.Communication
+{
+    /// <summary>
+    /// Hosts both test services from their own config files, as a server program would.
+    /// </summary>
+    public sealed class ServiceHosts : IDisposable
+    {
+        public readonly ConfigServiceHost Command;
+        public readonly ConfigServiceHost Metadata;
+
+        public ServiceHosts()
+        {
+            Command = ConfigServiceHost.Create(typeof(CommandService), WcfTests.ConfigPath("command.service.config"));
+            Command.Open();
+            Metadata = ConfigServiceHost.Create(typeof(ApplicationMetadataService), WcfTests.ConfigPath("metadata.service.config"));
+            Metadata.Open();
+        }
+
+        public void Dispose()
+        {
+            Command.Close();
+            Metadata.Close();
+        }
+    }
+
+    public class WcfTests : IClassFixture<ServiceHosts>
+    {
+        internal static string ConfigPath(string file)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Communication", file);
+        }
+
+        private static readonly EndpointAddress CommandAddress = new EndpointAddress("net.tcp://localhost:47311/CommandService");
+        private static readonly EndpointAddress MetadataAddress = new EndpointAddress("net.tcp://localhost:47312/ApplicationMetadataService");
+
+        // L55, L56: services hosted from their config files, clients made and released by a container
+        // reading the client config file.
+        [Fact]
+        public void ContainerClientsReachHostedServicesAndAreReleased()
+        {
+            ICommandService command;
+            IApplicationMetadataService metadata;
+            using (var container = new ClientContainer(ConfigPath("client.config")))
+            {
+                command = container.ResolveClient<ICommandService>();
+                metadata = container.ResolveClient<IApplicationMetadataService>(ConfigPath("client.config"));
+
+                Assert.Equal("hello", XElement.Parse(command.Execute("<Command File=\"echo\" Arguments=\"hello\"/>")).Value);
+                Assert.Equal(Dns.GetHostName(), metadata.GetInstanceInfo().HostName);
+
+                container.Release(command);
+                Assert.Equal(CommunicationState.Closed, ((ICommunicationObject)command).State);
+                Assert.Equal(CommunicationState.Opened, ((ICommunicationObject)metadata).State);
+            }
+            Assert.Equal(CommunicationState.Closed, ((ICommunicationObject)metadata).State);
+        }
+
+        // L57: the command proxy runs a command; a second proxy lists it while it runs and kills it.
+        [Fact]
+        public void CommandProxyExecutesListsAndKills()
+        {
+            using (var runner = new CommandServiceProxy(new NetTcpBinding(SecurityMode.None), CommandAddress))
+            using (var monitor = new CommandServiceProxy(new NetTcpBinding(SecurityMode.None), CommandAddress))
+            {
+                Assert.Equal("1", (string)XElement.Parse(runner.Execute("<Command File=\"false\"/>")).Attribute("ExitCode"));
+
+                IAsyncResult running = runner.BeginExecute("<Command File=\"sleep\" Arguments=\"30\"/>", null, null);
+                var listed = Wait(() => monitor.EndGetCommandProcesses(monitor.BeginGetCommandProcesses(null, null)).FirstOrDefault());
+                Assert.Equal("sleep 30", listed.Description);
+
+                Assert.True(monitor.EndKillCommandProcess(monitor.BeginKillCommandProcess(listed.ProcessId, null, null)));
+                Assert.NotEqual("0", (string)XElement.Parse(runner.EndExecute(running)).Attribute("ExitCode"));
+                Assert.Empty(monitor.GetCommandProcesses());
+                Assert.False(monitor.KillCommandProcess(listed.ProcessId));
+            }
+        }
+
+        // L58: the metadata proxy describes the instance and answers a query.
+        [Fact]
+        public void MetadataProxyAnswers()
+        {
+            using (var proxy = new ApplicationMetadataProxy(new NetTcpBinding(SecurityMode.None), MetadataAddress))
+            {
+                var info = proxy.GetInstanceInfo();
+                Assert.Equal(Dns.GetHostName(), info.HostName);
+                Assert.Equal(Dns.GetHostAddresses(Dns.GetHostName()), info.IPAddresses);
+
+                Assert.Equal(2, XElement.Parse(proxy.GetMetadata()).Elements("Command").Count());
+                Assert.Equal("ProcessCube", (string)XElement.Parse(proxy.GetMetadata("//Command[@Name='ProcessCube']")).Element("Command").Attribute("Name"));
+            }
+        }
+
+        private static T Wait<T>(Func<T> poll) where T : class
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                T value = poll();
+                if (value != null)
+                {
+                    return value;
+                }
+                Thread.Sleep(100);
+            }
+            throw new TimeoutException();
+        }
+    }
+}
