@@ -303,7 +303,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
                 {
                     if (!dropDownItems[i].Equals(pairs[nextIndex].item))
                         {
-                        SwapItemsAtIndexes(dropDownItems, i, pairs[nextIndex].index);
+                        dropDownItems.Insert(i, pairs[nextIndex].item);
                         pairs[nextIndex] = new IndexedItem(pairs[nextIndex].groupName, i, pairs[nextIndex].item);
                     }
                     nextIndex++;
@@ -495,8 +495,8 @@ namespace Pelrovan.Common.Interop.MenuManagement
             ToolStripItem item1 = dropDownItems[index1];
             ToolStripItem item2 = dropDownItems[index2];
 
-            dropDownItems.RemoveAt(index2);
             dropDownItems.RemoveAt(index1);
+            dropDownItems.RemoveAt(index2);
 
             dropDownItems.Insert(index1, item2);
             dropDownItems.Insert(index2, item1);
