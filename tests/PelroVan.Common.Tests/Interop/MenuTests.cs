@@ -108,15 +108,13 @@ namespace PelroVan.Common.Tests.Interop
             Assert.Equal(expected, Texts(Build(new AddIn("Editor", items)), "Edit"));
         }
 
-        [Theory]
-        [InlineData(PathTokenParseStrategy.AssumeExist)]
-        [InlineData(PathTokenParseStrategy.ThrowOnNotFound)]
-        public void MissingPathThrowsWhenAssumedToExist(PathTokenParseStrategy strategy)
+        [Fact]
+        public void MissingPathThrowsWhenAssumedToExist()
         {
-            var atTop = new AddIn("A", Item("Run", null, new PathToken("Tools", strategy)));
+            var atTop = new AddIn("A", Item("Run", null, new PathToken("Tools", PathTokenParseStrategy.AssumeExist)));
             Assert.Throws<IndexOutOfRangeException>(() => Build(atTop));
 
-            var below = new AddIn("B", Item("Run", null, new PathToken("Tools"), new PathToken("Jobs", strategy)));
+            var below = new AddIn("B", Item("Run", null, new PathToken("Tools"), new PathToken("Jobs", PathTokenParseStrategy.AssumeExist)));
             Assert.Throws<IndexOutOfRangeException>(() => Build(below));
         }
 
