@@ -67,6 +67,17 @@ namespace PelroVan.Common.Tests.Communication
             Assert.Equal(CommunicationState.Closed, ((ICommunicationObject)metadata).State);
         }
 
+        [Fact]
+        public void HostAppliesOnlyTheServiceNamedInItsFile()
+        {
+            var unnamed = ConfigServiceHost.Create(typeof(CommandService), ConfigPath("metadata.service.config"));
+            Assert.Empty(unnamed.Description.Endpoints);
+
+            var named = ConfigServiceHost.Create(typeof(CommandService), ConfigPath("command.service.config"),
+                "PelroVan.Common.Tests.Communication.CommandService");
+            Assert.Equal(CommandAddress, named.Description.Endpoints.Single().Address);
+        }
+
         // L57: the command proxy runs a command; a second proxy lists it while it runs and kills it.
         [Fact]
         public void CommandProxyExecutesListsAndKills()
