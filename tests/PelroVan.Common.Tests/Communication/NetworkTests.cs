@@ -88,6 +88,7 @@ namespace PelroVan.Common.Tests.Communication
             {
                 server.BroadcastReceieved += () => PayloadBuilder.CreatePayload("Studio", "6.2", "SQL01", "pbSol1");
                 server.Start();
+                client.BroadcastAddress = IPAddress.Loopback;
                 client.DiscoveryReply += (s, e) => { reply = e; done.Set(); };
                 client.Start();
                 client.SendDiscoveryMessageRequest();

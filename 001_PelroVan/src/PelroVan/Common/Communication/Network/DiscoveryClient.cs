@@ -30,6 +30,7 @@ namespace Pelrovan.Common.Communication.Network
         private bool m_stopAfterFirstResponse;
 
         private int m_serverPort;
+        private IPAddress m_broadcastAddress = IPAddress.Broadcast;
         /// <summary>
         /// Starts at 4096 bytes and is doubled by Receive each time a datagram does not fit; the
         /// larger size is kept for later messages.
@@ -74,6 +75,16 @@ namespace Pelrovan.Common.Communication.Network
         {
             get { return m_stopAfterFirstResponse; }
             set { m_stopAfterFirstResponse = value; }
+        }
+
+        /// <summary>
+        /// Where a request goes while a network is available: the broadcast address unless set to
+        /// another, such as loopback for a server on this machine.
+        /// </summary>
+        public IPAddress BroadcastAddress
+        {
+            get { return m_broadcastAddress; }
+            set { m_broadcastAddress = value; }
         }
 
         public int ServerPort
@@ -149,7 +160,7 @@ namespace Pelrovan.Common.Communication.Network
                 // machine can answer.
                 if (NetworkInterface.GetIsNetworkAvailable())
                 {
-                    m_socket.SendTo(Encoding.Default.GetBytes(DiscoveryMessageConstants.DiscoveryRequest), new IPEndPoint(IPAddress.Broadcast, m_serverPort));
+                    m_socket.SendTo(Encoding.Default.GetBytes(DiscoveryMessageConstants.DiscoveryRequest), new IPEndPoint(m_broadcastAddress, m_serverPort));
                 }
                 else
                 {
