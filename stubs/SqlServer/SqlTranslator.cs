@@ -58,6 +58,8 @@ namespace SqlServerStandIn
         {
             // batch separators of scripts
             new SqlRule(@"^\s*GO\s*$", ";"),
+            // statements on their own lines need no ';' in T-SQL
+            new SqlRule(@"(?<=[^;\s][ \t]*)\r?\n(?=\s*(?:INSERT|UPDATE|DELETE|CREATE|DROP|ALTER)\s)", ";\n"),
             // N'unicode' literals
             new SqlRule(@"\bN'", "'"),
             // catalog views, as inline tables
