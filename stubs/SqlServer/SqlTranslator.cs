@@ -50,8 +50,10 @@ namespace SqlServerStandIn
         {
             new SqlCommandRule(@"USE\s+" + Name, (m, s) => s.UseDatabase(m.Groups["name"].Value)),
             new SqlCommandRule(@"CREATE\s+DATABASE\s+" + Name + @"[^;]*", (m, s) => s.Databases.Create(m.Groups["name"].Value)),
-            new SqlCommandRule(@"DROP\s+DATABASE\s+" + Name, (m, s) => s.Databases.Drop(m.Groups["name"].Value)),
-            new SqlCommandRule(@"SET\s+(NOCOUNT|ANSI_\w+|QUOTED_IDENTIFIER|ARITHABORT|CONCAT_NULL_YIELDS_NULL|XACT_ABORT|DATEFORMAT|LANGUAGE|TEXTSIZE|LOCK_TIMEOUT|TRANSACTION\s+ISOLATION\s+LEVEL)\s+[\w\-]+( \w+)?", (m, s) => { }),
+            new SqlCommandRule(@"DROP\s+DATABASE\s+" + Name, (m, s) => s.DropDatabase(m.Groups["name"].Value)),
+            // CommandBehavior.SchemaOnly: SqlClient wraps the batch in SET FMTONLY ON ... SET FMTONLY OFF
+            new SqlCommandRule(@"SET\s+FMTONLY\s+(ON|OFF)", (m, s) => s.FmtOnly = m.Groups[1].Value.ToUpperInvariant() == "ON"),
+            new SqlCommandRule(@"SET\s+(NO_BROWSETABLE|NOCOUNT|ANSI_\w+|QUOTED_IDENTIFIER|ARITHABORT|CONCAT_NULL_YIELDS_NULL|XACT_ABORT|DATEFORMAT|LANGUAGE|TEXTSIZE|LOCK_TIMEOUT|TRANSACTION\s+ISOLATION\s+LEVEL)\s+[\w\-]+( \w+)?", (m, s) => { }),
         };
 
         public static readonly List<SqlRule> Rules = new List<SqlRule>
@@ -60,13 +62,15 @@ namespace SqlServerStandIn
             new SqlRule(@"^\s*GO\s*$", ";"),
             // statements on their own lines need no ';' in T-SQL
             new SqlRule(@"(?<=[^;\s][ \t]*)\r?\n(?=\s*(?:INSERT|UPDATE|DELETE|CREATE|DROP|ALTER)\s)", ";\n"),
+            new SqlRule(@";?\s*SET\s+FMTONLY\s+OFF\s*;?\s*\z", (m, s) => { s.FmtOnlyEndsWithBatch = true; return ""; }),
+            new SqlRule(@";?\s*SET\s+NO_BROWSETABLE\s+OFF\s*;?\s*\z", ""),
             // N'unicode' literals
             new SqlRule(@"\bN'", "'"),
             // catalog views, as inline tables
             new SqlRule(@"\b(master\s*\.\s*)?(sys\s*\.\s*databases|(dbo)?\.?sysdatabases)\b", (m, s) => s.Databases.SysDatabases()),
             new SqlRule(@"\bINFORMATION_SCHEMA\s*\.\s*TABLES\b", "(SELECT NULL AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, CASE type WHEN 'view' THEN 'VIEW' ELSE 'BASE TABLE' END AS TABLE_TYPE FROM sqlite_master WHERE type IN ('table','view') AND name NOT LIKE 'sqlite_%')"),
             new SqlRule(@"\bINFORMATION_SCHEMA\s*\.\s*VIEWS\b", "(SELECT NULL AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, sql AS VIEW_DEFINITION FROM sqlite_master WHERE type = 'view')"),
-            new SqlRule(@"\bINFORMATION_SCHEMA\s*\.\s*COLUMNS\b", "(SELECT NULL AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, t.name AS TABLE_NAME, c.name AS COLUMN_NAME, c.cid + 1 AS ORDINAL_POSITION, c.dflt_value AS COLUMN_DEFAULT, CASE WHEN c.[notnull] THEN 'NO' ELSE 'YES' END AS IS_NULLABLE, lower(trim(substr(c.type, 1, instr(c.type || '(', '(') - 1))) AS DATA_TYPE, CASE WHEN instr(c.type, '(') > 0 THEN CAST(substr(c.type, instr(c.type, '(') + 1) AS int) END AS CHARACTER_MAXIMUM_LENGTH FROM sqlite_master t JOIN pragma_table_info(t.name) c WHERE t.type IN ('table','view'))"),
+            new SqlRule(@"\bINFORMATION_SCHEMA\s*\.\s*COLUMNS\b", "(SELECT NULL AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, t.name AS TABLE_NAME, c.name AS COLUMN_NAME, c.cid + 1 AS ORDINAL_POSITION, c.dflt_value AS COLUMN_DEFAULT, CASE WHEN c.[notnull] THEN 'NO' ELSE 'YES' END AS IS_NULLABLE, lower(trim(substr(c.type, 1, instr(c.type || '(', '(') - 1))) AS DATA_TYPE, CASE WHEN instr(c.type, '(') > 0 THEN replace(CAST(substr(c.type, instr(c.type, '(') + 1) AS int), 2147483647, -1) + 0 END AS CHARACTER_MAXIMUM_LENGTH FROM sqlite_master t JOIN pragma_table_info(t.name) c WHERE t.type IN ('table','view'))"),
             new SqlRule(@"\bsysobjects\b", "(SELECT name, name AS Name, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS xtype, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS type FROM sqlite_master WHERE type IN ('table','view'))"),
             // three-part names (db.dbo.table) become attached databases, then the dbo schema goes
             new SqlRule(@"(?<![\w\].])" + Name + @"\s*\.\s*(\[dbo\]|dbo)?\s*\.\s*(?=\[?\w)", (m, s) => s.Attach(m.Groups["name"].Value) + "."),
@@ -85,7 +89,7 @@ namespace SqlServerStandIn
             new SqlRule(@"\bSERVERPROPERTY\s*\(\s*'Edition'\s*\)", "'Stand-in Edition'"),
             new SqlRule(@"\bSERVERPROPERTY\s*\(\s*'Collation'\s*\)", "'SQL_Latin1_General_CP1_CI_AS'"),
             new SqlRule(@"\bDB_NAME\s*\(\s*\)", (m, s) => Quote(s.Database)),
-            new SqlRule(@"\bDB_ID\s*\(\s*'(\w+)'\s*\)", (m, s) => s.Databases.DatabaseId(m.Groups[1].Value)),
+            new SqlRule(@"\bDB_ID\s*\(\s*'([^']+)'\s*\)", (m, s) => s.Databases.DatabaseId(m.Groups[1].Value)),
             new SqlRule(@"\bHOST_NAME\s*\(\s*\)", (m, s) => Quote(s.ClientHost)),
             new SqlRule(@"\bSUSER_S?NAME\s*\(\s*\)|\bSYSTEM_USER\b", (m, s) => Quote(s.UserName)),
             new SqlRule(@"\bCONVERT\s*\(\s*(\w+(\s*\(\s*\w+\s*\))?)\s*,\s*([^(),]+(\([^()]*\))?)\s*(,\s*\d+\s*)?\)", "CAST($3 AS $1)"),

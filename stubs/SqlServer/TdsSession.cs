@@ -16,7 +16,7 @@ namespace SqlServerStandIn
     internal sealed class TdsSession
     {
         private const string ServerName = "SQLSTANDIN";
-        private static readonly Regex s_dml = new Regex(@"\b(INSERT|UPDATE|DELETE|REPLACE)\b", RegexOptions.IgnoreCase);
+        private static readonly Regex s_dml = new Regex(@"\b(INSERT|UPDATE|DELETE|REPLACE\s+INTO)\b", RegexOptions.IgnoreCase);
 
         private readonly TcpClient m_client;
         private readonly TdsStream m_tds;
@@ -31,6 +31,9 @@ namespace SqlServerStandIn
         public string Database { get; private set; }
         public string ClientHost { get; private set; }
         public string UserName { get; private set; }
+        /// <summary>SET FMTONLY ON: statements send their columns only and change nothing.</summary>
+        public bool FmtOnly { get; set; }
+        public bool FmtOnlyEndsWithBatch { get; set; }
 
         public TdsSession(TcpClient client, DatabaseFolder databases)
         {
@@ -180,7 +183,17 @@ namespace SqlServerStandIn
         /// <summary>A reused pooled connection: back to the login's database, open transaction rolled back.</summary>
         private void Reset()
         {
+            FmtOnly = false;
             if (m_loginDatabase != null && (m_transaction != null || Database != m_loginDatabase)) Open(m_loginDatabase);
+        }
+
+        public void DropDatabase(string name)
+        {
+            if (name.Equals(Database, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new SqlError(3702, string.Format("Cannot drop database \"{0}\" because it is currently in use.", name));
+            }
+            Databases.Drop(name);
         }
 
         /// <summary>The SQLite schema name for another database of a three-part name (attached on first use).</summary>
@@ -194,11 +207,7 @@ namespace SqlServerStandIn
             }
             if (!m_attached.Contains(found))
             {
-                using (SqliteCommand command = m_connection.CreateCommand())
-                {
-                    command.CommandText = "ATTACH DATABASE " + SqlTranslator.Quote(Databases.FileOf(found)) + " AS [" + found + "]";
-                    command.ExecuteNonQuery();
-                }
+                Run("ATTACH DATABASE " + SqlTranslator.Quote(Databases.FileOf(found)) + " AS [" + found + "]", false);
                 m_attached.Add(found);
             }
             return "[" + found + "]";
@@ -251,8 +260,11 @@ namespace SqlServerStandIn
             int affected = 0;
             try
             {
+                FmtOnlyEndsWithBatch = false;
                 string translated = SqlTranslator.Translate(sql, this);
-                dml = s_dml.IsMatch(translated);
+                dml = s_dml.IsMatch(translated) && !FmtOnly;
+                long changesBefore = dml ? TotalChanges() : 0;
+                if (FmtOnly) translated = "SAVEPOINT fmtonly;" + translated + ";ROLLBACK TO fmtonly;RELEASE fmtonly";
                 if (translated.Trim(' ', '\t', '\r', '\n', ';').Length > 0)
                 {
                     using (SqliteCommand command = m_connection.CreateCommand())
@@ -270,13 +282,13 @@ namespace SqlServerStandIn
                             {
                                 if (reader.FieldCount == 0) continue;
                                 ResultSet result = Read(reader);
+                                if (FmtOnly) result.Rows.Clear();
                                 result.Write(w);
                                 w.Done(done, Tds.DoneMore | Tds.DoneCount, 0xC1, result.Rows.Count);
                             }
                             while (reader.NextResult());
-                            reader.Close();
-                            affected = reader.RecordsAffected;
                         }
+                        if (dml) affected = (int)(TotalChanges() - changesBefore);
                     }
                 }
             }
@@ -290,7 +302,9 @@ namespace SqlServerStandIn
                 failed = true;
                 SqlError error = MapError(ex);
                 w.Message(true, error.Number, 16, error.Message, ServerName);
+                if (FmtOnly) Run("ROLLBACK TO fmtonly;RELEASE fmtonly", true);
             }
+            if (FmtOnlyEndsWithBatch) FmtOnly = false;
 
             ushort status = (ushort)(failed ? Tds.DoneError : 0);
             if (rpc)
@@ -306,6 +320,31 @@ namespace SqlServerStandIn
                 w.Done(Tds.Done, status, 0xC5, dml ? affected : 0);
             }
             m_tds.Write(Tds.TabularResult, w.ToArray());
+        }
+
+        private long TotalChanges()
+        {
+            using (SqliteCommand command = m_connection.CreateCommand())
+            {
+                command.CommandText = "SELECT total_changes()";
+                return Convert.ToInt64(command.ExecuteScalar());
+            }
+        }
+
+        private void Run(string sql, bool ignoreErrors)
+        {
+            try
+            {
+                using (SqliteCommand command = m_connection.CreateCommand())
+                {
+                    command.CommandText = sql;
+                    command.ExecuteNonQuery();
+                }
+            }
+            catch (SqliteException)
+            {
+                if (!ignoreErrors) throw;
+            }
         }
 
         private static ResultSet Read(SqliteDataReader reader)
