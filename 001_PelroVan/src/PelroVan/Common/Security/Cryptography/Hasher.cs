@@ -13,7 +13,7 @@ namespace Pelrovan.Common.Security.Cryptography
         {
             using (SHA256 sha = SHA256.Create())
             {
-                return sha.ComputeHash(Encoding.UTF8.GetBytes(text ?? string.Empty));
+                return sha.ComputeHash(Encoding.UTF8.GetBytes(text));
             }
         }
 
