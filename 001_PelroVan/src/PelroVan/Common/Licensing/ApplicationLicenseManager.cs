@@ -380,8 +380,8 @@ namespace Pelrovan.Common.Licensing
             }
 
             string prevActiveLicenseUserId = _activceLicenseUserId;            
-            _activceLicenseUserId = licenseUserId;             
             _activeLicense = provider.ReadLicense(licenseUserId, true);
+            _activceLicenseUserId = licenseUserId;             
 
             if (prevActiveLicenseUserId != _activceLicenseUserId)
             {
