@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 /// <summary>
 /// This module contains the PropertyStringBuilder class, which facilates 
@@ -208,8 +209,9 @@ namespace Pelrovan.Common.Licensing
                     return returnValue;
                 }
                 //We cannot use string.ToLower or ToUpper since its culture sensitive
-                //We want to use String.IndexOf( string value, StringComparison comparisonType)
-                int startPropIdx = m_propertyString.IndexOf(property, StringComparison.InvariantCultureIgnoreCase);
+                //The key must start the string or follow a delimiter, so "Count" is not found inside "ProductGroupTypeCount"
+                Match key = Regex.Match(m_propertyString, "(?<![^;])" + Regex.Escape(property) + "=", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+                int startPropIdx = key.Success ? key.Index : -1;
                 if (startPropIdx > -1)
                 {
                     //Get the startdex of the delimiter
@@ -274,7 +276,8 @@ namespace Pelrovan.Common.Licensing
                 {
                     //Find the start character
 
-                    int startPropIdx = m_propertyString.IndexOf(property, StringComparison.InvariantCultureIgnoreCase);           //The start index
+                    Match key = Regex.Match(m_propertyString, "(?<![^;])" + Regex.Escape(property) + "=", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+                    int startPropIdx = key.Success ? key.Index : -1;           //The start index
                     if (startPropIdx > -1)
                     {
                         //Get the startdex of the delimiter
@@ -297,8 +300,8 @@ namespace Pelrovan.Common.Licensing
                         }
                         else
                         {
-                            //Just add the item to the string        
-                            m_propertyString += string.Format(";{0}={1};", property, value);
+                            //The property is the last item: replace it up to the end of the string
+                            m_propertyString = m_propertyString.Substring(0, startPropIdx) + string.Format("{0}={1};", property, value);
                         }
 
                     }
