@@ -53,10 +53,15 @@ namespace PelroVan.Common.Tests.Licensing
             monitor.LicenseDefinitionChecked += (sender, e) => checkedArgs = e;
 
             monitor.MonintoringCandidates.Enqueue(new PelroVanLicense { UserId = "user-45", Password = "password" });
-            monitor.Dispose();
+            for (int wait = 0; wait < 100 && !m_services.Refusals.Contains("refused Login (user-45)"); wait++)
+            {
+                Thread.Sleep(100);
+            }
+            Thread.Sleep(500);
 
             Assert.Contains("refused Login (user-45)", m_services.Refusals);
             Assert.Null(checkedArgs);
+            monitor.Dispose();
         }
 
         [Fact]
