@@ -28,6 +28,8 @@ namespace SqlServerStandIn
         public readonly List<ResultColumn> Columns = new List<ResultColumn>();
         public readonly List<object[]> Rows = new List<object[]>();
 
+        /// <summary>How dates are stored (GETDATE(), DateTime parameters): an expression of them is a datetime.</summary>
+        private static readonly Regex s_dateText = new Regex(@"^\d{4}-\d{2}-\d{2} \d{2}:\d{2}:\d{2}(\.\d+)?$");
         private static readonly DateTime s_sqlEpoch = new DateTime(1900, 1, 1);
 
         /// <summary>The SQL Server type of a declared SQLite column type ("" when there is none).</summary>
@@ -109,6 +111,7 @@ namespace SqlServerStandIn
                 else if (v is bool) k = SqlKind.Bit;
                 else if (v is DateTime) k = SqlKind.DateTime;
                 else if (v is Guid) k = SqlKind.Guid;
+                else if (v is string && s_dateText.IsMatch((string)v)) k = SqlKind.DateTime;
                 else return SqlKind.NVarChar;
                 if (kind == SqlKind.Unknown || k == SqlKind.BigInt || (k == SqlKind.Float && kind != SqlKind.BigInt)) kind = k;
             }

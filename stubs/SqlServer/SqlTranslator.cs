@@ -92,6 +92,9 @@ namespace SqlServerStandIn
             new SqlRule(@"\bDB_ID\s*\(\s*'([^']+)'\s*\)", (m, s) => s.Databases.DatabaseId(m.Groups[1].Value)),
             new SqlRule(@"\bHOST_NAME\s*\(\s*\)", (m, s) => Quote(s.ClientHost)),
             new SqlRule(@"\bSUSER_S?NAME\s*\(\s*\)|\bSYSTEM_USER\b", (m, s) => Quote(s.UserName)),
+            // dates stay text in SQLite: a cast to a date type keeps the value
+            new SqlRule(@"\bCONVERT\s*\(\s*(datetime2?|date|smalldatetime)\s*,\s*([^(),]+(\([^()]*\))?)\s*(,\s*\d+\s*)?\)", "($2)"),
+            new SqlRule(@"\bCAST\s*\(\s*([^(),]+(\([^()]*\))?)\s+AS\s+(datetime2?|date|smalldatetime)\s*\)", "($1)"),
             new SqlRule(@"\bCONVERT\s*\(\s*(\w+(\s*\(\s*\w+\s*\))?)\s*,\s*([^(),]+(\([^()]*\))?)\s*(,\s*\d+\s*)?\)", "CAST($3 AS $1)"),
             // SELECT TOP n ... becomes SELECT ... LIMIT n (outer statement only)
             new SqlRule(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*\(?\s*(\d+)\s*\)?(?<rest>[^;]*)", "SELECT$1${rest} LIMIT $2"),
