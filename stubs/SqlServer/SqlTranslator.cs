@@ -68,12 +68,12 @@ namespace SqlServerStandIn
             new SqlRule(@"\bN'", "'"),
             // catalog views, as inline tables
             new SqlRule(@"\b(master\s*\.\s*)?(sys\s*\.\s*databases|(dbo)?\.?sysdatabases)\b", (m, s) => s.Databases.SysDatabases()),
-            new SqlRule(@"\bINFORMATION_SCHEMA\s*\.\s*TABLES\b", "(SELECT NULL AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, CASE type WHEN 'view' THEN 'VIEW' ELSE 'BASE TABLE' END AS TABLE_TYPE FROM sqlite_master WHERE type IN ('table','view') AND name NOT LIKE 'sqlite_%')"),
-            new SqlRule(@"\bINFORMATION_SCHEMA\s*\.\s*VIEWS\b", "(SELECT NULL AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, sql AS VIEW_DEFINITION FROM sqlite_master WHERE type = 'view')"),
-            new SqlRule(@"\bINFORMATION_SCHEMA\s*\.\s*COLUMNS\b", "(SELECT NULL AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, t.name AS TABLE_NAME, c.name AS COLUMN_NAME, c.cid + 1 AS ORDINAL_POSITION, c.dflt_value AS COLUMN_DEFAULT, CASE WHEN c.[notnull] THEN 'NO' ELSE 'YES' END AS IS_NULLABLE, lower(trim(substr(c.type, 1, instr(c.type || '(', '(') - 1))) AS DATA_TYPE, CASE WHEN instr(c.type, '(') > 0 THEN replace(CAST(substr(c.type, instr(c.type, '(') + 1) AS int), 2147483647, -1) + 0 END AS CHARACTER_MAXIMUM_LENGTH FROM sqlite_master t JOIN pragma_table_info(t.name) c WHERE t.type IN ('table','view'))"),
-            new SqlRule(@"\bsysobjects\b", "(SELECT name, name AS Name, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS xtype, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS type FROM sqlite_master WHERE type IN ('table','view'))"),
+            new SqlRule(Catalog + @"INFORMATION_SCHEMA\s*\.\s*TABLES\b", (m, s) => string.Format("(SELECT {0} AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, CASE type WHEN 'view' THEN 'VIEW' ELSE 'BASE TABLE' END AS TABLE_TYPE FROM [{1}].sqlite_master WHERE type IN ('table','view') AND name NOT LIKE 'sqlite_%')", CatalogName(m, s), Schema(m, s))),
+            new SqlRule(Catalog + @"INFORMATION_SCHEMA\s*\.\s*VIEWS\b", (m, s) => string.Format("(SELECT {0} AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, sql AS VIEW_DEFINITION FROM [{1}].sqlite_master WHERE type = 'view')", CatalogName(m, s), Schema(m, s))),
+            new SqlRule(Catalog + @"INFORMATION_SCHEMA\s*\.\s*COLUMNS\b", (m, s) => string.Format("(SELECT {0} AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, t.name AS TABLE_NAME, c.name AS COLUMN_NAME, c.cid + 1 AS ORDINAL_POSITION, c.dflt_value AS COLUMN_DEFAULT, CASE WHEN c.[notnull] THEN 'NO' ELSE 'YES' END AS IS_NULLABLE, lower(trim(substr(c.type, 1, instr(c.type || '(', '(') - 1))) AS DATA_TYPE, CASE WHEN instr(c.type, '(') > 0 THEN replace(CAST(substr(c.type, instr(c.type, '(') + 1) AS int), 2147483647, -1) + 0 END AS CHARACTER_MAXIMUM_LENGTH FROM [{1}].sqlite_master t JOIN pragma_table_info(t.name, '{1}') c WHERE t.type IN ('table','view'))", CatalogName(m, s), Schema(m, s))),
+            new SqlRule(Catalog + @"(\b(dbo|sys)\s*\.\s*)?(sysobjects|objects|tables|views)\b(?<=sysobjects|sys\s*\.\s*\w+)", (m, s) => string.Format("(SELECT name, name AS Name, rowid AS object_id, rowid AS id, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS xtype, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS type FROM [{0}].sqlite_master WHERE type IN ('table','view') AND name NOT LIKE 'sqlite_%'{1})", Schema(m, s), m.Value.EndsWith("tables", StringComparison.OrdinalIgnoreCase) ? " AND type = 'table'" : m.Value.EndsWith("views", StringComparison.OrdinalIgnoreCase) ? " AND type = 'view'" : "")),
             // three-part names (db.dbo.table) become attached databases, then the dbo schema goes
-            new SqlRule(@"(?<![\w\].])" + Name + @"\s*\.\s*(\[dbo\]|dbo)?\s*\.\s*(?=\[?\w)", (m, s) => s.Attach(m.Groups["name"].Value) + "."),
+            new SqlRule(@"(?<![\w\].])" + Name + @"\s*\.\s*(\[dbo\]|dbo)?\s*\.\s*(?=\[?\w)", (m, s) => "[" + s.Attach(m.Groups["name"].Value) + "]."),
             new SqlRule(@"(?<![\w\].])(\[dbo\]|dbo)\s*\.\s*(?=\[?\w)", ""),
             // functions and variables
             new SqlRule(@"\bGETDATE\s*\(\s*\)|\bCURRENT_TIMESTAMP\b|\bSYSDATETIME\s*\(\s*\)", "strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime')"),
@@ -134,6 +134,19 @@ namespace SqlServerStandIn
                 sql = rule.Pattern.Replace(sql, m => InLiteral(literals, m.Index) ? m.Value : rule.Replace(m, session));
             }
             return sql;
+        }
+
+        /// <summary>An optional database prefix ("db." or "[db].") of a catalog view.</summary>
+        private const string Catalog = @"(?<![\w\].])(?:(?:\[(?<name>[^\]]+)\]|(?<name>\w+))\s*\.\s*(?=(INFORMATION_SCHEMA|dbo|sys)\b))?";
+
+        private static string Schema(Match m, TdsSession session)
+        {
+            return m.Groups["name"].Success ? session.Attach(m.Groups["name"].Value) : "main";
+        }
+
+        private static string CatalogName(Match m, TdsSession session)
+        {
+            return Quote(m.Groups["name"].Success ? session.Databases.Find(m.Groups["name"].Value) : session.Database);
         }
 
         public static string Quote(string value)

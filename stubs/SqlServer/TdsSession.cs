@@ -196,7 +196,7 @@ namespace SqlServerStandIn
             Databases.Drop(name);
         }
 
-        /// <summary>The SQLite schema name for another database of a three-part name (attached on first use).</summary>
+        /// <summary>The SQLite schema name of a database named in a statement: main, or the other database attached on first use.</summary>
         public string Attach(string name)
         {
             if (name.Equals(Database, StringComparison.OrdinalIgnoreCase)) return "main";
@@ -210,7 +210,7 @@ namespace SqlServerStandIn
                 Run("ATTACH DATABASE " + SqlTranslator.Quote(Databases.FileOf(found)) + " AS [" + found + "]", false);
                 m_attached.Add(found);
             }
-            return "[" + found + "]";
+            return found;
         }
 
         private static int SkipAllHeaders(byte[] data)
