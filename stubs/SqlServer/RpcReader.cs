@@ -169,7 +169,8 @@ namespace SqlServerStandIn
                             BVarChar();
                             Encoding.Unicode.GetString(Take(UShort() * 2));
                         }
-                        return Decode(0xE7, Plp());
+                        var xml = (string)Decode(0xE7, Plp());
+                        return xml == null ? null : xml.TrimStart('\uFEFF');
                     }
                 default:
                     throw new InvalidDataException("Parameter type 0x" + type.ToString("X2") + " is not supported by the SQL Server stand-in.");

@@ -228,19 +228,27 @@ namespace SqlServerStandIn
         {
             var reader = new RpcReader(data, SkipAllHeaders(data));
             string procedure = reader.ProcedureName();
-            reader.UShort();
+            string failure = null;
             var parameters = new List<KeyValuePair<string, object>>();
-            while (!reader.AtEnd)
+            try
             {
-                string name = reader.BVarChar();
-                reader.Byte();
-                parameters.Add(new KeyValuePair<string, object>(name, reader.Value()));
+                reader.UShort();
+                while (!reader.AtEnd)
+                {
+                    string name = reader.BVarChar();
+                    reader.Byte();
+                    parameters.Add(new KeyValuePair<string, object>(name, reader.Value()));
+                }
+            }
+            catch (InvalidDataException ex)
+            {
+                failure = ex.Message;
             }
 
-            if (!procedure.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) || parameters.Count == 0)
+            if (failure != null || !procedure.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) || parameters.Count == 0)
             {
                 var w = new TokenWriter();
-                w.Message(true, 2812, 16, string.Format("Could not find stored procedure '{0}'.", procedure), ServerName);
+                w.Message(true, failure == null ? 2812 : 50000, 16, failure ?? string.Format("Could not find stored procedure '{0}'.", procedure), ServerName);
                 w.Done(Tds.DoneProc, Tds.DoneError, 0, 0);
                 m_tds.Write(Tds.TabularResult, w.ToArray());
                 return;
@@ -303,6 +311,11 @@ namespace SqlServerStandIn
                 SqlError error = MapError(ex);
                 w.Message(true, error.Number, 16, error.Message, ServerName);
                 if (FmtOnly) Run("ROLLBACK TO fmtonly;RELEASE fmtonly", true);
+            }
+            catch (Exception ex)
+            {
+                failed = true;
+                w.Message(true, 50000, 16, "SQL Server stand-in: " + ex.Message, ServerName);
             }
             if (FmtOnlyEndsWithBatch) FmtOnly = false;
 
