@@ -14,6 +14,19 @@ namespace PS6DataflowConverter.Tests.StandIn
 
         public StandInFixture()
         {
+            try
+            {
+                Seed();
+            }
+            catch (Exception)
+            {
+                Server.Dispose();
+                throw;
+            }
+        }
+
+        private void Seed()
+        {
             Server.Run("CREATE DATABASE pbSolStandIn");
             Server.Run(@"CREATE TABLE [dbo].[pbBatchStep] ([BatchID] [nvarchar](50) NOT NULL, [BatchStepID] [nvarchar](50) NOT NULL,
   [Name] [nvarchar](250) NULL, [Sequence] [int] NULL, [Expression] [ntext] NULL, [Enabled] [bit] NULL, [RunID] [uniqueidentifier] NULL,
