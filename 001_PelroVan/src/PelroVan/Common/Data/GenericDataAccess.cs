@@ -124,27 +124,51 @@ namespace Pelrovan.Common.Data
 
 		public static object ExecuteScalar(DbCommand cmd)
 		{
-			return null;
+			return ExecuteScalar(cmd, cmd.Connection);
 		}
 
 		public static int ExecuteNonQuery(DbCommand cmd, DbConnection conn)
 		{
-			return 0;
+			ConnectionState prevConnState = conn.State;
+			if((conn.State&ConnectionState.Open)!=ConnectionState.Open)
+			{
+				conn.Open();
+			}
+
+			try
+			{
+				cmd.Connection = conn;
+				return cmd.ExecuteNonQuery();
+			}
+			finally
+			{
+				if(prevConnState==ConnectionState.Closed)
+				{
+					conn.Close();
+				}
+			}
 		}
 
 		public static int ExecuteNonQuery(DbCommand cmd)
 		{
-			return 0;
+			return ExecuteNonQuery(cmd, cmd.Connection);
 		}
 
 		public static IDataReader ExecuteReader(DbCommand cmd, DbConnection conn)
 		{
-			return null;
+			// A connection opened here is closed when the reader is closed.
+			cmd.Connection = conn;
+			if((conn.State&ConnectionState.Open)!=ConnectionState.Open)
+			{
+				conn.Open();
+				return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			}
+			return cmd.ExecuteReader();
 		}
 
 		public static IDataReader ExecuteReader(DbCommand cmd)
 		{
-			return null;
+			return ExecuteReader(cmd, cmd.Connection);
 		}
 
 		public static DataTable GetDataTable(string sqlQuery, ProviderType type, string connectionStr)

@@ -283,10 +283,7 @@ namespace Pelrovan.Common.Logging
 					logObjectReflectionInfo.PropertyData.Add(new SqlLogWriter.PropertyData(propertyInfo, logColumnAttribute.ColumnName, logColumnAttribute.PropertyPath, logColumnAttribute.IsKey, logColumnAttribute.ValueExpression));
 				}
 			}
-			if (!logEntity.IsUpdate)
-			{
-				logObjectReflectionInfo.SqlInsertStatement = this.BuildSqlInsertStatement(logEntity, logObjectReflectionInfo);
-			}
+			logObjectReflectionInfo.SqlInsertStatement = this.BuildSqlInsertStatement(logEntity, logObjectReflectionInfo);
 			return logObjectReflectionInfo;
 		}
 

@@ -12,8 +12,9 @@ namespace Pelrovan.Common.Logging
     public class StandardLogBranch : LogBranch
     {
         /// <summary>
-        /// Must be set before any Branch overload of this class is called. Its result is cast to T,
-        /// so it must return a T; a null result throws once it is used.
+        /// Builds the children of the Branch overloads of this class; when it is not set they are
+        /// built with new T(). Its result is cast to T, so it must return a T; a null result throws
+        /// once it is used.
         /// </summary>
         public Func<Object> BranchCreator { get; set; }
 
@@ -54,7 +55,7 @@ namespace Pelrovan.Common.Logging
         {
             // The argument is ignored and null is passed only to fit Branch<T, U>, which then runs
             // ItemBuildUp to attach the child.
-            return Branch<T, Object>(arg => (T)BranchCreator(), null);
+            return Branch<T, Object>(arg => (BranchCreator != null ? (T)BranchCreator() : new T()), null);
         }
         
         public override T Branch<T>(String message)
@@ -63,7 +64,7 @@ namespace Pelrovan.Common.Logging
             // then sets only the message.
             return Branch<T, Object>(arg =>
             {
-                T branch = (T)BranchCreator();
+                T branch = (BranchCreator != null ? (T)BranchCreator() : new T());
                 
                 branch.Message = message;
                 
@@ -76,13 +77,23 @@ namespace Pelrovan.Common.Logging
         {
             return Branch<T, Object>(arg =>
             {
-                T branch = (T)BranchCreator();
+                T branch = (BranchCreator != null ? (T)BranchCreator() : new T());
                 branch.MessageCode = messageCode;
                 branch.Message = message;
 
                 return branch;
             },
             null);
+        }
+
+        public StandardLogEntry Log(String messageCode, String message, LogType logType)
+        {
+            return Log(messageCode, message, logType, null, null);
+        }
+
+        public StandardLogEntry Log(String messageCode, String message, LogType logType, String details)
+        {
+            return Log(messageCode, message, logType, details, null);
         }
 
         public StandardLogEntry Log(String messageCode, String message, LogType logType, String details, String technical)

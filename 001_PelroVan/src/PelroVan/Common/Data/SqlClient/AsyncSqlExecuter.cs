@@ -221,10 +221,10 @@ namespace Pelrovan.Common.Data.SqlClient
 		{
 			try
 			{
-				if (Runtime.UnsafeScope<TransactionMechanism>.Current != null)
+				if (Runtime.Scope<TransactionMechanism>.Current != null)
 				{
-					m_sqlCommand.Connection = Runtime.UnsafeScope<TransactionMechanism>.Current.DbConnection as SqlConnection;
-					m_sqlCommand.Transaction = Runtime.UnsafeScope<TransactionMechanism>.Current.Transaction as SqlTransaction;
+					m_sqlCommand.Connection = Runtime.Scope<TransactionMechanism>.Current.DbConnection as SqlConnection;
+					m_sqlCommand.Transaction = Runtime.Scope<TransactionMechanism>.Current.Transaction as SqlTransaction;
 
 					m_sqlCommand.CommandText = sqlStatement;
 					m_sqlCommand.CommandTimeout = timeout;
@@ -263,10 +263,10 @@ namespace Pelrovan.Common.Data.SqlClient
 		{
 			try
 			{
-				if (Runtime.UnsafeScope<TransactionMechanism>.Current != null)
+				if (Runtime.Scope<TransactionMechanism>.Current != null)
 				{
-					m_sqlCommand.Connection = Runtime.UnsafeScope<TransactionMechanism>.Current.DbConnection as SqlConnection;
-					m_sqlCommand.Transaction = Runtime.UnsafeScope<TransactionMechanism>.Current.Transaction as SqlTransaction;
+					m_sqlCommand.Connection = Runtime.Scope<TransactionMechanism>.Current.DbConnection as SqlConnection;
+					m_sqlCommand.Transaction = Runtime.Scope<TransactionMechanism>.Current.Transaction as SqlTransaction;
 
 					m_sqlCommand.CommandText = sqlStatement;
 					m_sqlCommand.CommandTimeout = m_commandTimeout;

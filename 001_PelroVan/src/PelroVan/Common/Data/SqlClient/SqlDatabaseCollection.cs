@@ -40,6 +40,7 @@ namespace Pelrovan.Common.Data.SqlClient {
 				if (db == null) {
 					throw new ArgumentOutOfRangeException(nameof(name), $"The collection does not contain a value with the key {name}");
 				}
+				this[IndexOf(db)] = value;
 			}
 		}
 

@@ -53,7 +53,7 @@ namespace Pelrovan.Common.Data.SqlClient
             {
                 if (Scope<TransactionMechanism>.Current != null)
                 {
-                    Scope<TransactionMechanism> scope = Scope<TransactionMechanism>.Current;
+                    TransactionMechanism scope = Scope<TransactionMechanism>.Current;
                     m_command.Connection = scope.DbConnection as SqlConnection;
                     m_command.Transaction = scope.Transaction as SqlTransaction;
                     m_command.CommandTimeout = m_timeout;
@@ -86,7 +86,7 @@ namespace Pelrovan.Common.Data.SqlClient
             {
                 if (Scope<TransactionMechanism>.Current != null)
                 {
-                    Scope<TransactionMechanism> scope = Scope<TransactionMechanism>.Current;
+                    TransactionMechanism scope = Scope<TransactionMechanism>.Current;
                     m_command.Connection = scope.DbConnection as SqlConnection;
                     m_command.Transaction = scope.Transaction as SqlTransaction;
                     m_command.CommandTimeout = m_timeout;
@@ -126,7 +126,7 @@ namespace Pelrovan.Common.Data.SqlClient
             {
                 if (Scope<TransactionMechanism>.Current != null)
                 {
-                    Scope<TransactionMechanism> scope = Scope<TransactionMechanism>.Current;
+                    TransactionMechanism scope = Scope<TransactionMechanism>.Current;
                     m_command.Connection = scope.DbConnection as SqlConnection;
                     m_command.Transaction = scope.Transaction as SqlTransaction;
                     m_command.CommandTimeout = m_timeout;
@@ -159,7 +159,7 @@ namespace Pelrovan.Common.Data.SqlClient
             {
                 if (Scope<TransactionMechanism>.Current != null)
                 {
-                    Scope<TransactionMechanism> scope = Scope<TransactionMechanism>.Current;
+                    TransactionMechanism scope = Scope<TransactionMechanism>.Current;
                     m_command.Connection = scope.DbConnection as SqlConnection;
                     m_command.Transaction = scope.Transaction as SqlTransaction;
                     m_command.CommandTimeout = m_timeout;
@@ -200,7 +200,7 @@ namespace Pelrovan.Common.Data.SqlClient
             {
                 if (Scope<TransactionMechanism>.Current != null)
                 {
-                    Scope<TransactionMechanism> scope = Scope<TransactionMechanism>.Current;
+                    TransactionMechanism scope = Scope<TransactionMechanism>.Current;
                     m_command.Connection = scope.DbConnection as SqlConnection;
                     m_command.Transaction = scope.Transaction as SqlTransaction;
                     m_command.Parameters.Clear();
@@ -241,7 +241,7 @@ namespace Pelrovan.Common.Data.SqlClient
             {
                 if (Scope<TransactionMechanism>.Current != null)
                 {
-                    Scope<TransactionMechanism> scope = Scope<TransactionMechanism>.Current;
+                    TransactionMechanism scope = Scope<TransactionMechanism>.Current;
                     m_command.Connection = scope.DbConnection as SqlConnection;
                     m_command.Transaction = scope.Transaction as SqlTransaction;
                     m_command.CommandTimeout = m_timeout;
@@ -288,7 +288,7 @@ namespace Pelrovan.Common.Data.SqlClient
             {
                 if (Scope<TransactionMechanism>.Current != null)
                 {
-                    Scope<TransactionMechanism> scope = Scope<TransactionMechanism>.Current;
+                    TransactionMechanism scope = Scope<TransactionMechanism>.Current;
                     m_command.Connection = scope.DbConnection as SqlConnection;
                     m_command.Transaction = scope.Transaction as SqlTransaction;
                     m_command.CommandTimeout = m_timeout;
@@ -343,7 +343,7 @@ namespace Pelrovan.Common.Data.SqlClient
             {
                 if (Scope<TransactionMechanism>.Current != null)
                 {
-                    Scope<TransactionMechanism> scope = Scope<TransactionMechanism>.Current;
+                    TransactionMechanism scope = Scope<TransactionMechanism>.Current;
                     m_command.Connection = scope.DbConnection as SqlConnection;
                     m_command.Transaction = scope.Transaction as SqlTransaction;
                     m_command.Parameters.Clear();
@@ -397,7 +397,7 @@ namespace Pelrovan.Common.Data.SqlClient
             {
                 if (Scope<TransactionMechanism>.Current != null)
                 {
-                    Scope<TransactionMechanism> scope = Scope<TransactionMechanism>.Current;
+                    TransactionMechanism scope = Scope<TransactionMechanism>.Current;
                     m_command.Connection = scope.DbConnection as SqlConnection;
                     m_command.Transaction = scope.Transaction as SqlTransaction;
                     m_command.Parameters.Clear();
@@ -444,7 +444,7 @@ namespace Pelrovan.Common.Data.SqlClient
             {
                 if (Scope<TransactionMechanism>.Current != null)
                 {
-                    Scope<TransactionMechanism> scope = Scope<TransactionMechanism>.Current;
+                    TransactionMechanism scope = Scope<TransactionMechanism>.Current;
                     m_command.Connection = scope.DbConnection as SqlConnection;
                     m_command.Transaction = scope.Transaction as SqlTransaction;
                     m_command.Parameters.Clear();
@@ -492,7 +492,7 @@ namespace Pelrovan.Common.Data.SqlClient
             {
                 if (Scope<TransactionMechanism>.Current != null)
                 {
-                    Scope<TransactionMechanism> scope = Scope<TransactionMechanism>.Current;
+                    TransactionMechanism scope = Scope<TransactionMechanism>.Current;
                     m_command.Connection = scope.DbConnection as SqlConnection;
                     m_command.Transaction = scope.Transaction as SqlTransaction;
                     m_command.CommandTimeout = m_timeout;
@@ -548,7 +548,7 @@ namespace Pelrovan.Common.Data.SqlClient
             {
                 if (Scope<TransactionMechanism>.Current != null)
                 {
-                    Scope<TransactionMechanism> scope = Scope<TransactionMechanism>.Current;
+                    TransactionMechanism scope = Scope<TransactionMechanism>.Current;
                     m_command.Connection = scope.DbConnection as SqlConnection;
                     m_command.Transaction = scope.Transaction as SqlTransaction;
                     m_command.Parameters.Clear();

@@ -79,6 +79,7 @@ namespace Pelrovan.Common.Data.SqlClient
                 {
                     throw new ArgumentOutOfRangeException("name", string.Format("The collection does not contain a value with the key {0}", name));
                 }
+                this[IndexOf(foundTable)] = value;
             }
         }
 
