@@ -26,6 +26,7 @@ namespace SqlServerStandIn
                 }
             }
 
+            DataRules.Register();
             var server = new DatabaseFolder(Path.GetFullPath(data));
             var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();

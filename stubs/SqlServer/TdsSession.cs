@@ -316,7 +316,7 @@ namespace SqlServerStandIn
                 string name = reader.GetName(i);
                 // SQLite names an unnamed expression by its text; SQL Server leaves it without a name
                 if (!Regex.IsMatch(name ?? "", @"^[A-Za-z_#@][\w\s\-\.#$@]*$")) name = "";
-                result.Columns.Add(ResultSet.FromDeclaredType(name, reader.GetDataTypeName(i)));
+                result.Columns.Add(ResultSet.FromDeclaredType(name, DataRules.DeclaredType(name, reader.GetDataTypeName(i))));
             }
             while (reader.Read())
             {
