@@ -3,6 +3,7 @@
 // views, sys.objects, database-qualified INFORMATION_SCHEMA and table hints. Registered by Program.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace SqlServerStandIn
 {
@@ -28,14 +29,30 @@ namespace SqlServerStandIn
             return string.IsNullOrEmpty(declared) && name != null && s_catalogTypes.TryGetValue(name, out type) ? type : declared;
         }
 
+        private static readonly ConditionalWeakTable<TdsSession, object> s_formatOnly = new ConditionalWeakTable<TdsSession, object>();
+
+        private static void SetFormatOnly(TdsSession session, string value)
+        {
+            s_formatOnly.Remove(session);
+            if (value.Equals("ON", StringComparison.OrdinalIgnoreCase)) s_formatOnly.Add(session, value);
+        }
+
         public static void Register()
         {
-            // SqlClient wraps a schema-only read in SET FMTONLY OFF; SET FMTONLY ON; ... SET FMTONLY OFF;
-            SqlTranslator.Commands.Add(new SqlCommandRule(@"SET\s+(FMTONLY|NO_BROWSETABLE)\s+OFF|SET\s+NO_BROWSETABLE\s+ON", (m, s) => { }));
+            // SqlClient puts SET FMTONLY ON in front of a schema-only read (batch or sp_executesql text), and in
+            // a batch SET FMTONLY OFF after it: the query of that text returns its columns only.
+            SqlTranslator.Commands.Add(new SqlCommandRule(@"SET\s+NO_BROWSETABLE\s+(ON|OFF)", (m, s) => { }));
+            SqlTranslator.Commands.Add(new SqlCommandRule(@"SET\s+FMTONLY\s+(?<on>ON|OFF)", (m, s) => SetFormatOnly(s, m.Groups["on"].Value)));
             SqlTranslator.Rules.InsertRange(0, new[]
             {
-                new SqlRule(@"\bSET\s+FMTONLY\s+ON\s*;(?<q>[\s\S]*?);?\s*SET\s+FMTONLY\s+OFF\s*;", "SELECT * FROM (${q}) LIMIT 0;"),
-                new SqlRule(@"\bSET\s+NO_BROWSETABLE\s+OFF\s*;", ""),
+                new SqlRule(@"\s*\bSET\s+NO_BROWSETABLE\s+OFF\s*;", ""),
+                new SqlRule(@"\A(?<q>[\s\S]*?)(;?\s*\bSET\s+FMTONLY\s+OFF\s*;?)?\s*\z", (m, s) =>
+                {
+                    string q = m.Groups["q"].Value;
+                    bool wrap = s_formatOnly.TryGetValue(s, out _) && q.Trim().Length > 0;
+                    SetFormatOnly(s, "OFF");
+                    return wrap ? "SELECT * FROM (" + q + ") LIMIT 0" : q;
+                }),
                 // SELECT TOP n with the space after n kept
                 new SqlRule(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*(?:\(\s*(\d+)\s*\)|(\d+))(?<rest>[^;]*)", "SELECT$1 ${rest} LIMIT $2$3"),
                 new SqlRule(Name + @"\s*\.\s*(?=INFORMATION_SCHEMA\s*\.)",
