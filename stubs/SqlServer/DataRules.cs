@@ -1,20 +1,23 @@
 // Stand-in for SQL Server (see SqlTranslator.cs): the rules the library's data and logging calls
-// need beyond the base set: schema-only reads (SET FMTONLY), INFORMATION_SCHEMA columns and key
-// views, sys.objects, database-qualified INFORMATION_SCHEMA and table hints. Registered by Program.
+// need beyond the base set: schema-only reads (SET FMTONLY), INFORMATION_SCHEMA columns with
+// precision and the primary key views, COLUMNPROPERTY IsIdentity, table hints, and catalog columns
+// typed as SQL Server types them. Registered by Program before the base rules run.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 
 namespace SqlServerStandIn
 {
     internal static class DataRules
     {
-        private const string Name = @"(?:\[(?<name>[^\]]+)\]|(?<name>\w+))";
+        /// <summary>An optional database prefix ("db." or "[db].") of a catalog view.</summary>
+        private const string Catalog = @"(?<![\w\].])(?:(?:\[(?<name>[^\]]+)\]|(?<name>\w+))\s*\.\s*(?=INFORMATION_SCHEMA\b))?";
 
         // The primary key columns of every table, named PK_<table> as SQL Server names them by default.
         private const string KeyColumns = "SELECT {0} AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, t.name AS TABLE_NAME, c.name AS COLUMN_NAME, " +
             "{0} AS CONSTRAINT_CATALOG, 'dbo' AS CONSTRAINT_SCHEMA, 'PK_' || t.name AS CONSTRAINT_NAME, c.pk AS ORDINAL_POSITION " +
-            "FROM sqlite_master t JOIN pragma_table_info(t.name) c WHERE t.type = 'table' AND c.pk > 0";
+            "FROM [{1}].sqlite_master t JOIN pragma_table_info(t.name, '{1}') c WHERE t.type = 'table' AND c.pk > 0";
 
         // Catalog columns that SQL Server types narrower than SQLite's integers; callers read them typed.
         private static readonly Dictionary<string, string> s_catalogTypes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
@@ -22,19 +25,13 @@ namespace SqlServerStandIn
             { "NUMERIC_PRECISION", "tinyint" }, { "DATETIME_PRECISION", "smallint" }, { "IS_PRIMARY_KEY", "bit" }, { "IS_IDENTITY", "bit" },
         };
 
+        private static readonly ConditionalWeakTable<TdsSession, object> s_formatOnly = new ConditionalWeakTable<TdsSession, object>();
+
         /// <summary>The type of a result column: its declared type, else the SQL Server type of a catalog column.</summary>
         public static string DeclaredType(string name, string declared)
         {
             string type;
             return string.IsNullOrEmpty(declared) && name != null && s_catalogTypes.TryGetValue(name, out type) ? type : declared;
-        }
-
-        private static readonly ConditionalWeakTable<TdsSession, object> s_formatOnly = new ConditionalWeakTable<TdsSession, object>();
-
-        private static void SetFormatOnly(TdsSession session, string value)
-        {
-            s_formatOnly.Remove(session);
-            if (value.Equals("ON", StringComparison.OrdinalIgnoreCase)) s_formatOnly.Add(session, value);
         }
 
         public static void Register()
@@ -55,30 +52,40 @@ namespace SqlServerStandIn
                 }),
                 // SELECT TOP n with the space after n kept
                 new SqlRule(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*(?:\(\s*(\d+)\s*\)|(\d+))(?<rest>[^;]*)", "SELECT$1 ${rest} LIMIT $2$3"),
-                new SqlRule(Name + @"\s*\.\s*(?=INFORMATION_SCHEMA\s*\.)",
-                    (m, s) => string.Equals(m.Groups["name"].Value, s.Database, StringComparison.OrdinalIgnoreCase) ? "" : m.Value),
-                new SqlRule(@"\bINFORMATION_SCHEMA\s*\.\s*COLUMNS\b", (m, s) => string.Format(
+                new SqlRule(Catalog + @"INFORMATION_SCHEMA\s*\.\s*COLUMNS\b", (m, s) => string.Format(
                     "(SELECT {0} AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, t.name AS TABLE_NAME, c.name AS COLUMN_NAME, c.cid + 1 AS ORDINAL_POSITION, " +
                     "c.dflt_value AS COLUMN_DEFAULT, CASE WHEN c.[notnull] OR c.pk THEN 'NO' ELSE 'YES' END AS IS_NULLABLE, " +
                     "lower(trim(substr(c.type, 1, instr(c.type || '(', '(') - 1))) AS DATA_TYPE, " +
-                    "CASE WHEN c.type LIKE '%char%(%' THEN CAST(substr(c.type, instr(c.type, '(') + 1) AS int) END AS CHARACTER_MAXIMUM_LENGTH, " +
+                    "CASE WHEN c.type LIKE '%char%(%' THEN replace(CAST(substr(c.type, instr(c.type, '(') + 1) AS int), 2147483647, -1) + 0 END AS CHARACTER_MAXIMUM_LENGTH, " +
                     "CASE WHEN c.type LIKE '%int%' THEN 10 WHEN instr(c.type, '(') > 0 AND (c.type LIKE 'decimal%' OR c.type LIKE 'numeric%') THEN CAST(substr(c.type, instr(c.type, '(') + 1) AS int) END AS NUMERIC_PRECISION, " +
                     "CASE WHEN c.type LIKE '%int%' THEN 0 WHEN instr(c.type, ',') > 0 THEN CAST(substr(c.type, instr(c.type, ',') + 1) AS int) END AS NUMERIC_SCALE, " +
                     "CASE WHEN c.type LIKE '%date%' OR c.type LIKE '%time%' THEN 3 END AS DATETIME_PRECISION " +
-                    "FROM sqlite_master t JOIN pragma_table_info(t.name) c WHERE t.type IN ('table','view'))", SqlTranslator.Quote(s.Database))),
-                new SqlRule(@"\bINFORMATION_SCHEMA\s*\.\s*(KEY|CONSTRAINT)_COLUMN_USAGE\b",
-                    (m, s) => "(" + string.Format(KeyColumns, SqlTranslator.Quote(s.Database)) + ")"),
-                new SqlRule(@"\bINFORMATION_SCHEMA\s*\.\s*TABLE_CONSTRAINTS\b", (m, s) => string.Format(
+                    "FROM [{1}].sqlite_master t JOIN pragma_table_info(t.name, '{1}') c WHERE t.type IN ('table','view'))", CatalogName(m, s), Schema(m, s))),
+                new SqlRule(Catalog + @"INFORMATION_SCHEMA\s*\.\s*(KEY|CONSTRAINT)_COLUMN_USAGE\b",
+                    (m, s) => "(" + string.Format(KeyColumns, CatalogName(m, s), Schema(m, s)) + ")"),
+                new SqlRule(Catalog + @"INFORMATION_SCHEMA\s*\.\s*TABLE_CONSTRAINTS\b", (m, s) => string.Format(
                     "(SELECT DISTINCT CONSTRAINT_CATALOG, CONSTRAINT_SCHEMA, CONSTRAINT_NAME, TABLE_CATALOG, TABLE_SCHEMA, TABLE_NAME, 'PRIMARY KEY' AS CONSTRAINT_TYPE FROM (" + KeyColumns + "))",
-                    SqlTranslator.Quote(s.Database))),
-            });
-            SqlTranslator.Rules.AddRange(new[]
-            {
+                    CatalogName(m, s), Schema(m, s))),
                 new SqlRule(@"\bCOLUMNPROPERTY\s*\(\s*object_id\s*\(\s*(?<t>[^()]+?)\s*\)\s*,\s*(?<c>[^(),]+?)\s*,\s*'IsIdentity'\s*\)",
                     "(SELECT count(*) FROM sqlite_master m WHERE m.type = 'table' AND m.name = ${t} AND m.sql LIKE '%AUTOINCREMENT%' AND EXISTS (SELECT 1 FROM pragma_table_info(m.name) p WHERE p.name = ${c} AND p.pk = 1))"),
-                new SqlRule(@"\bsys\s*\.\s*objects\b", "(SELECT rowid AS object_id, name, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS type, CASE type WHEN 'view' THEN 'VIEW' ELSE 'USER_TABLE' END AS type_desc FROM sqlite_master WHERE type IN ('table','view') AND name NOT LIKE 'sqlite_%')"),
-                new SqlRule(@"\bWITH\s*\(\s*(ROWLOCK|NOLOCK|UPDLOCK|READPAST|HOLDLOCK|TABLOCKX?|PAGLOCK)\s*\)", ""),
             });
+            SqlTranslator.Rules.Add(new SqlRule(@"\bWITH\s*\(\s*(ROWLOCK|NOLOCK|UPDLOCK|READPAST|HOLDLOCK|TABLOCKX?|PAGLOCK)\s*\)", ""));
+        }
+
+        private static void SetFormatOnly(TdsSession session, string value)
+        {
+            s_formatOnly.Remove(session);
+            if (value.Equals("ON", StringComparison.OrdinalIgnoreCase)) s_formatOnly.Add(session, value);
+        }
+
+        private static string Schema(Match m, TdsSession session)
+        {
+            return m.Groups["name"].Success ? session.Attach(m.Groups["name"].Value) : "main";
+        }
+
+        private static string CatalogName(Match m, TdsSession session)
+        {
+            return SqlTranslator.Quote(m.Groups["name"].Success ? session.Databases.Find(m.Groups["name"].Value) : session.Database);
         }
     }
 }
