@@ -24,8 +24,8 @@ namespace PelroVan.Common.Tests.Data
         {
             m_server = server;
             Directory.CreateDirectory(m_folder);
-            // the PFS code unpacks under the local application data folder
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_folder);
+            // the PFS code unpacks under the local application data folder, joining "\PFS\" to it
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(m_folder, "data"));
         }
 
         public void Dispose()
