@@ -7,6 +7,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using Pelrovan.Common.Data.SqlClient;
 using Pelrovan.Common.Logging;
+using Pelrovan.Common.PFS;
 using Pelrovan.Common.PFS.Deployment;
 using TestSupport;
 using Xunit;
@@ -53,8 +54,8 @@ namespace PelroVan.Common.Tests.Data
             var files = new Dictionary<string, DataTable>
             {
                 { "_pbDBCURVER.TBL", Table("_pbDBCURVER", new[] { "VersionID", "VersionDescription" }, new object[] { version, "Test " + version }) },
-                { "_pbDBCURDEF.TBL", Table("_pbDBCURDEF", new[] { "ObjID", "ObjVerID", "ObjType", "ObjBldSeq", "ObjSqlCreate" }, objects) },
-                { "_pbDBCURDEFDTA.TBL", Table("_pbDBCURDEFDTA", new[] { "ObjTabNo", "ObjID" }) },
+                { "_pbDBCURDEF.TBL", Table("_pbDBCURDEF", new[] { "ObjID", "ObjVerID", "ObjType", "ObjBldSeq", "ObjSqlCreate", "ObjSqlUpdate" }, objects) },
+                { "_pbDBCURDEFDTA.TBL", Table("_pbDBCURDEFDTA", new[] { "ObjTabNo", "ObjID", "ObjPackID", "IsDbStdDtaMod", "IsDbStdDta" }) },
             };
             string path = Path.Combine(m_folder, "DB" + version + ".PFS");
             using (ZipArchive zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
@@ -121,6 +122,49 @@ namespace PelroVan.Common.Tests.Data
             {
                 Assert.Equal("Invalid", executer.ExecuteScalar<string>("SELECT VersionID FROM _pbDBCURVER"));
             }
+        }
+            private MetaModelDatabase CreatedDatabase(string name)
+        {
+            string pfs = Package("6.1.2", Objects(new object[] { "Items", "6.1.2", "U", 2, "CREATE TABLE Items (Id int NOT NULL, Name nvarchar(50))" }));
+            Assert.True(new MetaModelServerInstance(m_server.ConnectionString().ConnectionString).CreateDatabaseFromPFS(name, null, pfs, new StandardLogBranch()));
+            return new MetaModelDatabase(m_server.ConnectionString(name).ConnectionString);
+        }
+
+        // L32
+        [Fact]
+        public void UpgradeDatabaseFromPFS_updates_existing_objects_creates_new_ones_and_raises_the_version()
+        {
+            MetaModelDatabase database = CreatedDatabase("PfsUpgraded");
+            Assert.Equal(new DatabaseVersion(6, 1, 2), database.Version);
+            string pfs = Package("6.1.3", Objects(
+                new object[] { "Items", "6.1.3", "U", 2, "CREATE TABLE Items (Id int NOT NULL, Name nvarchar(50), Price decimal(18,2) NULL)", "ALTER TABLE Items ADD Price decimal(18,2) NULL" },
+                new object[] { "Orders", "6.1.3", "U", 3, "CREATE TABLE Orders (Id int NOT NULL)" }));
+            var log = new StandardLogBranch("PFS", "Upgrade");
+
+            Assert.True(database.UpgradeDatabaseFromPFS(pfs, log));
+
+            Assert.Equal("6.1.3", database.RefreshVersion().ToString().Replace(".00", "."));
+            using (var executer = new SqlExecuter(database.ConnectionString))
+            {
+                Assert.True(executer.ColumnExists("Items", "Price"));
+                Assert.True(executer.TableExists("Orders"));
+                Assert.Equal("6.1.3", executer.ExecuteScalar<string>("SELECT ObjVerID FROM _pbOBJCURVER WHERE ObjID = 'Items'"));
+            }
+            StandardLogBranch objects = log.Content.OfType<StandardLogBranch>().Single();
+            Assert.Equal(new[] { "IPCPFSm012", "IPCPFSm120", "IPCPFSm122" }, objects.Content.Select(e => e.MessageCode));
+            Assert.Equal("Completed with success.", log.Message);
+        }
+
+        [Fact]
+        public void UpgradeDatabaseFromPFS_refuses_a_package_older_than_the_database()
+        {
+            MetaModelDatabase database = CreatedDatabase("PfsNewer");
+            var log = new StandardLogBranch("PFS", "Upgrade");
+
+            Assert.False(database.UpgradeDatabaseFromPFS(Package("6.1.1", Objects()), log));
+
+            Assert.Contains(log.Content.OfType<StandardLogBranch>().Single().Content, e => e.MessageCode == "EPCPFSm011");
+            Assert.Equal("6.1.2", database.RefreshVersion().ToString().Replace(".00", "."));
         }
     }
 }
