@@ -158,6 +158,17 @@ namespace PelroVan.Common.Tests.Data
             Assert.False(new SqlDatabase(builder.ConnectionString).TryConnect(out message));
         }
 
+        // L27: the stand-in keeps no linked servers, so it refuses the procedures as a server without rights would
+        [Fact]
+        public void Linked_server_calls_that_the_server_refuses_fail_as_PelroVanException()
+        {
+            string master = m_server.ConnectionString().ConnectionString;
+            var refused = Assert.Throws<PelroVanException>(() => LinkedServer.LinkedServerExists(master, "Other"));
+            Assert.Contains("sp_helpserver", refused.Message);
+            Assert.Throws<PelroVanException>(() => LinkedServer.AddLinkedServerSQLNCLI(master, "Other", "127.0.0.1,1"));
+            Assert.Throws<ArgumentException>(() => LinkedServer.AddLinkedServerSQLNCLI(master, "", "127.0.0.1,1"));
+        }
+
         // L26
         [Fact]
         public void SqlDatabase_lists_tables_and_views_runs_scripts_and_replaces_by_name()
