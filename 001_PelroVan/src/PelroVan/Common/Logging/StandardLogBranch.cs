@@ -1,6 +1,7 @@
 /*
- * A concrete log branch that builds its child branches with the BranchCreator factory instead of
- * new T(). Each child goes through ItemBuildUp, and in LogBranch that adds the child to Content.
+ * A concrete log branch that builds its child branches with the BranchCreator factory when one is
+ * set, else with new T(). Each child goes through ItemBuildUp, and in LogBranch that adds the child
+ * to Content.
  * Log wraps its arguments in a StandardLogEntry and appends it the same way. SetAsCurrentScope
  * makes this branch the one GetCurrent<StandardLogBranch> returns until the scope is disposed.
  */
@@ -60,8 +61,8 @@ namespace Pelrovan.Common.Logging
         
         public override T Branch<T>(String message)
         {
-            // The base overload creates the child with new T(); this one uses BranchCreator and
-            // then sets only the message.
+            // Like the base overload, but the child comes from BranchCreator when one is set; then
+            // only the message is set.
             return Branch<T, Object>(arg =>
             {
                 T branch = (BranchCreator != null ? (T)BranchCreator() : new T());
