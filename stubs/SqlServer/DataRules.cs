@@ -1,10 +1,9 @@
 // Stand-in for SQL Server (see SqlTranslator.cs): the rules the library's data and logging calls
-// need beyond the base set: schema-only reads (SET FMTONLY), INFORMATION_SCHEMA columns with
-// precision and the primary key views, COLUMNPROPERTY IsIdentity, table hints, and catalog columns
-// typed as SQL Server types them. Registered by Program before the base rules run.
+// need beyond the base set: INFORMATION_SCHEMA columns with precision and the primary key views,
+// COLUMNPROPERTY IsIdentity, table hints, table variables, a CTE feeding an INSERT, UPDATE with an
+// alias and a join, and catalog columns typed as SQL Server types them. Registered by Program.
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 
 namespace SqlServerStandIn
@@ -25,8 +24,6 @@ namespace SqlServerStandIn
             { "NUMERIC_PRECISION", "tinyint" }, { "DATETIME_PRECISION", "smallint" }, { "IS_PRIMARY_KEY", "bit" }, { "IS_IDENTITY", "bit" },
         };
 
-        private static readonly ConditionalWeakTable<TdsSession, object> s_formatOnly = new ConditionalWeakTable<TdsSession, object>();
-
         /// <summary>The type of a result column: its declared type, else the SQL Server type of a catalog column.</summary>
         public static string DeclaredType(string name, string declared)
         {
@@ -36,20 +33,17 @@ namespace SqlServerStandIn
 
         public static void Register()
         {
-            // SqlClient puts SET FMTONLY ON in front of a schema-only read (batch or sp_executesql text), and in
-            // a batch SET FMTONLY OFF after it: the query of that text returns its columns only.
-            SqlTranslator.Commands.Add(new SqlCommandRule(@"SET\s+NO_BROWSETABLE\s+(ON|OFF)", (m, s) => { }));
-            SqlTranslator.Commands.Add(new SqlCommandRule(@"SET\s+FMTONLY\s+(?<on>ON|OFF)", (m, s) => SetFormatOnly(s, m.Groups["on"].Value)));
             SqlTranslator.Rules.InsertRange(0, new[]
             {
-                new SqlRule(@"\s*\bSET\s+NO_BROWSETABLE\s+OFF\s*;", ""),
-                new SqlRule(@"\A(?<q>[\s\S]*?)(;?\s*\bSET\s+FMTONLY\s+OFF\s*;?)?\s*\z", (m, s) =>
-                {
-                    string q = m.Groups["q"].Value;
-                    bool wrap = s_formatOnly.TryGetValue(s, out _) && q.Trim().Length > 0;
-                    SetFormatOnly(s, "OFF");
-                    return wrap ? "SELECT * FROM (" + q + ") LIMIT 0" : q;
-                }),
+                new SqlRule(@"\bWITH\s*\(\s*(ROWLOCK|NOLOCK|UPDLOCK|READPAST|HOLDLOCK|TABLOCKX?|PAGLOCK)\s*\)", ""),
+                // DECLARE @t TABLE (...): a temporary table for the batch
+                new SqlRule(@"\A[\s\S]*\bDECLARE\s+@\w+\s+TABLE\b[\s\S]*\z", (m, s) => TableVariables(m.Value)),
+                // WITH cte AS (...) followed by INSERT on the next line is one statement
+                new SqlRule(@"(\bWITH\s+\w+\s*(\([^)]*\))?\s+AS\s*\([\s\S]*?\))\s*\r?\n(\s*INSERT\b)", "$1 $3"),
+                // UPDATE alias SET alias.c = ... FROM table alias JOIN other o ON ... WHERE ...
+                new SqlRule(@"\bUPDATE\s+(?<a>\w+)\s+SET\s+(?<set>[\s\S]+?)\s+FROM\s+(?<t>(?:\[?\w+\]?\s*\.\s*)?\[?\w+\]?)\s+(?:AS\s+)?\k<a>\s+(?:INNER\s+)?JOIN\s+(?<j>[\w.\[\]]+)\s+(?:AS\s+)?(?<ja>\w+)\s+ON\s+(?<on>[\s\S]+?)\s+WHERE\s+(?<w>[^;]+)",
+                    (m, s) => string.Format("UPDATE {0} AS {1} SET {2} FROM {3} {4} WHERE ({5}) AND ({6})", m.Groups["t"].Value, m.Groups["a"].Value,
+                        Regex.Replace(m.Groups["set"].Value, @"\b" + m.Groups["a"].Value + @"\s*\.\s*", ""), m.Groups["j"].Value, m.Groups["ja"].Value, m.Groups["on"].Value, m.Groups["w"].Value.TrimEnd())),
                 // SELECT TOP n with the space after n kept
                 new SqlRule(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*(?:\(\s*(\d+)\s*\)|(\d+))(?<rest>[^;]*)", "SELECT$1 ${rest} LIMIT $2$3"),
                 new SqlRule(Catalog + @"INFORMATION_SCHEMA\s*\.\s*COLUMNS\b", (m, s) => string.Format(
@@ -69,13 +63,17 @@ namespace SqlServerStandIn
                 new SqlRule(@"\bCOLUMNPROPERTY\s*\(\s*object_id\s*\(\s*(?<t>[^()]+?)\s*\)\s*,\s*(?<c>[^(),]+?)\s*,\s*'IsIdentity'\s*\)",
                     "(SELECT count(*) FROM sqlite_master m WHERE m.type = 'table' AND m.name = ${t} AND m.sql LIKE '%AUTOINCREMENT%' AND EXISTS (SELECT 1 FROM pragma_table_info(m.name) p WHERE p.name = ${c} AND p.pk = 1))"),
             });
-            SqlTranslator.Rules.Add(new SqlRule(@"\bWITH\s*\(\s*(ROWLOCK|NOLOCK|UPDLOCK|READPAST|HOLDLOCK|TABLOCKX?|PAGLOCK)\s*\)", ""));
         }
 
-        private static void SetFormatOnly(TdsSession session, string value)
+        private static string TableVariables(string sql)
         {
-            s_formatOnly.Remove(session);
-            if (value.Equals("ON", StringComparison.OrdinalIgnoreCase)) s_formatOnly.Add(session, value);
+            foreach (Match declared in Regex.Matches(sql, @"\bDECLARE\s+@(\w+)\s+TABLE\b", RegexOptions.IgnoreCase))
+            {
+                string name = declared.Groups[1].Value;
+                sql = Regex.Replace(sql, @"\bDECLARE\s+@" + name + @"\s+TABLE\b", "DROP TABLE IF EXISTS temp.tv_" + name + "; CREATE TEMP TABLE tv_" + name, RegexOptions.IgnoreCase);
+                sql = Regex.Replace(sql, "@" + name + @"\b", "temp.tv_" + name, RegexOptions.IgnoreCase);
+            }
+            return sql;
         }
 
         private static string Schema(Match m, TdsSession session)

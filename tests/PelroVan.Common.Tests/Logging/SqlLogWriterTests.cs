@@ -69,6 +69,27 @@ namespace PelroVan.Common.Tests.Logging
         }
 
         [Fact]
+        public void A_warning_raises_the_log_type_of_the_branches_above_it()
+        {
+            string cs;
+            SqlLogWriter writer = NewLogDatabase(out cs);
+            var provider = new LogContextProvider();
+            provider.RegisterLogWriter(() => writer);
+            StandardLogBranch root, child, sibling;
+            using (var context = provider.CreateLogContext<SqlLogWriter, StandardLogBranch>())
+            {
+                root = context.CreateBranch("Upgrade");
+                sibling = root.Branch<StandardLogBranch>("PC009", "Files");
+                child = root.Branch<StandardLogBranch>("PC010", "Objects");
+                child.Log("W021", "Recovery model not set", LogType.Warning);
+            }
+
+            Assert.Equal((int)LogType.Warning, Convert.ToInt32(Row(cs, child.Id)["LogType"]));
+            Assert.Equal((int)LogType.Warning, Convert.ToInt32(Row(cs, root.Id)["LogType"]));
+            Assert.Equal((int)LogType.Information, Convert.ToInt32(Row(cs, sibling.Id)["LogType"]));
+        }
+
+        [Fact]
         public void A_writer_whose_first_write_is_an_update_still_inserts_later_entries()
         {
             string cs;
