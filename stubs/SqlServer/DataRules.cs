@@ -44,8 +44,6 @@ namespace SqlServerStandIn
                 new SqlRule(@"\bUPDATE\s+(?<a>\w+)\s+SET\s+(?<set>[\s\S]+?)\s+FROM\s+(?<t>(?:\[?\w+\]?\s*\.\s*)?\[?\w+\]?)\s+(?:AS\s+)?\k<a>\s+(?:INNER\s+)?JOIN\s+(?<j>[\w.\[\]]+)\s+(?:AS\s+)?(?<ja>\w+)\s+ON\s+(?<on>[\s\S]+?)\s+WHERE\s+(?<w>[^;]+)",
                     (m, s) => string.Format("UPDATE {0} AS {1} SET {2} FROM {3} {4} WHERE ({5}) AND ({6})", m.Groups["t"].Value, m.Groups["a"].Value,
                         Regex.Replace(m.Groups["set"].Value, @"\b" + m.Groups["a"].Value + @"\s*\.\s*", ""), m.Groups["j"].Value, m.Groups["ja"].Value, m.Groups["on"].Value, m.Groups["w"].Value.TrimEnd())),
-                // SELECT TOP n with the space after n kept
-                new SqlRule(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*(?:\(\s*(\d+)\s*\)|(\d+))(?<rest>[^;]*)", "SELECT$1 ${rest} LIMIT $2$3"),
                 new SqlRule(Catalog + @"INFORMATION_SCHEMA\s*\.\s*COLUMNS\b", (m, s) => string.Format(
                     "(SELECT {0} AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, t.name AS TABLE_NAME, c.name AS COLUMN_NAME, c.cid + 1 AS ORDINAL_POSITION, " +
                     "c.dflt_value AS COLUMN_DEFAULT, CASE WHEN c.[notnull] OR c.pk THEN 'NO' ELSE 'YES' END AS IS_NULLABLE, " +

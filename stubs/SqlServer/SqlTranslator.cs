@@ -97,7 +97,7 @@ namespace SqlServerStandIn
             new SqlRule(@"\bCAST\s*\(\s*([^(),]+(\([^()]*\))?)\s+AS\s+(datetime2?|date|smalldatetime)\s*\)", "($1)"),
             new SqlRule(@"\bCONVERT\s*\(\s*(\w+(\s*\(\s*\w+\s*\))?)\s*,\s*([^(),]+(\([^()]*\))?)\s*(,\s*\d+\s*)?\)", "CAST($3 AS $1)"),
             // SELECT TOP n ... becomes SELECT ... LIMIT n (outer statement only)
-            new SqlRule(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*\(?\s*(\d+)\s*\)?(?<rest>[^;]*)", "SELECT$1${rest} LIMIT $2"),
+            new SqlRule(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*(?:\(\s*(\d+)\s*\)|(\d+))(?<rest>[^;]*)", "SELECT$1 ${rest} LIMIT $2$3"),
             // transactions
             new SqlRule(@"\b(BEGIN|COMMIT|ROLLBACK)\s+TRAN\b", "$1 TRANSACTION"),
             // table definitions: SQLite types and no storage options; text compares ignore case as in SQL Server
