@@ -54,6 +54,8 @@ namespace SqlServerStandIn
             // CommandBehavior.SchemaOnly: SqlClient wraps the batch in SET FMTONLY ON ... SET FMTONLY OFF
             new SqlCommandRule(@"SET\s+FMTONLY\s+(ON|OFF)", (m, s) => s.FmtOnly = m.Groups[1].Value.ToUpperInvariant() == "ON"),
             new SqlCommandRule(@"SET\s+(NO_BROWSETABLE|NOCOUNT|ANSI_\w+|QUOTED_IDENTIFIER|ARITHABORT|CONCAT_NULL_YIELDS_NULL|XACT_ABORT|DATEFORMAT|LANGUAGE|TEXTSIZE|LOCK_TIMEOUT|TRANSACTION\s+ISOLATION\s+LEVEL)\s+[\w\-]+( \w+)?", (m, s) => { }),
+            // comment lines ahead of a statement (scripts' headers)
+            new SqlCommandRule(@"--[^\n]*", (m, s) => { }),
         };
 
         public static readonly List<SqlRule> Rules = new List<SqlRule>
