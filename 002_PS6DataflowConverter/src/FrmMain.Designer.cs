@@ -553,7 +553,7 @@ namespace PS6DataflowConverter
             this.btnAutoValidate.TabIndex = 1;
             this.btnAutoValidate.Text = "Validate selected dataflows";
             this.btnAutoValidate.UseVisualStyleBackColor = true;
-            this.btnAutoValidate.Visible = false;
+            this.btnAutoValidate.Visible = true;
             this.btnAutoValidate.Click += new System.EventHandler(this.btnAutoValidate_Click);
             // 
             // chkAutoConvert
@@ -596,7 +596,7 @@ namespace PS6DataflowConverter
             this.btnHelp.TabIndex = 11;
             this.btnHelp.Text = "?";
             this.btnHelp.UseVisualStyleBackColor = true;
-            this.btnHelp.Visible = false;
+            this.btnHelp.Visible = true;
             this.btnHelp.Click += new System.EventHandler(this.btnHelp_Click);
             // 
             // chkLoad

@@ -642,7 +642,8 @@ namespace PS6DataflowConverter
                     return true;
                 }
 
-                foreach(BatchStep step in invalidBatchSteps)
+                // last first: a multi-step save moves the sequences of the steps after it
+                foreach(BatchStep step in invalidBatchSteps.OrderByDescending(s => s.Sequence))
                 {
                     CurrentStep = step;
 
