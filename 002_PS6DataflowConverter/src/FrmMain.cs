@@ -916,7 +916,7 @@ namespace PS6DataflowConverter
                     {
                         command.Parameters.Add("@clrTyp", System.Data.SqlDbType.NVarChar, 200).Value = clrType;
                         command.Parameters.Add("@expression", System.Data.SqlDbType.Text).Value = expression;
-                        command.Parameters.Add("@goNext", System.Data.SqlDbType.Text).Value = goNextConditions;
+                        command.Parameters.Add("@goNext", System.Data.SqlDbType.Text).Value = (object)goNextConditions ?? DBNull.Value;
                         command.Parameters.Add("@user", System.Data.SqlDbType.NVarChar, 250).Value = CurrentUserID;
                         command.Parameters.AddWithValue("@batchId", batchId ?? "");
                         command.Parameters.AddWithValue("@batchStepId", batchStepId ?? "");
@@ -994,7 +994,7 @@ namespace PS6DataflowConverter
                         command.Parameters.AddWithValue("@sequence", sequence);
                         command.Parameters.AddWithValue("@clrType", clrType ?? "");
                         command.Parameters.Add("@expression", System.Data.SqlDbType.Text).Value = expression;
-                        command.Parameters.Add("@goNext", System.Data.SqlDbType.Text).Value = goNextConditions;
+                        command.Parameters.Add("@goNext", System.Data.SqlDbType.Text).Value = (object)goNextConditions ?? DBNull.Value;
                         command.Parameters.Add("@user", System.Data.SqlDbType.NVarChar, 250).Value = CurrentUserID;
 
                         if (command.ExecuteNonQuery() == 1)

@@ -230,17 +230,22 @@ namespace SqlServerStandIn
             string procedure = reader.ProcedureName();
             reader.UShort();
             var parameters = new List<KeyValuePair<string, object>>();
+            string notSupplied = null;
             while (!reader.AtEnd)
             {
                 string name = reader.BVarChar();
-                reader.Byte();
+                // status 2: sent as DEFAULT (SqlParameter.Value null); sp_executesql's parameters have none
+                if ((reader.Byte() & 2) != 0 && parameters.Count >= 2 && notSupplied == null) notSupplied = name;
                 parameters.Add(new KeyValuePair<string, object>(name, reader.Value()));
             }
 
-            if (!procedure.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) || parameters.Count == 0)
+            if (!procedure.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) || parameters.Count == 0 || notSupplied != null)
             {
                 var w = new TokenWriter();
-                w.Message(true, 2812, 16, string.Format("Could not find stored procedure '{0}'.", procedure), ServerName);
+                if (notSupplied != null)
+                    w.Message(true, 8178, 16, string.Format("The parameterized query '({0}){1}' expects the parameter '{2}', which was not supplied.", parameters[1].Value, parameters[0].Value, notSupplied), ServerName);
+                else
+                    w.Message(true, 2812, 16, string.Format("Could not find stored procedure '{0}'.", procedure), ServerName);
                 w.Done(Tds.DoneProc, Tds.DoneError, 0, 0);
                 m_tds.Write(Tds.TabularResult, w.ToArray());
                 return;
