@@ -859,6 +859,14 @@ namespace PS6DataflowConverter
                 else if (batchStepList.Count > 1)
                 {
                     FixBatchSequences(CurrentStep.BatchID, CurrentStep.Sequence, batchStepList.Count);
+                    foreach (BatchStep listed in lstDfSteps.Items)
+                    {
+                        // the steps still listed follow the moved sequences
+                        if (listed.BatchID == CurrentStep.BatchID && listed.Sequence > CurrentStep.Sequence)
+                        {
+                            listed.Sequence += batchStepList.Count;
+                        }
+                    }
 
                     for (int i = 1; i < batchStepList.Count; i++)
                     {

@@ -193,6 +193,13 @@ namespace PS6DataflowConverter.Tests.Program
                 Assert.Contains("<ModuleName>Stock</ModuleName>", d.Rows("SELECT Expression FROM pbBatchStep WHERE BatchStepID='S0202_1'")[0]);
                 Assert.Equal(new[] { "S0202|450|20", "S0202_1|120|180", "S0203|120|340" },
                     d.Rows("SELECT BatchStepID, X, Y FROM pbBatchUIInfo WHERE BatchID='DF02' AND BatchStepID IN ('S0202','S0202_1','S0203') ORDER BY Y"));
+
+                // a second multi-step save in the same list keeps the order
+                ConvertStep(form, "Weekly OLAP", "Process cubes");
+                FormDriver.Click(form, "btnSave");
+                Assert.Equal("S0201 S0202 S0202_1 S0203 S0204 S0204_1 S0205 S0206 S0207",
+                    string.Join(" ", d.Rows("SELECT BatchStepID FROM pbBatchStep WHERE BatchID='DF02' ORDER BY Sequence")));
+                Assert.Empty(d.Dialogs);
             });
         }
 
