@@ -196,7 +196,7 @@ namespace SqlServerStandIn
             Databases.Drop(name);
         }
 
-        /// <summary>The SQLite schema name for another database of a three-part name (attached on first use).</summary>
+        /// <summary>The SQLite schema name of a database named in a statement: main, or the other database attached on first use.</summary>
         public string Attach(string name)
         {
             if (name.Equals(Database, StringComparison.OrdinalIgnoreCase)) return "main";
@@ -210,7 +210,7 @@ namespace SqlServerStandIn
                 Run("ATTACH DATABASE " + SqlTranslator.Quote(Databases.FileOf(found)) + " AS [" + found + "]", false);
                 m_attached.Add(found);
             }
-            return "[" + found + "]";
+            return found;
         }
 
         private static int SkipAllHeaders(byte[] data)
@@ -228,24 +228,29 @@ namespace SqlServerStandIn
         {
             var reader = new RpcReader(data, SkipAllHeaders(data));
             string procedure = reader.ProcedureName();
-            reader.UShort();
+            string failure = null;
             var parameters = new List<KeyValuePair<string, object>>();
-            string notSupplied = null;
-            while (!reader.AtEnd)
+            try
             {
-                string name = reader.BVarChar();
-                // status 2: sent as DEFAULT (SqlParameter.Value null); sp_executesql's parameters have none
-                if ((reader.Byte() & 2) != 0 && parameters.Count >= 2 && notSupplied == null) notSupplied = name;
-                parameters.Add(new KeyValuePair<string, object>(name, reader.Value()));
+                reader.UShort();
+                while (!reader.AtEnd)
+                {
+                    string name = reader.BVarChar();
+                    // status 2: sent as DEFAULT (SqlParameter.Value null); sp_executesql's parameters have none
+                    bool byDefault = (reader.Byte() & 2) != 0 && parameters.Count >= 2;
+                    parameters.Add(new KeyValuePair<string, object>(name, reader.Value()));
+                    if (byDefault && failure == null) failure = string.Format("The parameterized query '({0}){1}' expects the parameter '{2}', which was not supplied.", parameters[1].Value, parameters[0].Value, name);
+                }
+            }
+            catch (InvalidDataException ex)
+            {
+                failure = ex.Message;
             }
 
-            if (!procedure.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) || parameters.Count == 0 || notSupplied != null)
+            if (failure != null || !procedure.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) || parameters.Count == 0)
             {
                 var w = new TokenWriter();
-                if (notSupplied != null)
-                    w.Message(true, 8178, 16, string.Format("The parameterized query '({0}){1}' expects the parameter '{2}', which was not supplied.", parameters[1].Value, parameters[0].Value, notSupplied), ServerName);
-                else
-                    w.Message(true, 2812, 16, string.Format("Could not find stored procedure '{0}'.", procedure), ServerName);
+                w.Message(true, failure == null ? 2812 : 50000, 16, failure ?? string.Format("Could not find stored procedure '{0}'.", procedure), ServerName);
                 w.Done(Tds.DoneProc, Tds.DoneError, 0, 0);
                 m_tds.Write(Tds.TabularResult, w.ToArray());
                 return;
@@ -308,6 +313,11 @@ namespace SqlServerStandIn
                 SqlError error = MapError(ex);
                 w.Message(true, error.Number, 16, error.Message, ServerName);
                 if (FmtOnly) Run("ROLLBACK TO fmtonly;RELEASE fmtonly", true);
+            }
+            catch (Exception ex)
+            {
+                failed = true;
+                w.Message(true, 50000, 16, "SQL Server stand-in: " + ex.Message, ServerName);
             }
             if (FmtOnlyEndsWithBatch) FmtOnly = false;
 
