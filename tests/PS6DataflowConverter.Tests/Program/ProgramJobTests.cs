@@ -12,18 +12,20 @@ namespace PS6DataflowConverter.Tests.Program
     [Collection("frmMain")]
     public class ProgramJobTests
     {
+        private static IEnumerable<object> List(Form form, string list)
+        {
+            Control control = FormDriver.Get<Control>(form, list);
+            return control is ComboBox ? ((ComboBox)control).Items.Cast<object>() : ((ListBox)control).Items.Cast<object>();
+        }
+
         private static string[] Items(Form form, string list)
         {
-            object control = FormDriver.Get<Control>(form, list);
-            IEnumerable<object> items = control is ComboBox ? ((ComboBox)control).Items.Cast<object>() : ((ListBox)control).Items.Cast<object>();
-            return items.Select(i => i.ToString()).ToArray();
+            return List(form, list).Select(i => i.ToString()).ToArray();
         }
 
         private static object Item(Form form, string list, string text)
         {
-            object control = FormDriver.Get<Control>(form, list);
-            IEnumerable<object> items = control is ComboBox ? ((ComboBox)control).Items.Cast<object>() : ((ListBox)control).Items.Cast<object>();
-            return items.First(i => i.ToString().StartsWith(text));
+            return List(form, list).First(i => i.ToString().StartsWith(text));
         }
 
         private static frmMain StartWithSolution(FormDriver d)
@@ -103,7 +105,7 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
-        public void P3_P4_ChooseSolutionDataflowAndStep_ListsAndShowsDetails()
+        public void P3_ChooseSolution_FillsManualAndAutomaticDataflows()
         {
             FormDriver.Run(d =>
             {
@@ -112,7 +114,16 @@ namespace PS6DataflowConverter.Tests.Program
                 Assert.True(FormDriver.Get<TabControl>(form, "tabControl1").Enabled);
                 Assert.Equal(new[] { "Nightly load - DF01", "Weekly OLAP - DF02" }, Items(form, "cbxSelectDFs").OrderBy(s => s));
                 Assert.Equal(new[] { "(DF01) Nightly load", "(DF02) Weekly OLAP", "(DF03) Maintenance" }, Items(form, "lstAutoDFs"));
+                Assert.Empty(d.Dialogs);
+            });
+        }
 
+        [Fact]
+        public void P4_ChooseDataflowAndStep_ListsConvertibleStepsAndShowsDetails()
+        {
+            FormDriver.Run(d =>
+            {
+                frmMain form = StartWithSolution(d);
                 FormDriver.Select(form, "cbxSelectDFs", Item(form, "cbxSelectDFs", "Nightly load"));
                 Assert.Equal(8, Items(form, "lstDfSteps").Length);
                 FormDriver.Select(form, "cbxSelectDFs", Item(form, "cbxSelectDFs", "Weekly OLAP"));
@@ -247,26 +258,44 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
-        public void P9_P10_P11_ValidateCopyAndClearLogHelp()
+        public void P9_Validate_MarksTheCheckedDataflows()
         {
             FormDriver.Run(d =>
             {
                 frmMain form = StartWithSolution(d);
-                CheckedListBox dataflows = FormDriver.Get<CheckedListBox>(form, "lstAutoDFs");
                 FormDriver.Get<TabControl>(form, "tabControl1").SelectedIndex = 1;
-                dataflows.SetItemChecked(2, true);
+                FormDriver.Get<CheckedListBox>(form, "lstAutoDFs").SetItemChecked(2, true);
                 FormDriver.Click(form, "btnAutoValidate");
                 Assert.Equal(new[] { "(DF01) Nightly load", "(DF02) Weekly OLAP", "(DF03) Maintenance - Converted Ok" }, Items(form, "lstAutoDFs"));
+                Assert.Empty(d.Dialogs);
+            });
+        }
 
+        [Fact]
+        public void P10_Log_CopiesToClipboardAndClears()
+        {
+            FormDriver.Run(d =>
+            {
+                frmMain form = StartWithSolution(d);
+                FormDriver.Get<CheckedListBox>(form, "lstAutoDFs").SetItemChecked(2, true);
                 RunAuto(form, true, true, false);
                 string[] log = Items(form, "lstLog");
                 Assert.Equal(new[] { "Converting dataflow for Maintenance (DF03)", "No steps to convert in Maintenance (DF03)" }, log.Skip(1));
-                FormDriver.Get<ListBox>(form, "lstLog").ContextMenu.MenuItems[0].PerformClick();
-                Assert.Equal(string.Join("", log.Select(l => l + System.Environment.NewLine)), Clipboard.GetText());
-                FormDriver.Get<ListBox>(form, "lstLog").ContextMenu.MenuItems[1].PerformClick();
-                Assert.Empty(Items(form, "lstLog"));
 
-                FormDriver.Click(form, "btnHelp");
+                ListBox lstLog = FormDriver.Get<ListBox>(form, "lstLog");
+                lstLog.ContextMenu.MenuItems[0].PerformClick();
+                Assert.Equal(string.Join("", log.Select(l => l + System.Environment.NewLine)), Clipboard.GetText());
+                lstLog.ContextMenu.MenuItems[1].PerformClick();
+                Assert.Empty(Items(form, "lstLog"));
+            });
+        }
+
+        [Fact]
+        public void P11_Help_ShowsHowToUseTheProgram()
+        {
+            FormDriver.Run(d =>
+            {
+                FormDriver.Click(d.Start(), "btnHelp");
                 Assert.StartsWith("How to use Pelrovan Studio 5x to 6x Dataflow Converter: 1. \"Connect to Server\"", Assert.Single(d.Dialogs));
             });
         }
