@@ -642,7 +642,8 @@ namespace PS6DataflowConverter
                     return true;
                 }
 
-                foreach(BatchStep step in invalidBatchSteps)
+                // last first: a multi-step save moves the sequences of the steps after it
+                foreach(BatchStep step in invalidBatchSteps.OrderByDescending(s => s.Sequence))
                 {
                     CurrentStep = step;
 
@@ -858,6 +859,14 @@ namespace PS6DataflowConverter
                 else if (batchStepList.Count > 1)
                 {
                     FixBatchSequences(CurrentStep.BatchID, CurrentStep.Sequence, batchStepList.Count);
+                    foreach (BatchStep listed in lstDfSteps.Items)
+                    {
+                        // the steps still listed follow the moved sequences
+                        if (listed.BatchID == CurrentStep.BatchID && listed.Sequence > CurrentStep.Sequence)
+                        {
+                            listed.Sequence += batchStepList.Count;
+                        }
+                    }
 
                     for (int i = 1; i < batchStepList.Count; i++)
                     {
@@ -915,7 +924,7 @@ namespace PS6DataflowConverter
                     {
                         command.Parameters.Add("@clrTyp", System.Data.SqlDbType.NVarChar, 200).Value = clrType;
                         command.Parameters.Add("@expression", System.Data.SqlDbType.Text).Value = expression;
-                        command.Parameters.Add("@goNext", System.Data.SqlDbType.Text).Value = goNextConditions;
+                        command.Parameters.Add("@goNext", System.Data.SqlDbType.Text).Value = (object)goNextConditions ?? DBNull.Value;
                         command.Parameters.Add("@user", System.Data.SqlDbType.NVarChar, 250).Value = CurrentUserID;
                         command.Parameters.AddWithValue("@batchId", batchId ?? "");
                         command.Parameters.AddWithValue("@batchStepId", batchStepId ?? "");
@@ -993,7 +1002,7 @@ namespace PS6DataflowConverter
                         command.Parameters.AddWithValue("@sequence", sequence);
                         command.Parameters.AddWithValue("@clrType", clrType ?? "");
                         command.Parameters.Add("@expression", System.Data.SqlDbType.Text).Value = expression;
-                        command.Parameters.Add("@goNext", System.Data.SqlDbType.Text).Value = goNextConditions;
+                        command.Parameters.Add("@goNext", System.Data.SqlDbType.Text).Value = (object)goNextConditions ?? DBNull.Value;
                         command.Parameters.Add("@user", System.Data.SqlDbType.NVarChar, 250).Value = CurrentUserID;
 
                         if (command.ExecuteNonQuery() == 1)

@@ -236,8 +236,10 @@ namespace SqlServerStandIn
                 while (!reader.AtEnd)
                 {
                     string name = reader.BVarChar();
-                    reader.Byte();
+                    // status 2: sent as DEFAULT (SqlParameter.Value null); sp_executesql's parameters have none
+                    bool byDefault = (reader.Byte() & 2) != 0 && parameters.Count >= 2;
                     parameters.Add(new KeyValuePair<string, object>(name, reader.Value()));
+                    if (byDefault && failure == null) failure = string.Format("The parameterized query '({0}){1}' expects the parameter '{2}', which was not supplied.", parameters[1].Value, parameters[0].Value, name);
                 }
             }
             catch (InvalidDataException ex)
