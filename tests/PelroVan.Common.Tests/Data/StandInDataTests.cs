@@ -245,7 +245,8 @@ namespace PelroVan.Common.Tests.Data
             }
             Assert.Equal(5, loaded.Rows.Count);
             Assert.Equal(new[] { "Id", "Name", "Price" }, loaded.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            Thread.Sleep(200);
+            // progress is posted to the thread pool and may arrive after completion
+            SpinWait.SpinUntil(() => { lock (blocks) return blocks.Count >= 2; }, 10000);
             lock (blocks) Assert.Equal(new[] { 2, 4 }, blocks.OrderBy(b => b));
         }
 
