@@ -68,7 +68,8 @@ namespace PelroVan.Common.Tests.Logging
 
                 using (var log = new EventLog("Pelrovan"))
                 {
-                    var entries = log.Entries.Cast<EventLogEntry>().ToList();
+                    // other tests running meanwhile may log to the same folder from their own sources
+                    var entries = log.Entries.Cast<EventLogEntry>().Where(e => e.Source == "PelroVanTests").ToList();
                     Assert.Equal(new[] { "disk failed", "all fine" }, entries.Select(e => e.Message));
                     Assert.Equal(EventLogEntryType.Error, entries[0].EntryType);
                 }
