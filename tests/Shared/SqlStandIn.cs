@@ -81,6 +81,9 @@ namespace TestSupport
                 InitialCatalog = database,
                 UserID = "sa",
                 Password = "standin",
+                // Mono's WCF leaves a completed TransactionScope on every thread that opened a netTcp or
+                // wsHttp client, and an enlisting SqlConnection then fails on that thread.
+                Enlist = false,
             };
         }
 

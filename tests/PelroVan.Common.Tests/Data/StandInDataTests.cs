@@ -231,6 +231,8 @@ namespace PelroVan.Common.Tests.Data
         [Fact]
         public void AsyncDataLoader_loads_in_the_background_and_reports_row_blocks()
         {
+            // the loader posts its events to the caller's context; without one they go to the thread pool
+            SynchronizationContext.SetSynchronizationContext(null);
             string cs = NewDatabase();
             new SqlExecuter(cs).ExecuteNonQuery("INSERT INTO Items (Id) VALUES (3), (4), (5)");
             var blocks = new List<int>();
@@ -245,7 +247,7 @@ namespace PelroVan.Common.Tests.Data
             }
             Assert.Equal(5, loaded.Rows.Count);
             Assert.Equal(new[] { "Id", "Name", "Price" }, loaded.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            // progress is posted to the thread pool and may arrive after completion
+            // progress is posted and may arrive after completion
             SpinWait.SpinUntil(() => { lock (blocks) return blocks.Count >= 2; }, 10000);
             lock (blocks) Assert.Equal(new[] { 2, 4 }, blocks.OrderBy(b => b));
         }
@@ -253,6 +255,8 @@ namespace PelroVan.Common.Tests.Data
         [Fact]
         public void AsyncDataLoader_hands_a_failing_query_back_as_an_error_table()
         {
+            // the loader posts its events to the caller's context; without one they go to the thread pool
+            SynchronizationContext.SetSynchronizationContext(null);
             DataTable loaded = null;
             using (var done = new ManualResetEventSlim())
             using (var loader = new AsyncDataLoader(NewDatabase(), 10, 30) { SqlExpression = "SELECT * FROM Missing" })
