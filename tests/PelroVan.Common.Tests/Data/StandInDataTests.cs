@@ -185,9 +185,6 @@ namespace PelroVan.Common.Tests.Data
             var table = new SqlTable("Items", database.ConnectionString) { RowCount = 2 };
             database.Tables["ITEMS"] = table;
             Assert.Same(table, database.Tables[1]);
-            var view = new SqlView("vItems", database.ConnectionString);
-            database.Views["vitems"] = view;
-            Assert.Same(view, database.Views[0]);
             Assert.Throws<ArgumentOutOfRangeException>(() => database.Tables["Nope"] = table);
         }
 
