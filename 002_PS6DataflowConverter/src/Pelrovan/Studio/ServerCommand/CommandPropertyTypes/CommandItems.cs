@@ -15,15 +15,15 @@ namespace Pelrovan.Studio.ServerCommand.CommandPropertyTypes
     }
 
     /// <summary>
-    /// One action of an OlapCommand on an object of a module group's SSAS database.
+    /// One action of a command on an object of a module group; TType tells which kind of object.
     /// </summary>
-    public class OlapCommandItem
+    public abstract class CommandItem<TType>
     {
-        public OlapCommandItem()
+        protected CommandItem()
         {
         }
 
-        public OlapCommandItem(int index, string description, string moduleGroupId, OLAPCommandType type, string action, string objectId, string objectName)
+        protected CommandItem(int index, string description, string moduleGroupId, TType type, string action, string objectId, string objectName)
         {
             Index = index;
             Description = description;
@@ -40,13 +40,28 @@ namespace Pelrovan.Studio.ServerCommand.CommandPropertyTypes
 
         public string ModuleGroupId { get; set; }
 
-        public OLAPCommandType Type { get; set; }
+        public TType Type { get; set; }
 
         public string Action { get; set; }
 
         public string ObjectId { get; set; }
 
         public string ObjectName { get; set; }
+    }
+
+    /// <summary>
+    /// One action of an OlapCommand on an object of a module group's SSAS database.
+    /// </summary>
+    public class OlapCommandItem : CommandItem<OLAPCommandType>
+    {
+        public OlapCommandItem()
+        {
+        }
+
+        public OlapCommandItem(int index, string description, string moduleGroupId, OLAPCommandType type, string action, string objectId, string objectName)
+            : base(index, description, moduleGroupId, type, action, objectId, objectName)
+        {
+        }
 
         public string OptionalParameter { get; set; }
     }
@@ -54,35 +69,15 @@ namespace Pelrovan.Studio.ServerCommand.CommandPropertyTypes
     /// <summary>
     /// One action of a ModuleCommand on a module group, module definition or fact table.
     /// </summary>
-    public class ModuleCommandItem
+    public class ModuleCommandItem : CommandItem<ModuleCommandType>
     {
         public ModuleCommandItem()
         {
         }
 
         public ModuleCommandItem(int index, string description, string moduleGroupId, ModuleCommandType type, string action, string objectId, string objectName)
+            : base(index, description, moduleGroupId, type, action, objectId, objectName)
         {
-            Index = index;
-            Description = description;
-            ModuleGroupId = moduleGroupId;
-            Type = type;
-            Action = action;
-            ObjectId = objectId;
-            ObjectName = objectName;
         }
-
-        public int Index { get; set; }
-
-        public string Description { get; set; }
-
-        public string ModuleGroupId { get; set; }
-
-        public ModuleCommandType Type { get; set; }
-
-        public string Action { get; set; }
-
-        public string ObjectId { get; set; }
-
-        public string ObjectName { get; set; }
     }
 }
