@@ -2,6 +2,7 @@
 // SQLite file per database (DIR/<name>.db); master is always there.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Mono.Data.Sqlite;
@@ -58,6 +59,33 @@ namespace SqlServerStandIn
             List<string> names = Names();
             return "(SELECT column1 AS name, column2 AS database_id FROM (VALUES " +
                 string.Join(", ", names.Select((n, i) => "(" + SqlTranslator.Quote(n) + ", " + (i == 0 ? 1 : i + 4) + ")")) + "))";
+        }
+
+        /// <summary>
+        /// sp_databases (DATABASE_NAME, DATABASE_SIZE in KB, REMARKS) and sp_helpdb (name, db_size, owner,
+        /// dbid) as a query over the database files, ids as in sys.databases; null for any other procedure.
+        /// </summary>
+        public string Procedure(string procedure)
+        {
+            string columns;
+            Func<string, long, int, string> values;
+            if (procedure.Equals("sp_databases", StringComparison.OrdinalIgnoreCase))
+            {
+                columns = "column1 AS DATABASE_NAME, column2 AS DATABASE_SIZE, column3 AS REMARKS";
+                values = (name, kb, id) => SqlTranslator.Quote(name) + ", " + kb + ", NULL";
+            }
+            else if (procedure.Equals("sp_helpdb", StringComparison.OrdinalIgnoreCase))
+            {
+                columns = "column1 AS name, column2 AS db_size, column3 AS owner, column4 AS dbid";
+                values = (name, kb, id) => SqlTranslator.Quote(name) + ", " +
+                    SqlTranslator.Quote(string.Format(CultureInfo.InvariantCulture, "{0,13:0.00} MB", kb / 1024.0)) + ", 'sa', " + id;
+            }
+            else
+            {
+                return null;
+            }
+            return "SELECT " + columns + " FROM (VALUES " + string.Join(", ", Names().Select((n, i) =>
+                "(" + values(n, (new FileInfo(FileOf(n)).Length + 1023) / 1024, i == 0 ? 1 : i + 4) + ")")) + ")";
         }
 
         public void Create(string name)

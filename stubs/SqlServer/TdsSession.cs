@@ -1,6 +1,7 @@
 // Stand-in for SQL Server, used on machines without one: one client connection. It answers the
 // prelogin without encryption, accepts a SQL login, runs SQL batches and sp_executesql RPCs on
-// the SQLite file of the current database and sends results, row counts and errors as TDS tokens.
+// the SQLite file of the current database, answers sp_databases and sp_helpdb from its data
+// folder, and sends results, row counts and errors as TDS tokens.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -247,6 +248,12 @@ namespace SqlServerStandIn
                 failure = ex.Message;
             }
 
+            string catalog = failure == null && parameters.Count == 0 ? Databases.Procedure(procedure) : null;
+            if (catalog != null)
+            {
+                Execute(catalog, new Dictionary<string, object>(), true);
+                return;
+            }
             if (failure != null || !procedure.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) || parameters.Count == 0)
             {
                 var w = new TokenWriter();

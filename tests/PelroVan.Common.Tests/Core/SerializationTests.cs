@@ -75,9 +75,9 @@ namespace PelroVan.Common.Tests.Core
 
             // Mono's SoapFormatter cannot read DateTime fields back, so SOAP goes through a plainer type.
             var note = new Note { Text = "Grüße <b>", Count = 2 };
-            string soap = note.SoapSerialize(Encoding.UTF8);
+            string soap = note.SoapSerialize(Encoding.Unicode);
             Assert.Contains("SOAP-ENV:Envelope", soap);
-            var noteBack = Note.SoapDeserialize(soap, Encoding.UTF8);
+            var noteBack = Note.SoapDeserialize(soap, Encoding.Unicode);
             Assert.Equal("Grüße <b>", noteBack.Text);
             Assert.Equal(2, noteBack.Count);
             AssertSame(c, Customer.BinaryDeserialize(c.BinarySerializeToByte()));

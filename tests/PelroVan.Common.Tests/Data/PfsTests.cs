@@ -73,6 +73,12 @@ namespace PelroVan.Common.Tests.Data
             return path;
         }
 
+        // whoever hands a log branch to the PFS calls sets how its child branches are built
+        private static StandardLogBranch NewLog(string message)
+        {
+            return new StandardLogBranch("PFS", message) { BranchCreator = () => new StandardLogBranch() };
+        }
+
         private static readonly object[] VersionTables =
         {
             new object[] { "_pbOBJCURVER", "1", "U", 0, "CREATE TABLE _pbOBJCURVER (ObjID nvarchar(128) NOT NULL PRIMARY KEY, ObjVerID nvarchar(50), DBVerID nvarchar(50), Updated datetime NULL)" },
@@ -93,7 +99,7 @@ namespace PelroVan.Common.Tests.Data
                 new object[] { "Items", "1", "U", 2, "CREATE TABLE Items (Old int)" },
                 new object[] { "_pbUPG_Items", "1", "P", 3, "this upgrade script is not run on create" }));
             var instance = new MetaModelServerInstance(m_server.ConnectionString().ConnectionString);
-            var log = new StandardLogBranch("PFS", "Create");
+            var log = NewLog("Create");
 
             Assert.True(instance.CreateDatabaseFromPFS("PfsCreated", null, pfs, log));
 
@@ -113,7 +119,7 @@ namespace PelroVan.Common.Tests.Data
         {
             string pfs = Package("6.1.3", Objects(new object[] { "Broken", "1", "U", 2, "CREATE TABLE Broken (" }));
             var instance = new MetaModelServerInstance(m_server.ConnectionString().ConnectionString);
-            var log = new StandardLogBranch("PFS", "Create");
+            var log = NewLog("Create");
 
             Assert.False(instance.CreateDatabaseFromPFS("PfsBroken", null, pfs, log));
 
@@ -123,10 +129,11 @@ namespace PelroVan.Common.Tests.Data
                 Assert.Equal("Invalid", executer.ExecuteScalar<string>("SELECT VersionID FROM _pbDBCURVER"));
             }
         }
-            private MetaModelDatabase CreatedDatabase(string name)
+
+        private MetaModelDatabase CreatedDatabase(string name)
         {
             string pfs = Package("6.1.2", Objects(new object[] { "Items", "6.1.2", "U", 2, "CREATE TABLE Items (Id int NOT NULL, Name nvarchar(50))" }));
-            Assert.True(new MetaModelServerInstance(m_server.ConnectionString().ConnectionString).CreateDatabaseFromPFS(name, null, pfs, new StandardLogBranch()));
+            Assert.True(new MetaModelServerInstance(m_server.ConnectionString().ConnectionString).CreateDatabaseFromPFS(name, null, pfs, NewLog("Create")));
             return new MetaModelDatabase(m_server.ConnectionString(name).ConnectionString);
         }
 
@@ -139,11 +146,13 @@ namespace PelroVan.Common.Tests.Data
             string pfs = Package("6.1.3", Objects(
                 new object[] { "Items", "6.1.3", "U", 2, "CREATE TABLE Items (Id int NOT NULL, Name nvarchar(50), Price decimal(18,2) NULL)", "ALTER TABLE Items ADD Price decimal(18,2) NULL" },
                 new object[] { "Orders", "6.1.3", "U", 3, "CREATE TABLE Orders (Id int NOT NULL)" }));
-            var log = new StandardLogBranch("PFS", "Upgrade");
+            var log = NewLog("Upgrade");
 
             Assert.True(database.UpgradeDatabaseFromPFS(pfs, log));
 
-            Assert.Equal("6.1.3", database.RefreshVersion().ToString().Replace(".00", "."));
+            // the version text read first, the version object still follows the upgrade
+            Assert.Equal("6.1.3", database.DatabaseVersion);
+            Assert.Equal(new DatabaseVersion(6, 1, 3), database.Version);
             using (var executer = new SqlExecuter(database.ConnectionString))
             {
                 Assert.True(executer.ColumnExists("Items", "Price"));
@@ -159,7 +168,7 @@ namespace PelroVan.Common.Tests.Data
         public void UpgradeDatabaseFromPFS_refuses_a_package_older_than_the_database()
         {
             MetaModelDatabase database = CreatedDatabase("PfsNewer");
-            var log = new StandardLogBranch("PFS", "Upgrade");
+            var log = NewLog("Upgrade");
 
             Assert.False(database.UpgradeDatabaseFromPFS(Package("6.1.1", Objects()), log));
 

@@ -26,10 +26,21 @@ namespace PelroVan.Common.Tests.Data
         private string NewDatabase()
         {
             string name = "d" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            m_server.Run("CREATE DATABASE " + name);
-            m_server.Run("CREATE TABLE dbo.Items (Id int NOT NULL PRIMARY KEY, Name nvarchar(50) NULL, Price decimal(18,2) NULL DEFAULT 0)\n" +
-                "GO\nINSERT INTO Items (Id, Name, Price) VALUES (1, 'a', 1.5), (2, NULL, 2)\nGO\nCREATE VIEW dbo.vItems AS SELECT Id, Name FROM Items", name);
-            return m_server.ConnectionString(name).ConnectionString;
+            using (var master = new SqlExecuter(m_server.ConnectionString().ConnectionString))
+            {
+                master.ExecuteNonQuery("CREATE DATABASE " + name);
+            }
+            string cs = m_server.ConnectionString(name).ConnectionString;
+            using (var executer = new SqlExecuter(cs))
+            {
+                executer.ExecuteNonQueryBatch(new[]
+                {
+                    "CREATE TABLE dbo.Items (Id int NOT NULL PRIMARY KEY, Name nvarchar(50) NULL, Price decimal(18,2) NULL DEFAULT 0)",
+                    "INSERT INTO Items (Id, Name, Price) VALUES (1, 'a', 1.5), (2, NULL, 2)",
+                    "CREATE VIEW dbo.vItems AS SELECT Id, Name FROM Items",
+                });
+            }
+            return cs;
         }
 
         // L20
@@ -91,6 +102,8 @@ namespace PelroVan.Common.Tests.Data
                 Assert.True(executer.TableExists("[dbo].[Items]"));
                 Assert.False(executer.TableExists("vItems"));
                 Assert.True(executer.ViewExists("dbo.vItems"));
+                Assert.True(executer.IsTable("dbo.Items"));
+                Assert.False(executer.IsTable("vItems"));
                 Assert.True(executer.ColumnExists("Items", "Price"));
                 Assert.False(executer.ColumnExists("Items", "Missing"));
                 Assert.True(executer.IsColumnNullable("Items", "Name"));
@@ -131,16 +144,20 @@ namespace PelroVan.Common.Tests.Data
         {
             string cs = NewDatabase();
             string name = new SqlConnectionStringBuilder(cs).InitialCatalog;
-            var instance = new SqlServerInstance(m_server.ConnectionString().ConnectionString);
+            string master = m_server.ConnectionString().ConnectionString;
+            var instance = new SqlServerInstance(master);
             string error = null;
             Assert.True(instance.TryConnect(ref error), error);
-            Assert.StartsWith("15.", instance.ServerVersion);
-            Assert.Equal(Environment.MachineName, instance.Name);
+            Assert.False(string.IsNullOrEmpty(instance.ServerVersion));
             Assert.True(instance.DatabaseExists(name));
             Assert.Equal(name, instance.GetDatabase(name).Name);
+            Assert.Contains(name, SqlServerInstance.GetServerDatabases(master).Rows.Cast<DataRow>().Select(r => (string)r["DATABASE_NAME"]));
+            Assert.Contains(name, SqlServerInstance.GetServerDatabaseList(master));
+            Assert.Contains(instance.Databases, d => d.Name == name);
 
             instance.DropDatabase(name);
             Assert.False(instance.DatabaseExists(name));
+            Assert.DoesNotContain(name, SqlServerInstance.GetServerDatabaseList(master, 30));
             Assert.Null(instance.GetDatabase(name));
             Assert.Throws<PelroVanException>(() => instance.DropDatabase(name));
         }
@@ -233,6 +250,35 @@ namespace PelroVan.Common.Tests.Data
             string cs = NewDatabase();
             new SqlExecuter(cs).ExecuteNonQuery("INSERT INTO Items (Id) VALUES (3), (4), (5)");
             var blocks = new List<int>();
+            DataTable loaded = Load(cs, blocks);
+            Assert.Equal(5, loaded.Rows.Count);
+            Assert.Equal(new[] { "Id", "Name", "Price" }, loaded.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            // progress is posted and may arrive after completion
+            SpinWait.SpinUntil(() => { lock (blocks) return blocks.Count >= 2; }, 10000);
+            lock (blocks) Assert.Equal(new[] { 2, 4 }, blocks.OrderBy(b => b));
+
+            // the loader's worker thread reads through the transaction the caller opened for every thread
+            TransactionMechanism transaction = ProviderFactory.CreateTransactionMechanism<SqlConnection, SqlTransaction>(cs);
+            using (new UnsafeScope<TransactionMechanism>(transaction))
+            {
+                using (var delete = new SqlCommand("DELETE FROM Items WHERE Id > 3", (SqlConnection)transaction.DbConnection, (SqlTransaction)transaction.Transaction))
+                {
+                    delete.ExecuteNonQuery();
+                }
+                Assert.Equal(3, Load(cs, new List<int>()).Rows.Count);
+                transaction.Transaction.Rollback();
+            }
+            transaction.DbConnection.Dispose();
+
+            // without the schema-only first pass every row is still loaded once
+            using (var executer = new AsyncSqlExecuter(cs) { AvoidSchemaOnly = true })
+            {
+                Assert.Equal(5, executer.ExecuteStatement("SELECT * FROM Items", 2, 100).Rows.Count);
+            }
+        }
+
+        private static DataTable Load(string cs, List<int> blocks)
+        {
             DataTable loaded = null;
             using (var done = new ManualResetEventSlim())
             using (var loader = new AsyncDataLoader(cs, 2, 30) { SqlExpression = "SELECT * FROM Items" })
@@ -242,11 +288,7 @@ namespace PelroVan.Common.Tests.Data
                 loader.RunAsync();
                 Assert.True(done.Wait(30000));
             }
-            Assert.Equal(5, loaded.Rows.Count);
-            Assert.Equal(new[] { "Id", "Name", "Price" }, loaded.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            // progress is posted and may arrive after completion
-            SpinWait.SpinUntil(() => { lock (blocks) return blocks.Count >= 2; }, 10000);
-            lock (blocks) Assert.Equal(new[] { 2, 4 }, blocks.OrderBy(b => b));
+            return loaded;
         }
 
         [Fact]

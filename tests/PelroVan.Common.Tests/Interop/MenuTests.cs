@@ -64,8 +64,11 @@ namespace PelroVan.Common.Tests.Interop
 
         private static MenuStrip Build(params AddIn[] addIns)
         {
-            var strip = new MenuStrip();
-            var manager = new MenuManager(strip);
+            return Build(new MenuManager(new MenuStrip()), addIns);
+        }
+
+        private static MenuStrip Build(MenuManager manager, params AddIn[] addIns)
+        {
             foreach (AddIn addIn in addIns)
             {
                 foreach (IMenuContractPublisher publisher in addIn.MenuContractPublishers)
@@ -74,11 +77,12 @@ namespace PelroVan.Common.Tests.Interop
                 }
             }
             manager.Bind();
-            return strip;
+            return manager.MenuStrip;
         }
 
-        // L70: the menus of two add-ins merged into one strip; the grouped items stand together,
-        // set off by a separator.
+        // The menus of two add-ins merged into one strip: the grouped items stand together, set off by
+        // a separator, a path that starts with a registered site goes under the item registered for it,
+        // and a removed add-in takes its items along, those on the strip itself too.
         [Fact]
         public void AddInMenusAreMergedAndGrouped()
         {
@@ -87,12 +91,20 @@ namespace PelroVan.Common.Tests.Interop
                 Item("Help", null));
             var converter = new AddIn("Converter", Item("Save", io, new PathToken("File")),
                 Item("Convert", null, new PathToken("Tools"), new PathToken("Dataflow")));
+            var manager = new MenuManager(new MenuStrip());
+            var extras = new ToolStripMenuItem("Extras");
+            manager.MenuStrip.Items.Add(extras);
+            manager.AddMenuMainItem("Tools", extras);
 
-            MenuStrip strip = Build(studio, converter);
+            MenuStrip strip = Build(manager, studio, converter);
 
-            Assert.Equal(new[] { "File", "Help", "Tools" }, strip.Items.Cast<ToolStripItem>().Select(i => i.Text));
+            Assert.Equal(new[] { "Extras", "File", "Help" }, strip.Items.Cast<ToolStripItem>().Select(i => i.Text));
             Assert.Equal("Open,Save,-,Exit", Texts(strip, "File"));
-            Assert.Equal("Dataflow", Texts(strip, "Tools"));
+            Assert.Equal("Dataflow", Texts(strip, "Extras"));
+
+            manager.RemovePublisherSource(studio);
+            Assert.Equal(new[] { "Extras", "File" }, strip.Items.Cast<ToolStripItem>().Select(i => i.Text));
+            Assert.DoesNotContain("Open", Texts(strip, "File"));
         }
 
         [Theory]
@@ -134,7 +146,7 @@ namespace PelroVan.Common.Tests.Interop
             Assert.True(item.GetToolStripMenuItem().Available);
         }
 
-        // L71: an add-in registered with the add-in manager is announced and found there.
+        // An add-in registered with the add-in manager is announced and found there.
         [Fact]
         public void RegisteredAddInIsAnnounced()
         {

@@ -19,7 +19,10 @@ namespace PelroVan.Common.Tests.Logging
         private SqlLogWriter NewLogDatabase(out string connectionString)
         {
             string name = "log" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            m_server.Run("CREATE DATABASE " + name);
+            using (var master = new SqlExecuter(m_server.ConnectionString().ConnectionString))
+            {
+                master.ExecuteNonQuery("CREATE DATABASE " + name);
+            }
             connectionString = m_server.ConnectionString(name).ConnectionString;
             var writer = new SqlLogWriter(connectionString);
             writer.EnsureStandardLogTableExists();
@@ -46,7 +49,7 @@ namespace PelroVan.Common.Tests.Logging
             StandardLogEntry entry;
             using (var context = provider.CreateLogContext<SqlLogWriter, StandardLogBranch>())
             {
-                root = context.CreateBranch("Upgrade");
+                root = context.CreateBranch(b => { b.Message = "Upgrade"; b.BranchCreator = () => new StandardLogBranch(); });
                 entry = root.Log("I001", "Extracting", LogType.Information, "file.pfs", "tech");
                 child = root.Branch<StandardLogBranch>("PC010", "Objects");
                 root.Log("T001", "trace is not stored", LogType.Trace);
@@ -78,7 +81,7 @@ namespace PelroVan.Common.Tests.Logging
             StandardLogBranch root, child, sibling;
             using (var context = provider.CreateLogContext<SqlLogWriter, StandardLogBranch>())
             {
-                root = context.CreateBranch("Upgrade");
+                root = context.CreateBranch(b => { b.Message = "Upgrade"; b.BranchCreator = () => new StandardLogBranch(); });
                 sibling = root.Branch<StandardLogBranch>("PC009", "Files");
                 child = root.Branch<StandardLogBranch>("PC010", "Objects");
                 child.Log("W021", "Recovery model not set", LogType.Warning);

@@ -26,7 +26,7 @@ namespace PelroVan.Common.Tests.Logging
             StandardLogEntry entry;
             using (var context = provider.CreateLogContext<FileLogWriter, StandardLogBranch>())
             {
-                root = context.CreateBranch("Upgrade");
+                root = context.CreateBranch(b => { b.Message = "Upgrade"; b.BranchCreator = () => new StandardLogBranch(); });
                 root.Log("I001", "Extracting", LogType.Information);
                 child = root.Branch<StandardLogBranch>("PC010", "Objects");
                 entry = child.Log("E011", "Failed", LogType.Error, "details");
@@ -44,7 +44,7 @@ namespace PelroVan.Common.Tests.Logging
         }
 
         [Fact]
-        public void Branches_come_from_BranchCreator_when_set_and_scope_makes_a_branch_current()
+        public void Branches_come_from_BranchCreator_and_scope_makes_a_branch_current()
         {
             var root = new StandardLogBranch("R", "root");
             var made = new List<object>();

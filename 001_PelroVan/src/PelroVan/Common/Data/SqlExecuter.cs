@@ -2161,7 +2161,7 @@ namespace Pelrovan.Common.Data
                             object result = sqlCommand.ExecuteScalar();
                             if (result != null)
                             {
-                                return result.ToString().Equals("TABLE", StringComparison.OrdinalIgnoreCase);
+                                return result.ToString().Equals("BASE TABLE", StringComparison.OrdinalIgnoreCase);
                             }
                         }
                     }

@@ -1,7 +1,6 @@
 /*
- * A concrete log branch that builds its child branches with the BranchCreator factory when one is
- * set, else with new T(). Each child goes through ItemBuildUp, and in LogBranch that adds the child
- * to Content.
+ * A concrete log branch that builds its child branches with the BranchCreator factory instead of
+ * new T(). Each child goes through ItemBuildUp, and in LogBranch that adds the child to Content.
  * Log wraps its arguments in a StandardLogEntry and appends it the same way. SetAsCurrentScope
  * makes this branch the one GetCurrent<StandardLogBranch> returns until the scope is disposed.
  */
@@ -13,9 +12,8 @@ namespace Pelrovan.Common.Logging
     public class StandardLogBranch : LogBranch
     {
         /// <summary>
-        /// Builds the children of the Branch overloads of this class; when it is not set they are
-        /// built with new T(). Its result is cast to T, so it must return a T; a null result throws
-        /// once it is used.
+        /// Must be set before any Branch overload of this class is called. Its result is cast to T,
+        /// so it must return a T; a null result throws once it is used.
         /// </summary>
         public Func<Object> BranchCreator { get; set; }
 
@@ -56,16 +54,16 @@ namespace Pelrovan.Common.Logging
         {
             // The argument is ignored and null is passed only to fit Branch<T, U>, which then runs
             // ItemBuildUp to attach the child.
-            return Branch<T, Object>(arg => (BranchCreator != null ? (T)BranchCreator() : new T()), null);
+            return Branch<T, Object>(arg => (T)BranchCreator(), null);
         }
         
         public override T Branch<T>(String message)
         {
-            // Like the base overload, but the child comes from BranchCreator when one is set; then
-            // only the message is set.
+            // The base overload creates the child with new T(); this one uses BranchCreator and
+            // then sets only the message.
             return Branch<T, Object>(arg =>
             {
-                T branch = (BranchCreator != null ? (T)BranchCreator() : new T());
+                T branch = (T)BranchCreator();
                 
                 branch.Message = message;
                 
@@ -78,7 +76,7 @@ namespace Pelrovan.Common.Logging
         {
             return Branch<T, Object>(arg =>
             {
-                T branch = (BranchCreator != null ? (T)BranchCreator() : new T());
+                T branch = (T)BranchCreator();
                 branch.MessageCode = messageCode;
                 branch.Message = message;
 

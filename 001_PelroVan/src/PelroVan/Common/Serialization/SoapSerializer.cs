@@ -1,5 +1,6 @@
 /*
- * SoapFormatter round trip through a string in the given encoding.
+ * SoapFormatter round trip through a string: the formatter writes and reads UTF-8, and the text
+ * passes through the given encoding.
  */
 using System.IO;
 using System.Runtime.Serialization.Formatters.Soap;
@@ -14,13 +15,13 @@ namespace Pelrovan.Common.Serialization
             using (MemoryStream stream = new MemoryStream())
             {
                 new SoapFormatter().Serialize(stream, obj);
-                return encoding.GetString(stream.ToArray());
+                return encoding.GetString(Encoding.Convert(Encoding.UTF8, encoding, stream.ToArray()));
             }
         }
 
         public T Deserialize(string xml, Encoding encoding)
         {
-            using (MemoryStream stream = new MemoryStream(encoding.GetBytes(xml)))
+            using (MemoryStream stream = new MemoryStream(Encoding.Convert(encoding, Encoding.UTF8, encoding.GetBytes(xml))))
             {
                 return (T)new SoapFormatter().Deserialize(stream);
             }

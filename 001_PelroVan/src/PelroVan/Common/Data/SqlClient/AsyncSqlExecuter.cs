@@ -151,6 +151,8 @@ namespace Pelrovan.Common.Data.SqlClient
 			using (SqlDataReader schemaReader = m_sqlCommand.EndExecuteReader(ar))
 			{
 				dataTable.Load(schemaReader);
+				// Without SchemaOnly the first pass read the rows too: the second pass loads them.
+				dataTable.Clear();
 			}
 
 			IAsyncResult ar2 = m_sqlCommand.BeginExecuteReader();
@@ -221,10 +223,10 @@ namespace Pelrovan.Common.Data.SqlClient
 		{
 			try
 			{
-				if (Runtime.Scope<TransactionMechanism>.Current != null)
+				if (Runtime.UnsafeScope<TransactionMechanism>.Current != null)
 				{
-					m_sqlCommand.Connection = Runtime.Scope<TransactionMechanism>.Current.DbConnection as SqlConnection;
-					m_sqlCommand.Transaction = Runtime.Scope<TransactionMechanism>.Current.Transaction as SqlTransaction;
+					m_sqlCommand.Connection = Runtime.UnsafeScope<TransactionMechanism>.Current.DbConnection as SqlConnection;
+					m_sqlCommand.Transaction = Runtime.UnsafeScope<TransactionMechanism>.Current.Transaction as SqlTransaction;
 
 					m_sqlCommand.CommandText = sqlStatement;
 					m_sqlCommand.CommandTimeout = timeout;
@@ -263,10 +265,10 @@ namespace Pelrovan.Common.Data.SqlClient
 		{
 			try
 			{
-				if (Runtime.Scope<TransactionMechanism>.Current != null)
+				if (Runtime.UnsafeScope<TransactionMechanism>.Current != null)
 				{
-					m_sqlCommand.Connection = Runtime.Scope<TransactionMechanism>.Current.DbConnection as SqlConnection;
-					m_sqlCommand.Transaction = Runtime.Scope<TransactionMechanism>.Current.Transaction as SqlTransaction;
+					m_sqlCommand.Connection = Runtime.UnsafeScope<TransactionMechanism>.Current.DbConnection as SqlConnection;
+					m_sqlCommand.Transaction = Runtime.UnsafeScope<TransactionMechanism>.Current.Transaction as SqlTransaction;
 
 					m_sqlCommand.CommandText = sqlStatement;
 					m_sqlCommand.CommandTimeout = m_commandTimeout;

@@ -182,6 +182,11 @@ namespace Pelrovan.Common.Interop.MenuManagement
                 {
                     item.DropDownItems.Remove(contract[i].GetToolStripMenuItem());
                 }
+                else if (contract[i].GetToolStripMenuItem().Owner != null)
+                {
+                    // an item on the menu strip itself
+                    contract[i].GetToolStripMenuItem().Owner.Items.Remove(contract[i].GetToolStripMenuItem());
+                }
 
                 m_actualVisibility.Remove(contract[i].Name);
             }
@@ -687,6 +692,13 @@ namespace Pelrovan.Common.Interop.MenuManagement
         
         private ToolStripItem GetMainItemByText(string text)
         {
+            // the item registered for a site comes first
+            ToolStripMenuItem registered;
+            if (m_menuMainItems.TryGetValue(text, out registered))
+            {
+                return registered;
+            }
+
             for(int i = 0; i < m_menuStrip.Items.Count; i++)
             {
                 string itemText = m_menuStrip.Items[i].Text;

@@ -116,10 +116,8 @@ namespace Pelrovan.Common.PFS.Deployment
         {
             get
             {
-                if (_dbVersionDirty)
-                {
-                    _version = new DatabaseVersion(DatabaseVersion);
-                }
+                // DatabaseVersion reads the database again while it is dirty, and clears the flag
+                _version = new DatabaseVersion(DatabaseVersion);
 
                 return _version;
             }
