@@ -1,6 +1,6 @@
 // Test support for the SQL Server stand-in (stubs/SqlServer), used on machines without SQL Server:
-// starts SqlServerStandIn.exe under mono on a free loopback port with a fresh data folder, seeds it
-// with T-SQL and stops it on Dispose.
+// starts SqlServerStandIn.exe under mono on a free loopback port with a fresh data folder, optionally
+// seeded from a T-SQL script (its --seed option), and stops it on Dispose.
 using System;
 using System.Data.SqlClient;
 using System.Diagnostics;
@@ -8,7 +8,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace TestSupport
@@ -28,6 +27,17 @@ namespace TestSupport
         }
 
         public SqlStandIn()
+            : this(null)
+        {
+        }
+
+        /// <summary>A stand-in that has loaded the given T-SQL script through its --seed option.</summary>
+        public static SqlStandIn Seeded(string script)
+        {
+            return new SqlStandIn(script);
+        }
+
+        private SqlStandIn(string seed)
         {
             // CodeBase: the test assembly's own folder, also when the runner shadow-copies it
             string exe = Path.Combine(Path.GetDirectoryName(new Uri(typeof(SqlStandIn).Assembly.CodeBase).LocalPath), "SqlServerStandIn.exe");
@@ -37,7 +47,8 @@ namespace TestSupport
             probe.Stop();
             DataFolder = Path.Combine(Path.GetTempPath(), "sqlstandin-" + Guid.NewGuid().ToString("N"));
 
-            var start = new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} --data \"{2}\"", exe, Port, DataFolder))
+            var start = new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} --data \"{2}\"", exe, Port, DataFolder) +
+                (seed == null ? "" : " --seed \"" + seed + "\""))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -57,19 +68,26 @@ namespace TestSupport
                     using (var client = new TcpClient())
                     {
                         client.Connect(IPAddress.Loopback, Port);
-                        return;
                     }
+                    // the stand-in seeds once it listens and then says "Seeded from" or "Seeding from ... failed"
+                    if (seed == null || Said("Seeded from")) return;
+                    if (Said("Seeding from")) until = DateTime.MinValue;
                 }
                 catch (SocketException)
                 {
-                    if (m_process.HasExited || DateTime.UtcNow > until)
-                    {
-                        Dispose();
-                        throw new InvalidOperationException("The SQL Server stand-in did not start: " + m_output);
-                    }
-                    Thread.Sleep(100);
                 }
+                if (m_process.HasExited || DateTime.UtcNow > until)
+                {
+                    Dispose();
+                    throw new InvalidOperationException("The SQL Server stand-in did not start: " + m_output);
+                }
+                Thread.Sleep(100);
             }
+        }
+
+        private bool Said(string text)
+        {
+            lock (m_output) return m_output.ToString().Contains(text);
         }
 
         /// <summary>A SQL login (sa, any password) to the given database of the stand-in.</summary>
@@ -85,28 +103,6 @@ namespace TestSupport
                 // wsHttp client, and an enlisting SqlConnection then fails on that thread.
                 Enlist = false,
             };
-        }
-
-        /// <summary>Runs a T-SQL script; lines holding only GO split it into batches.</summary>
-        public void Run(string script, string database = "master")
-        {
-            using (var connection = new SqlConnection(ConnectionString(database).ConnectionString))
-            {
-                connection.Open();
-                foreach (string batch in Regex.Split(script, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
-                {
-                    if (batch.Trim().Length == 0) continue;
-                    using (var command = new SqlCommand(batch, connection))
-                    {
-                        command.ExecuteNonQuery();
-                    }
-                }
-            }
-        }
-
-        public void RunFile(string path, string database = "master")
-        {
-            Run(File.ReadAllText(path), database);
         }
 
         public void Dispose()
