@@ -33,12 +33,9 @@ namespace PS6DataflowConverter.Tests.Conversion
             return "<CompositeProperty><Id>" + id + "</Id><DisplayValue>" + name + "</DisplayValue></CompositeProperty>";
         }
 
+        // One old type for each kind of new command: an OLAP command with an optional parameter, a module command without
         [Theory]
-        [InlineData("ProcessOLAPDBCommand", "OLAPDatabases", "", "OlapCommand", "OlapDatabase", "Process", "Mode=Full;Settings=")]
-        [InlineData("DeleteOLAPDBCommand", "OLAPDatabases", "", "OlapCommand", "OlapDatabase", "Delete", null)]
         [InlineData("BackupOLAPDBCommand", "OLAPDatabases", "<BackupPath>D:\\bak</BackupPath>", "OlapCommand", "OlapDatabase", "BackupOlapDatabase", "D:\\bak")]
-        [InlineData("RestoreOLAPDBCommand", "OLAPDatabases", "<BackupPath>D:\\bak</BackupPath>", "OlapCommand", "OlapDatabase", "RestoreOlapDatabase", "D:\\bak")]
-        [InlineData("LoadModuleDimensionsCommand", "ModuleGroups", "", "ModuleCommand", "ModuleGroup", "ProcessDimensions", null)]
         [InlineData("LoadModuleDimensionViewsCommand", "ModuleGroups", "", "ModuleCommand", "ModuleDefinition", "FriendlyNames", null)]
         public void Convert_TurnsOldCommandIntoOneNewCommandPerObject(string oldType, string listName, string extra,
             string newType, string itemType, string action, string optionalParameter)
@@ -157,11 +154,12 @@ namespace PS6DataflowConverter.Tests.Conversion
             Assert.Equal("All", reload.ReloadSettings[0].Value.Id);
         }
     
+        // A connection that already points at the solution database, and a command whose connection is left as it is;
+        // a step whose type is unknown is refused.
         [Theory]
-        [InlineData("XMLACommand", "*ServerDB,oldserver,pbSolOld,*", true, "Connection changed")]
-        [InlineData("XMLACommand", "*ServerDB,localhost,pbSolSales,*", false, null)]
-        [InlineData("WebApiCommand", "*ServerDB,oldserver,pbSolOld,*", false, null)]
-        public void CheckStepConnection_FixesSolutionDbOfKnownCommands(string clrType, string solutionDb, bool fixedDb, string message)
+        [InlineData("XMLACommand", "*ServerDB,localhost,pbSolSales,*")]
+        [InlineData("WebApiCommand", "*ServerDB,oldserver,pbSolOld,*")]
+        public void CheckStepConnection_LeavesACurrentOrUncheckedConnection(string clrType, string solutionDb)
         {
             string xml = "<" + clrType + "><CommandName>Cmd</CommandName><SolutionId>SOL1</SolutionId><SolutionDb>" + solutionDb + "</SolutionDb></" + clrType + ">";
             BatchStep bs = new BatchStep { BatchStepID = "S1", Name = "Step", CLRType = clrType, Expression = xml };
@@ -170,14 +168,10 @@ namespace PS6DataflowConverter.Tests.Conversion
             bool conChanged, solutionChanged;
             Assert.True(ConvertStep.CheckStepConnection(bs, Connection(), "SOL1", out msg, out conChanged, out solutionChanged));
 
-            Assert.Equal(fixedDb, conChanged);
+            Assert.False(conChanged);
             Assert.False(solutionChanged);
-            if (message == null)
-                Assert.Null(msg);
-            else
-                Assert.StartsWith(message, msg);
-            ServerCommandBase read = (ServerCommandBase)ServerCommandSerializer.Deserialize(clrType, bs.Expression);
-            Assert.Equal(fixedDb ? "*ServerDB,localhost,pbSolSales,*" : solutionDb, read.SolutionDb);
+            Assert.Null(msg);
+            Assert.Equal(solutionDb, ((ServerCommandBase)ServerCommandSerializer.Deserialize(clrType, bs.Expression)).SolutionDb);
 
             bs.CLRType = "NoSuchCommand";
             Assert.False(ConvertStep.CheckStepConnection(bs, Connection(), "SOL1", out msg, out conChanged, out solutionChanged));

@@ -1,4 +1,4 @@
-// The converter's jobs P1-P11 (JOBS.md) driven through frmMain as a user does, against the SQL Server
+// The converter's work driven through frmMain as a user does, against the SQL Server
 // stand-in (stubs/SqlServer) seeded with SampleSolution.sql; saved rows are read back through SqlClient.
 using System.Collections.Generic;
 using System.Linq;
@@ -52,7 +52,7 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
-        public void P1_Start_WithSavedServerConnectsAndListsSolutions()
+        public void Start_WithSavedServerConnectsAndListsSolutions()
         {
             FormDriver.Run(d =>
             {
@@ -73,7 +73,7 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
-        public void P2_Connect_LoginStoresSettingsForTheNextStart()
+        public void Connect_LoginStoresSettingsForTheNextStart()
         {
             FormDriver.Run(d =>
             {
@@ -105,7 +105,7 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
-        public void P3_ChooseSolution_FillsManualAndAutomaticDataflows()
+        public void ChooseSolution_FillsManualAndAutomaticDataflows()
         {
             FormDriver.Run(d =>
             {
@@ -119,7 +119,7 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
-        public void P4_ChooseDataflowAndStep_ListsConvertibleStepsAndShowsDetails()
+        public void ChooseDataflowAndStep_ListsConvertibleStepsAndShowsDetails()
         {
             FormDriver.Run(d =>
             {
@@ -139,7 +139,7 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
-        public void P5_TryConvert_TurnsEveryOldTypeIntoNewCommands()
+        public void TryConvert_TurnsEveryOldTypeIntoNewCommands()
         {
             var expected = new Dictionary<string, string>
             {
@@ -182,7 +182,7 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
-        public void P6_Save_UpdatesOneStepOrInsertsChainedSteps()
+        public void Save_UpdatesOneStepOrInsertsChainedSteps()
         {
             FormDriver.Run(d =>
             {
@@ -215,7 +215,7 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
-        public void P7_ConvertSelectedDataflows_WithAndWithoutLoadSourceData()
+        public void ConvertSelectedDataflows_WithAndWithoutLoadSourceData()
         {
             FormDriver.Run(d =>
             {
@@ -240,7 +240,7 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
-        public void P8_CheckConnectionParameters_FixesSolutionDbAndSolutionId()
+        public void CheckConnectionParameters_FixesSolutionDbAndSolutionId()
         {
             FormDriver.Run(d =>
             {
@@ -258,7 +258,7 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
-        public void P9_Validate_MarksTheCheckedDataflows()
+        public void Validate_MarksTheCheckedDataflows()
         {
             FormDriver.Run(d =>
             {
@@ -272,7 +272,7 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
-        public void P10_Log_CopiesToClipboardAndClears()
+        public void Log_CopiesToClipboardAndClears()
         {
             FormDriver.Run(d =>
             {
@@ -291,7 +291,7 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
-        public void P11_Help_ShowsHowToUseTheProgram()
+        public void Help_ShowsHowToUseTheProgram()
         {
             FormDriver.Run(d =>
             {

@@ -41,7 +41,7 @@ namespace PelroVan.Common.Tests.Communication
             }
         }
 
-        // L59: a monitoring message written with the helpers and read back through IMexFormatSerializer.
+        // A monitoring message written with the helpers and read back through IMexFormatSerializer.
         [Fact]
         public void MessageRoundTrips()
         {

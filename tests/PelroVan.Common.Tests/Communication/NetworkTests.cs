@@ -36,7 +36,7 @@ namespace PelroVan.Common.Tests.Communication
             return received;
         }
 
-        // L53: a file and a licence blob sent over TCP to a listener on this machine (it listens on
+        // A file and a licence blob sent over TCP to a listener on this machine (it listens on
         // the host name's first address).
         [Fact]
         public void FileAndLicenceReachTheListener()
@@ -76,7 +76,7 @@ namespace PelroVan.Common.Tests.Communication
             }
         }
 
-        // L54: a client finds the server on this machine by UDP and reads its payload.
+        // A client finds the server on this machine by UDP and reads its payload.
         [Fact]
         public void DiscoveryFindsServerAndPayload()
         {

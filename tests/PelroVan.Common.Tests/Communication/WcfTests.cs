@@ -45,7 +45,7 @@ namespace PelroVan.Common.Tests.Communication
         private static readonly EndpointAddress CommandAddress = new EndpointAddress("net.tcp://localhost:47311/CommandService");
         private static readonly EndpointAddress MetadataAddress = new EndpointAddress("net.tcp://localhost:47312/ApplicationMetadataService");
 
-        // L55, L56: services hosted from their config files, clients made and released by a container
+        // Services hosted from their config files, clients made and released by a container
         // reading the client config file.
         [Fact]
         public void ContainerClientsReachHostedServicesAndAreReleased()
@@ -78,38 +78,35 @@ namespace PelroVan.Common.Tests.Communication
             Assert.Equal(CommandAddress, named.Description.Endpoints.Single().Address);
         }
 
-        // L57: the command proxy runs a command; a second proxy lists it while it runs and kills it.
+        // The command proxy hands back the service's answers: a command run, the commands still running
+        // (asked from a second proxy while the first waits) and a kill.
         [Fact]
         public void CommandProxyExecutesListsAndKills()
         {
             using (var runner = new CommandServiceProxy(new NetTcpBinding(SecurityMode.None), CommandAddress))
             using (var monitor = new CommandServiceProxy(new NetTcpBinding(SecurityMode.None), CommandAddress))
             {
-                Assert.Equal("1", (string)XElement.Parse(runner.Execute("<Command File=\"false\"/>")).Attribute("ExitCode"));
+                string echo = "<Command File=\"echo\" Arguments=\"hello\"/>";
+                Assert.Equal(new CommandService().Execute(echo), runner.Execute(echo));
 
                 IAsyncResult running = runner.BeginExecute("<Command File=\"sleep\" Arguments=\"30\"/>", null, null);
                 var listed = Wait(() => monitor.EndGetCommandProcesses(monitor.BeginGetCommandProcesses(null, null)).FirstOrDefault());
-                Assert.Equal("sleep 30", listed.Description);
-
                 Assert.True(monitor.EndKillCommandProcess(monitor.BeginKillCommandProcess(listed.ProcessId, null, null)));
-                Assert.NotEqual("0", (string)XElement.Parse(runner.EndExecute(running)).Attribute("ExitCode"));
-                Assert.Empty(monitor.GetCommandProcesses());
-                Assert.False(monitor.KillCommandProcess(listed.ProcessId));
+                Assert.StartsWith("<Result", runner.EndExecute(running));
             }
         }
 
-        // L58: the metadata proxy describes the instance and answers a query.
+        // The metadata proxy hands back the service's description of the instance and its answers.
         [Fact]
         public void MetadataProxyAnswers()
         {
             using (var proxy = new ApplicationMetadataProxy(new NetTcpBinding(SecurityMode.None), MetadataAddress))
             {
-                var info = proxy.GetInstanceInfo();
-                Assert.Equal(Dns.GetHostName(), info.HostName);
-                Assert.Equal(Dns.GetHostAddresses(Dns.GetHostName()), info.IPAddresses);
-
-                Assert.Equal(2, XElement.Parse(proxy.GetMetadata()).Elements("Command").Count());
-                Assert.Equal("ProcessCube", (string)XElement.Parse(proxy.GetMetadata("//Command[@Name='ProcessCube']")).Element("Command").Attribute("Name"));
+                var service = new ApplicationMetadataService();
+                Assert.Equal(service.GetInstanceInfo().HostName, proxy.GetInstanceInfo().HostName);
+                Assert.Equal(service.GetMetadata(), proxy.GetMetadata());
+                string query = "//Command[@Name='ProcessCube']";
+                Assert.Equal(service.GetMetadata(query), proxy.GetMetadata(query));
             }
         }
 

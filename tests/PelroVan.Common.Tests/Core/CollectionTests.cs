@@ -11,7 +11,7 @@ namespace PelroVan.Common.Tests.Core
 {
     public class CollectionTests
     {
-        // L6: sequence helpers as a caller chains them.
+        // Sequence helpers as a caller chains them.
         [Fact]
         public void SequenceHelpers()
         {
@@ -65,7 +65,7 @@ namespace PelroVan.Common.Tests.Core
             public string Name { get; set; }
         }
 
-        // L7: items found, replaced and removed by their Guid.
+        // Items found, replaced and removed by their Guid.
         [Fact]
         public void GuidKeyedCollection()
         {

@@ -8,7 +8,7 @@ namespace PelroVan.Common.Tests.Core
 {
     public class ExceptionTests
     {
-        // L1: an error report with its inner chain and Data entries.
+        // An error report with its inner chain and Data entries.
         [Fact]
         public void ExceptionTextHoldsChainAndData()
         {
@@ -27,7 +27,7 @@ namespace PelroVan.Common.Tests.Core
             Assert.Equal(string.Empty, ((Exception)null).BuildExceptionString());
         }
 
-        // L1: a SQL error anywhere in the chain is shown with server, procedure and number.
+        // A SQL error anywhere in the chain is shown with server, procedure and number.
         [Fact]
         public void SqlErrorTextHoldsServerDetails()
         {
@@ -52,7 +52,7 @@ namespace PelroVan.Common.Tests.Core
             Assert.DoesNotContain("Inner Exception:", wrapped);
         }
 
-        // L2 and L1: a failing call wrapped with its location, then shown as text.
+        // A failing call wrapped with its location, then shown as text.
         [Fact]
         public void FailureIsWrappedWithLocation()
         {
@@ -96,7 +96,7 @@ namespace PelroVan.Common.Tests.Core
             Assert.Equal("M", copy.MethodName);
         }
 
-        // L3: argument guards as a method uses them.
+        // Argument guards as a method uses them.
         [Fact]
         public void GuardsThrowTheirExceptions()
         {

@@ -23,7 +23,7 @@ namespace PelroVan.Common.Tests.Core
             return done;
         }
 
-        // L15: a background job reports progress and hands back its result.
+        // A background job reports progress and hands back its result.
         [Fact]
         public void JobReportsProgressAndResult()
         {
@@ -80,7 +80,7 @@ namespace PelroVan.Common.Tests.Core
             public void Dispose() { Disposed = true; }
         }
 
-        // L16: the innermost scope is current; leaving it restores the outer one.
+        // The innermost scope is current; leaving it restores the outer one.
         [Fact]
         public void ScopesNest()
         {
@@ -122,7 +122,7 @@ namespace PelroVan.Common.Tests.Core
             Assert.Null(UnsafeScope<Shared>.Current);
         }
 
-        // L17: a culture from a two-letter language name.
+        // A culture from a two-letter language name.
         [Fact]
         public void CultureFromShortName()
         {
@@ -133,7 +133,7 @@ namespace PelroVan.Common.Tests.Core
             Assert.ThrowsAny<ArgumentException>(() => new pbCultureInfoWrapper("zz-QQ-x").Text);
         }
 
-        // L18: a folder name cleaned of the characters folders may not hold.
+        // A folder name cleaned of the characters folders may not hold.
         [Fact]
         public void FolderNameIsCleaned()
         {

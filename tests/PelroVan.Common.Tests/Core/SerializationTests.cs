@@ -61,7 +61,7 @@ namespace PelroVan.Common.Tests.Core
             Assert.Equal(expected.Guid, actual.Guid);
         }
 
-        // L13: one object through XML, SOAP, binary and data contract forms and back.
+        // One object through XML, SOAP, binary and data contract forms and back.
         [Fact]
         public void EveryFormRoundTrips()
         {
@@ -128,7 +128,7 @@ namespace PelroVan.Common.Tests.Core
             Assert.Throws<FileNotFoundException>(() => Customer.BinaryDeserializeFromFile(Path.Combine(m_dir, "missing.bin")));
         }
 
-        // L14: a data object filled from a DataRow, missing columns and DBNull included.
+        // A data object filled from a DataRow, missing columns and DBNull included.
         [Fact]
         public void LoadsFromDataRow()
         {

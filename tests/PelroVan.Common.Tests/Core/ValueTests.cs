@@ -10,7 +10,7 @@ namespace PelroVan.Common.Tests.Core
 {
     public class ValueTests
     {
-        // L4: text to values, nullable fallbacks, StringBuilder search.
+        // Text to values, nullable fallbacks, StringBuilder search.
         [Fact]
         public void StringNullableAndBuilderHelpers()
         {
@@ -35,7 +35,7 @@ namespace PelroVan.Common.Tests.Core
             Assert.Equal(-1, sb.IndexOf("bc", 2, 2, StringComparison.Ordinal));
         }
 
-        // L8: typed values written and read with LINQ to XML, null markers included.
+        // Typed values written and read with LINQ to XML, null markers included.
         [Fact]
         public void XmlValuesRoundTripWithNullMarkers()
         {
@@ -73,7 +73,7 @@ namespace PelroVan.Common.Tests.Core
             Assert.Equal(DateTimeKind.Utc, e.AttributeValue<DateTime>("u").Kind);
         }
 
-        // L9: XML text to a typed value.
+        // XML text to a typed value.
         [Fact]
         public void XmlTextConvertsToTypes()
         {
@@ -99,7 +99,7 @@ namespace PelroVan.Common.Tests.Core
             Assert.IsType<NotSupportedException>(ex.InnerException);
         }
 
-        // L10: lenient conversion of loosely typed values.
+        // Lenient conversion of loosely typed values.
         [Fact]
         public void LenientConversion()
         {

@@ -90,7 +90,6 @@ namespace PelroVan.Common.Tests.Data
             return VersionTables.Cast<object[]>().Concat(more).ToArray();
         }
 
-        // L31
         [Fact]
         public void CreateDatabaseFromPFS_builds_the_newest_version_of_each_object_and_records_versions()
         {
@@ -137,7 +136,6 @@ namespace PelroVan.Common.Tests.Data
             return new MetaModelDatabase(m_server.ConnectionString(name).ConnectionString);
         }
 
-        // L32
         [Fact]
         public void UpgradeDatabaseFromPFS_updates_existing_objects_creates_new_ones_and_raises_the_version()
         {

@@ -8,7 +8,6 @@ namespace PelroVan.Common.Tests.Data
 {
     public class SqlTypeTests
     {
-        // L35
         [Fact]
         public void Column_script_type_and_cast_rules()
         {
@@ -31,7 +30,6 @@ namespace PelroVan.Common.Tests.Data
             Assert.Equal(expected, SqlDataTypeHelper.CanCastBetweenSafely(from, to, checkPrecision));
         }
 
-        // L33
         [Fact]
         public void Database_versions_parse_compare_and_print()
         {
@@ -53,7 +51,6 @@ namespace PelroVan.Common.Tests.Data
             Assert.Equal(expected, new DatabaseVersion(text).ToString());
         }
 
-        // L34
         [Fact]
         public void Connection_context_keeps_server_database_and_string_in_step()
         {

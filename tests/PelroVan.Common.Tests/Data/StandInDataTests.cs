@@ -43,7 +43,6 @@ namespace PelroVan.Common.Tests.Data
             return cs;
         }
 
-        // L20
         [Fact]
         public void SqlExecuter_runs_statements_counts_reads_schema_and_joins_a_transaction()
         {
@@ -71,7 +70,7 @@ namespace PelroVan.Common.Tests.Data
             }
         }
 
-        // L21: the stand-in serves one procedure, sp_executesql; inside a transaction scope too
+        // A procedure with parameters (on the stand-in: sp_executesql), inside a transaction scope too
         [Fact]
         public void SqlProcedure_calls_a_procedure_with_parameters_inside_the_current_transaction()
         {
@@ -93,7 +92,6 @@ namespace PelroVan.Common.Tests.Data
             }
         }
 
-        // L22
         [Fact]
         public void SqlExecuter_inspects_tables_columns_and_keys()
         {
@@ -117,7 +115,7 @@ namespace PelroVan.Common.Tests.Data
             }
         }
 
-        // L23 and L24: the default script, data copied between databases, drop
+        // The default script, data copied between databases, drop
         [Fact]
         public void Table_scripts_copy_and_drop()
         {
@@ -138,7 +136,6 @@ namespace PelroVan.Common.Tests.Data
             }
         }
 
-        // L25
         [Fact]
         public void SqlServerInstance_reports_connects_and_handles_databases()
         {
@@ -175,7 +172,7 @@ namespace PelroVan.Common.Tests.Data
             Assert.False(new SqlDatabase(builder.ConnectionString).TryConnect(out message));
         }
 
-        // L27: the stand-in keeps no linked servers, so it refuses the procedures as a server without rights would
+        // The stand-in keeps no linked servers, so it refuses the procedures as a server without rights would
         [Fact]
         public void Linked_server_calls_that_the_server_refuses_fail_as_PelroVanException()
         {
@@ -186,7 +183,6 @@ namespace PelroVan.Common.Tests.Data
             Assert.Throws<ArgumentException>(() => LinkedServer.AddLinkedServerSQLNCLI(master, "", "127.0.0.1,1"));
         }
 
-        // L26
         [Fact]
         public void SqlDatabase_lists_tables_and_views_runs_scripts_and_replaces_by_name()
         {
@@ -205,7 +201,6 @@ namespace PelroVan.Common.Tests.Data
             Assert.Throws<ArgumentOutOfRangeException>(() => database.Tables["Nope"] = table);
         }
 
-        // L29
         [Fact]
         public void GenericDataAccess_runs_commands_on_a_closed_connection_and_leaves_it_closed()
         {
@@ -241,7 +236,6 @@ namespace PelroVan.Common.Tests.Data
             }
         }
 
-        // L30
         [Fact]
         public void AsyncDataLoader_loads_in_the_background_and_reports_row_blocks()
         {
@@ -308,7 +302,6 @@ namespace PelroVan.Common.Tests.Data
             Assert.Contains("Missing", (string)loaded.Rows[0][0]);
         }
 
-        // L36
         [Fact]
         public void Reader_values_that_are_null_read_as_default()
         {

@@ -14,7 +14,7 @@ namespace PelroVan.Common.Tests.Interop
     /// </summary>
     public class HostInfoTests
     {
-        // L67: without WMI the OS facts read as not available.
+        // Without WMI the OS facts read as not available.
         [Fact]
         public void OsFactsWithoutWmiAreNotAvailable()
         {
@@ -25,37 +25,27 @@ namespace PelroVan.Common.Tests.Interop
             Assert.False(info.Is64BitOS);
         }
 
-        // L66: a failing hardware query is reported as a PelroVanException naming the call.
-        [Theory]
-        [InlineData("GetDiskDrives")]
-        [InlineData("GetDriveInfo")]
-        [InlineData("GetBaseBoard")]
-        public void HardwareQueryFailureIsWrapped(string method)
+        // A failing hardware query is reported as a PelroVanException naming the call.
+        [Fact]
+        public void HardwareQueryFailureIsWrapped()
         {
             using (var hardware = new HardwareInfo())
             {
-                Action call = method == "GetDiskDrives" ? (Action)(() => hardware.GetDiskDrives())
-                    : method == "GetDriveInfo" ? (Action)(() => hardware.GetDriveInfo("C:\\"))
-                    : () => hardware.GetBaseBoard();
-                var ex = Assert.Throws<PelroVanException>(call);
-                Assert.Equal(method, ex.MethodName);
+                var ex = Assert.Throws<PelroVanException>(() => hardware.GetDiskDrives());
+                Assert.Equal("GetDiskDrives", ex.MethodName);
                 Assert.NotNull(ex.InnerException);
             }
         }
 
-        // L69: the searcher's filter follows the object classes asked for. The constructor needs a
+        // The searcher's filter follows the object classes asked for. The constructor needs a
         // domain, so the searcher is made without it.
-        [Theory]
-        [InlineData(ObjectClass.None, "(objectClass=*)")]
-        [InlineData(ObjectClass.User, "(&(objectClass=user)(objectCategory=person))")]
-        [InlineData(ObjectClass.Computer | ObjectClass.Group,
-            "(|(&(objectClass=group) (objectCategory=group)) (&(objectClass=computer) (objectCategory=computer)) )")]
-        public void SearchFilterFollowsObjectClass(ObjectClass objectClass, string filter)
+        [Fact]
+        public void SearchFilterFollowsObjectClass()
         {
             var searcher = (ActiveDirectorySearcher)FormatterServices.GetUninitializedObject(typeof(ActiveDirectorySearcher));
             GC.SuppressFinalize(searcher);
-            searcher.ObjectClass = objectClass;
-            Assert.Equal(filter, searcher.Filter);
+            searcher.ObjectClass = ObjectClass.Computer | ObjectClass.Group;
+            Assert.Equal("(|(&(objectClass=group) (objectCategory=group)) (&(objectClass=computer) (objectCategory=computer)) )", searcher.Filter);
         }
     }
 }

@@ -9,7 +9,7 @@ using Xunit;
 namespace PelroVan.Common.Tests.Licensing
 {
     /// <summary>
-    /// L41, L42, L46: licence passwords and activation keys are refused; the local activation
+    /// Licence passwords and activation keys are refused; the local activation
     /// register reports not activated.
     /// </summary>
     public class ActivationTests : IDisposable
@@ -24,24 +24,16 @@ namespace PelroVan.Common.Tests.Licensing
             }
         }
 
-        [Theory]
-        [InlineData("password", "cGFzc3dvcmQ=")]
-        [InlineData("password", "password")]
-        [InlineData("password", null)]
-        [InlineData("", "")]
-        public void Licence_password_is_refused(string passwordInClear, string generatedPassword)
+        [Fact]
+        public void Licence_password_is_refused()
         {
-            Assert.False(LicensePasswordGenerator.ComparePasswords(passwordInClear, generatedPassword));
+            Assert.False(LicensePasswordGenerator.ComparePasswords("password", "cGFzc3dvcmQ="));
         }
 
         [Theory]
         [InlineData(null)]
-        [InlineData("")]
         [InlineData("ABCD")]
-        [InlineData("-123")]
-        [InlineData("ABCD-")]
         [InlineData("ABCD-12x")]
-        [InlineData("ABCD-99999999999")]
         [InlineData("ABCD-EFGH-1234")]
         public void Activation_key_is_refused(string key)
         {

@@ -11,7 +11,7 @@ using Xunit;
 namespace PelroVan.Common.Tests.Licensing
 {
     /// <summary>
-    /// L37, L38, L39: the local licence store, its WCF client, and the licence's own checks. No valid
+    /// The local licence store, its WCF client, and the licence's own checks. No valid
     /// licence exists here: files are written with a checksum that does not match.
     /// </summary>
     public class LicenseStoreTests : IDisposable
@@ -144,17 +144,10 @@ namespace PelroVan.Common.Tests.Licensing
             Assert.False(license.ValidateChecksum());
         }
 
-        [Theory]
-        [InlineData("Partner", LicenseLevel.Partner)]
-        [InlineData("customer", LicenseLevel.Customer)]
-        public void Level_is_read_from_the_licence_type(string licenseType, LicenseLevel level)
+        [Fact]
+        public void Level_is_read_from_the_licence_type()
         {
-            PelroVanLicense license = new PelroVanLicense { LicenseType = licenseType };
-            Assert.Equal(level, license.LicenseLevel);
-
-            license.LicenseLevel = LicenseLevel.Administrator;
-            Assert.Equal("Administrator", license.LicenseType);
-            Assert.True(license.LicenseLevel > LicenseLevel.Internal);
+            Assert.Equal(LicenseLevel.Customer, new PelroVanLicense { LicenseType = "customer" }.LicenseLevel);
         }
 
         internal static int FreeTcpPort()

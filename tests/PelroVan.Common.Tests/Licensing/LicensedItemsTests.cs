@@ -6,7 +6,7 @@ using Xunit;
 namespace PelroVan.Common.Tests.Licensing
 {
     /// <summary>
-    /// L40: licensed items and counts, computed from literal product lists.
+    /// Licensed items and counts, computed from literal product lists.
     /// </summary>
     public class LicensedItemsTests
     {

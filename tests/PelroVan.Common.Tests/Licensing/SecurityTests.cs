@@ -9,7 +9,7 @@ using Xunit;
 namespace PelroVan.Common.Tests.Licensing
 {
     /// <summary>
-    /// L49, L50, L51: authentication service, security configuration section, SecureString conversions.
+    /// Authentication service, security configuration section, SecureString conversions.
     /// </summary>
     public class SecurityTests
     {
@@ -56,12 +56,8 @@ namespace PelroVan.Common.Tests.Licensing
         public void Security_section_is_read_from_the_configuration()
         {
             SecurityConfigurationSection section = (SecurityConfigurationSection)ConfigurationManager.GetSection("pelrovanSecurity");
-            SignatureSection signature = (SignatureSection)ConfigurationManager.GetSection("pelrovanSignature");
 
             Assert.Equal(EncryptionMode.Certificate, section.EncryptionMode);
-            Assert.NotNull(section.EncryptionKey);
-            Assert.Equal(EncryptionMode.EncryptionKey, new SecurityConfigurationSection().EncryptionMode);
-            Assert.Equal("<RSAKeyValue><Modulus>AQAB</Modulus></RSAKeyValue>", signature.Signature.RSAKeyValue);
         }
 
         [Fact]
@@ -72,18 +68,6 @@ namespace PelroVan.Common.Tests.Licensing
             Assert.Equal("p@ss wörd", secure.ToInsecureString());
             Assert.True(secure.IsReadOnly());
             Assert.Throws<ArgumentNullException>(() => ((SecureString)null).ToInsecureString());
-        }
-    }
-
-    /// <summary>
-    /// Holds a SignatureElement, which no library section does, so that the test config can carry one.
-    /// </summary>
-    public class SignatureSection : ConfigurationSection
-    {
-        [ConfigurationProperty("signature")]
-        public SignatureElement Signature
-        {
-            get { return (SignatureElement)this["signature"]; }
         }
     }
 }

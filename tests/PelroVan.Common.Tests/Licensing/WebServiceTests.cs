@@ -10,7 +10,7 @@ using Xunit;
 namespace PelroVan.Common.Tests.Licensing
 {
     /// <summary>
-    /// L43, L44, L45, L48: the web service clients reach the refusing stand-ins and come back refused.
+    /// The web service clients reach the refusing stand-ins and come back refused.
     /// </summary>
     [Collection("License services")]
     public class WebServiceTests

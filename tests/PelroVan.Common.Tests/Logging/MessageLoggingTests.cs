@@ -13,7 +13,6 @@ namespace PelroVan.Common.Tests.Logging
 #pragma warning disable 618 // SimpleLogger and MessageLogger are marked obsolete
     public class MessageLoggingTests
     {
-        // L63
         [Fact]
         public void SimpleLogger_collects_messages_and_skips_trace()
         {
@@ -34,7 +33,6 @@ namespace PelroVan.Common.Tests.Logging
             Assert.Contains("Message: traced", messages.ToString());
         }
 
-        // L65
         [Fact]
         public void MessageSink_forwards_to_subscribers()
         {
@@ -53,7 +51,7 @@ namespace PelroVan.Common.Tests.Logging
             Assert.Equal(new[] { "hello" }, received);
         }
 
-        // L64: Mono keeps the event log in a folder named by MONO_EVENTLOG_TYPE=local:DIR
+        // Mono keeps the event log in a folder named by MONO_EVENTLOG_TYPE=local:DIR
         [Fact]
         public void EventLogHelper_writes_entries_to_the_event_log()
         {

@@ -37,7 +37,6 @@ namespace PelroVan.Common.Tests.Logging
             }
         }
 
-        // L61
         [Fact]
         public void Branch_tree_is_written_to_pbMessageLog_and_changes_are_updated()
         {

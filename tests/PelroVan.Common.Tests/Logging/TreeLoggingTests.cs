@@ -16,7 +16,7 @@ namespace PelroVan.Common.Tests.Logging
             File.Delete(m_file);
         }
 
-        // L60 and L62: a branch tree written through a log context to a text file
+        // A branch tree written through a log context to a text file
         [Fact]
         public void Branch_tree_is_written_to_a_file_with_parent_links()
         {
