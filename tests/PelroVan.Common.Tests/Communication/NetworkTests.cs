@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Pelrovan.Common;
 using Pelrovan.Common.Communication.Network;
@@ -62,6 +64,51 @@ namespace PelroVan.Common.Tests.Communication
             Assert.Equal(blob, licenceArgs.Data);
             Assert.Equal("ContentType=License;", licenceArgs.ContentTypeString);
             File.Delete(file);
+        }
+
+        // The client reports whether the listener acknowledged the data, and the same client and
+        // listener go on to the next send after a handler failed.
+        [Fact]
+        public void ClientReadsTheAcknowledgementAndSendsAgain()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "dataflow export");
+            int port = FreeTcpPort();
+            int calls = 0;
+            string received = null;
+            using (var listener = new NetworkStreamListener(port))
+            using (var client = new NetworkStreamClient(0, Dns.GetHostName(), port))
+            {
+                listener.DataReceived += (s, e) =>
+                {
+                    if (++calls == 1)
+                        throw new IOException("disk full");
+                    received = Encoding.UTF8.GetString(e.Data);
+                };
+                listener.Start();
+                Func<bool> send = () =>
+                {
+                    var sent = Task.Run(() => client.SendFile(file));
+                    Assert.True(sent.Wait(10000));
+                    return sent.Result;
+                };
+                Assert.False(send());
+                Assert.True(send());
+            }
+            Assert.Equal("dataflow export", received);
+            File.Delete(file);
+        }
+
+        // Setting an entry rewrites it in place, also when the string's last entry has no ';'.
+        [Theory]
+        [InlineData("ContentType=File;ContentName=a.txt")]
+        [InlineData("ContentType=File")]
+        public void ContentNameIsRewrittenAfterAnEntryWithoutSemicolon(string text)
+        {
+            var type = typeof(NetworkStreamClient).Assembly.GetType("Pelrovan.Common.Communication.Network.ContentTypeStringBuilder");
+            object builder = Activator.CreateInstance(type, BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { text }, null);
+            type.GetProperty("ContentName").SetValue(builder, "b.txt");
+            Assert.Equal("ContentType=File;ContentName=b.txt;", builder.ToString());
         }
 
         [Fact]

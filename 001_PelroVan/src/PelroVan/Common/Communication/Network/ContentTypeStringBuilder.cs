@@ -181,8 +181,9 @@ namespace Pelrovan.Common.Communication.Network
         /// "Name=Value;". If the name exists and a ';' follows it, the text from the name up to
         /// that ';' is replaced. For example, setting ContentType to License in
         /// "ContentType=File;ContentName=a;" removes 16 characters and inserts
-        /// "ContentType=License", giving "ContentType=License;ContentName=a;". If the name is
-        /// absent, "Name=Value;" is appended.
+        /// "ContentType=License", giving "ContentType=License;ContentName=a;". If the name is the
+        /// last entry without a ';', the text from the name to the end becomes "Name=Value;". If the
+        /// name is absent, "Name=Value;" is appended, after a ';' if the string does not end in one.
         /// </summary>
         private void UpdatePropertyValue(string property, string value)
         {
@@ -211,12 +212,12 @@ namespace Pelrovan.Common.Communication.Network
                         }
                         else
                         {
-                            m_contentTypeString = m_contentTypeString + string.Format(";{0}={1};", property, value);
+                            m_contentTypeString = m_contentTypeString.Substring(0, nameStartIndex) + string.Format("{0}={1};", property, value);
                         }
                     }
                     else
                     {
-                        m_contentTypeString = m_contentTypeString + string.Format("{0}={1};", property, value);
+                        m_contentTypeString = m_contentTypeString + (m_contentTypeString.EndsWith(";") ? "" : ";") + string.Format("{0}={1};", property, value);
                     }
                 }
             }

@@ -11,6 +11,7 @@ namespace Pelrovan.Common.Communication.Network
     {
         private TcpClient m_client;
         private IPEndPoint m_remoteEndPoint;
+        private int m_clientPort;
         private static string m_namespaceName = "PelroVan.NetService.Network";
         private static string m_className = "NetworkStreamClient";
 
@@ -22,6 +23,7 @@ namespace Pelrovan.Common.Communication.Network
         /// <param name="clientPort">The client's TCP port.</param>
         public NetworkStreamClient(int clientPort)
         {
+            m_clientPort = clientPort;
             m_client = new TcpClient(new IPEndPoint(Dns.GetHostAddresses(Dns.GetHostName())[0], clientPort));
         }
 
@@ -170,6 +172,10 @@ namespace Pelrovan.Common.Communication.Network
             {
                 var success = false;
 
+                // A TcpClient connects only once and the stream below closes it, so each send binds
+                // a new one to this host's first address in the remote's address family.
+                m_client.Close();
+                m_client = new TcpClient(new IPEndPoint(Array.Find(Dns.GetHostAddresses(Dns.GetHostName()), a => a.AddressFamily == remoteEndPoint.AddressFamily), m_clientPort));
                 m_client.Connect(remoteEndPoint);
 
                 using (NetworkStream ns = m_client.GetStream())
@@ -232,6 +238,10 @@ namespace Pelrovan.Common.Communication.Network
             {
                 var success = false;
 
+                // A TcpClient connects only once and the stream below closes it, so each send binds
+                // a new one to this host's first address in the remote's address family.
+                m_client.Close();
+                m_client = new TcpClient(new IPEndPoint(Array.Find(Dns.GetHostAddresses(Dns.GetHostName()), a => a.AddressFamily == remoteEndPoint.AddressFamily), m_clientPort));
                 m_client.Connect(remoteEndPoint);
 
                 using (NetworkStream ns = m_client.GetStream())
@@ -259,7 +269,12 @@ namespace Pelrovan.Common.Communication.Network
                         {
                             //send the byte array.
                             ns.Write(buffer, 0, buffer.Length);
-                            success = true;
+
+                            //read the message to see if the listener received the file
+                            if (ReadStreamMessage(ns) == StreamProtocolConstants.OkMessage)
+                            {
+                                success = true;
+                            }
                         }
                     }
                 }

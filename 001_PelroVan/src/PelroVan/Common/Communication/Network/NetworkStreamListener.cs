@@ -115,7 +115,12 @@ namespace Pelrovan.Common.Communication.Network
                 }
                 catch (Exception)
                 {
-                    break;
+                    // Only a failed accept (the listener was stopped) ends the loop; a failure with
+                    // one client ends just that client's exchange.
+                    if (socket == null)
+                    {
+                        break;
+                    }
                 }
                 finally
                 {

@@ -36,13 +36,17 @@ namespace Pelrovan.Common.Communication.Network
 
             StringBuilder mm = new StringBuilder();
 
+            // The decoder keeps a character split between two reads until its last bytes arrive.
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[buffer.Length];
+
             int numRead = 0;
 
             do
             {
                 numRead = ns.Read(buffer, 0, buffer.Length);
 
-                mm.AppendFormat("{0}", Encoding.UTF8.GetString(buffer, 0, numRead));
+                mm.Append(chars, 0, decoder.GetChars(buffer, 0, numRead, chars, 0));
             }
             while (ns.DataAvailable);
 
