@@ -150,6 +150,28 @@ namespace PelroVan.Common.Tests.Communication
             Assert.Equal(Dns.GetHostName() + " [SQL01].[pbSol1]", reply.ToString());
         }
 
+        // A reply longer than the client's 4096-byte buffer is read whole.
+        [Fact]
+        public void DiscoveryReadsAReplyLargerThanItsBuffer()
+        {
+            int port = FreeTcpPort();
+            string payload = new string('x', 6000);
+            DiscoveryDataEventArg reply = null;
+            var done = new ManualResetEventSlim();
+            using (var server = new DiscoveryServer(port))
+            using (var client = new DiscoveryClient(port))
+            {
+                server.BroadcastReceieved += () => payload;
+                server.Start();
+                client.BroadcastAddress = IPAddress.Loopback;
+                client.DiscoveryReply += (s, e) => { reply = e; done.Set(); };
+                client.Start();
+                client.SendDiscoveryMessageRequest();
+                Assert.True(done.Wait(10000));
+            }
+            Assert.Equal(payload, reply.Payload);
+        }
+
         [Fact]
         public void PayloadDataReadsBackAsWritten()
         {

@@ -192,7 +192,14 @@ namespace Pelrovan.Common.Communication.Network
                     {
                         try
                         {
-                            // When the buffer is smaller than the message, an exception is thrown with the WSAEMSGSIZE error code:
+                            // When the buffer is smaller than the message, an exception is thrown with the WSAEMSGSIZE error code.
+                            // Peeking leaves the datagram queued until it fits; a full buffer (Linux
+                            // truncates without an error) counts as too small as well.
+                            bytesReceived = m_socket.ReceiveFrom(messageBytes, 0, _bufferSize, SocketFlags.Peek, ref ep);
+                            if (bytesReceived == _bufferSize)
+                            {
+                                throw new SocketException(10040);
+                            }
                             bytesReceived = m_socket.ReceiveFrom(messageBytes, 0, _bufferSize, SocketFlags.None, ref ep);
 
                             if (bytesReceived > 0)
@@ -214,8 +221,8 @@ namespace Pelrovan.Common.Communication.Network
                                 // Double the buffer size
                                 _bufferSize *= 2;
                                 // For example, a 6000-byte datagram fails with the 4096-byte
-                                // buffer, so the size becomes 8192 and the receive is retried with
-                                // a new array.
+                                // buffer, so the size becomes 8192 and the still queued datagram is
+                                // read again with a new array.
                                 messageBytes = new byte[_bufferSize];
                                 
                                 //if the buffer size is greater than the receive size we should change it
@@ -226,7 +233,7 @@ namespace Pelrovan.Common.Communication.Network
                                     m_socket.ReceiveBufferSize = _bufferSize;
                                 }
                                 
-                                // Loop again to get the rest of the message:
+                                // Loop again to get the whole message:
 
                             }
                             // An actual error has occured:
@@ -265,7 +272,16 @@ namespace Pelrovan.Common.Communication.Network
                             // The DNS lookup runs for every reply while a handler is attached,
                             // because its aliases go to the handler even when the reply names the
                             // host itself.
-                            IPHostEntry hostEntry =  Dns.GetHostEntry(serverAddress);
+                            // An address without a reverse DNS entry keeps its own text as the name.
+                            IPHostEntry hostEntry;
+                            try
+                            {
+                                hostEntry = Dns.GetHostEntry(serverAddress);
+                            }
+                            catch (SocketException)
+                            {
+                                hostEntry = new IPHostEntry { HostName = serverAddress.ToString(), Aliases = new string[0] };
+                            }
 
                             string payload = string.Empty;
 

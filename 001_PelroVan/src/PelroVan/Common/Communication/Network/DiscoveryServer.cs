@@ -160,8 +160,15 @@ namespace Pelrovan.Common.Communication.Network
                         }
                     }
                 }
-                catch (SocketException)
+                catch (SocketException sex)
                 {
+                    // A client's port closed before its reply (connection reset) or a datagram larger
+                    // than the buffer spoils only that receive; other errors, such as a closed socket, end the loop.
+                    if (sex.SocketErrorCode == SocketError.ConnectionReset || sex.SocketErrorCode == SocketError.MessageSize)
+                    {
+                        continue;
+                    }
+
                     break;
                 }
             }
