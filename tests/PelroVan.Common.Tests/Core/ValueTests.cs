@@ -89,6 +89,7 @@ namespace PelroVan.Common.Tests.Core
         public void XmlTextNullsAndFailures()
         {
             Assert.Null(XmlDataConverter.ConvertFromXmlToNullable("", typeof(int)));
+            Assert.Null(XmlDataConverter.ConvertFromXmlToNullable("", typeof(int?)));
             Assert.Null(XmlDataConverter.ConvertFromXmlToNullable(null, typeof(int?)));
             Assert.Equal("", XmlDataConverter.ConvertFromXmlToNullable("", typeof(string)));
             Assert.Equal(7, XmlDataConverter.ConvertFromXmlToNullable("7", typeof(int)));
@@ -112,11 +113,32 @@ namespace PelroVan.Common.Tests.Core
             Assert.Equal(new DateTime(1900, 1, 1), ValueConverterHelper.ConvertValueOrDefault("never", typeof(DateTime), us));
             Assert.Equal(TimeSpan.FromMinutes(90), ValueConverterHelper.ConvertValueOrDefault("01:30:00", typeof(TimeSpan), us));
             Assert.Equal(2.5, ValueConverterHelper.ConvertValueOrDefault(2.5m, typeof(double), us));
+            Assert.Null(ValueConverterHelper.ConvertValueOrDefault(double.NaN, typeof(decimal?), us));
             Assert.Equal(false, ValueConverterHelper.ConvertValueOrDefault("1", typeof(bool), us));
             Assert.Equal('A', ValueConverterHelper.ConvertValueOrDefault("A", typeof(char), us));
             Assert.Equal(DBNull.Value, ValueConverterHelper.ConvertValueOrDefault(3, typeof(DBNull), us));
             Assert.Equal("1.5", ValueConverterHelper.ConvertValueOrDefault(1.5, typeof(string), us));
             Assert.Null(ValueConverterHelper.ConvertValueOrDefault("1", typeof(sbyte), us));
+        }
+
+        // A value converted to its nullable form is written and read back with the given provider,
+        // whatever the current culture.
+        [Fact]
+        public void NullableTargetsKeepTheValueUnderAnotherCulture()
+        {
+            var saved = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                var de = new CultureInfo("de-DE");
+                Assert.Equal(1.5m, ValueConverterHelper.ConvertValueOrDefault(1.5m, typeof(decimal?), de));
+                Assert.Equal(1.5f, ValueConverterHelper.ConvertValueOrDefault(1.5f, typeof(float?), de));
+                Assert.Equal(new DateTime(2024, 2, 3), ValueConverterHelper.ConvertValueOrDefault(new DateTime(2024, 2, 3), typeof(DateTime?), de));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = saved;
+            }
         }
     }
 }

@@ -340,7 +340,7 @@ namespace Pelrovan.Common
                 return (true);
             }
 
-            return Single.TryParse(value.ToString(), NumberStyles.Any, formatProvider, out result);
+            return Single.TryParse(Convert.ToString(value, formatProvider), NumberStyles.Any, formatProvider, out result);
         }
 
         private static Object ConvertToCharOrDefault(Object value)
@@ -430,7 +430,7 @@ namespace Pelrovan.Common
             // RoundtripKind keeps the kind implied by the text: a trailing Z gives a UTC value, an
             // offset gives a local value converted from it, and text with no zone gives
             // Unspecified.
-            if (DateTime.TryParse(value.ToString(), formatProvider, DateTimeStyles.RoundtripKind, out result))
+            if (DateTime.TryParse(Convert.ToString(value, formatProvider), formatProvider, DateTimeStyles.RoundtripKind, out result))
             {
                 return (result);
             }
@@ -493,13 +493,21 @@ namespace Pelrovan.Common
                 valueType == typeof(float) || valueType == typeof(float?))
             {
                 // Convert.ToDecimal rounds a double to 15 significant digits. A double outside the
-                // decimal range, or NaN, makes it throw OverflowException, which is not caught
-                // here.
-                result = Convert.ToDecimal(value, formatProvider);
-                return (true);
+                // decimal range, or NaN, makes it throw OverflowException, which counts as a failed
+                // parse.
+                try
+                {
+                    result = Convert.ToDecimal(value, formatProvider);
+                    return (true);
+                }
+                catch (OverflowException)
+                {
+                    result = 0m;
+                    return (false);
+                }
             }
 
-            return Decimal.TryParse(value.ToString(), NumberStyles.Any, formatProvider, out result);
+            return Decimal.TryParse(Convert.ToString(value, formatProvider), NumberStyles.Any, formatProvider, out result);
         }
 
         /// <summary>

@@ -55,7 +55,7 @@ namespace Pelrovan.Common.Xml
 			// null instead of a format error.
 			if (String.Equals(value, "") && targetType != typeof(string))
 			{
-				return Activator.CreateInstance(typeof(Nullable<>).MakeGenericType(targetType));
+				return Activator.CreateInstance(typeof(Nullable<>).MakeGenericType(Nullable.GetUnderlyingType(targetType) ?? targetType));
 			}
 
 			targetType = Nullable.GetUnderlyingType(targetType) ?? targetType;
