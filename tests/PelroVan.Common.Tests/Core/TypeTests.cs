@@ -25,6 +25,11 @@ namespace PelroVan.Common.Tests.Core
             Assert.Equal(new[] { "Classname", "Fullname" }, changed);
             Assert.Equal("PelroVan.Common.Tests.Core.Other", info.ToString());
 
+            var nullable = TypeInformation.Create(typeof(int?));
+            Assert.Equal("System", nullable.Namespace);
+            Assert.Equal(typeof(int?).FullName, nullable.Fullname);
+            Assert.Equal(nullable, TypeInformation.Create(typeof(int?).AssemblyQualifiedName));
+
             Assert.True(TypeInformation.IsNumericOrNullableNumeric(typeof(int?)));
             Assert.False(TypeInformation.IsNumericOrNullableNumeric(typeof(List<int>)));
             Assert.True(TypeInformation.IsSystemPrimitiveTypeOrNullable(typeof(decimal?)));
@@ -43,6 +48,10 @@ namespace PelroVan.Common.Tests.Core
         [InlineData("CHAR(10)", typeof(string))]
         [InlineData("DECIMAL(18,2)", typeof(decimal))]
         [InlineData("FLOAT(53)", typeof(double))]
+        [InlineData("FLOAT", typeof(double))]
+        [InlineData("MONEY", typeof(decimal))]
+        [InlineData("SMALLMONEY", typeof(decimal))]
+        [InlineData("TIME", typeof(TimeSpan))]
         [InlineData("VARBINARY(MAX)", typeof(byte[]))]
         [InlineData(" ", typeof(string))]
         public void SqlTypeMapsToClrType(string sqlType, Type expected)

@@ -235,7 +235,7 @@ namespace Pelrovan.Common
         }
 
         /// <summary>
-        /// Splits at the last dot before the first comma.
+        /// Splits at the last dot before any type arguments and the first comma behind them.
         /// Pelrovan.Common.Tests.Fakes.Order+OrderLine, Pelrovan.Common.Tests gives Namespace
         /// Pelrovan.Common.Tests.Fakes and Classname Order+OrderLine, so a nested class keeps its
         /// outer class in Classname.
@@ -249,22 +249,28 @@ namespace Pelrovan.Common
             StringBuilder typeStringBuilder = new StringBuilder(typeFullName);
 
             // Remove brackets that occur if nested classes are used [Pelrovan.Common.Tests.Fakes.Order+OrderLine, Pelrovan.Common.Tests, ...]
+            // Only brackets around the whole name go; a generic type keeps those of its type arguments.
 
-            typeStringBuilder.Replace("[", "");
-            typeStringBuilder.Replace("]", "");
+            if (typeFullName.StartsWith("[") && typeFullName.EndsWith("]"))
+            {
+                typeStringBuilder.Remove(typeStringBuilder.Length - 1, 1).Remove(0, 1);
+            }
 
-            // Everything after the first comma is assembly information and is dropped; a plain
-            // name such as System.String yields a single element.
-            string[] splittedFullType = typeStringBuilder.ToString().Split(new char[] { ',' });
+            // Everything after the first comma behind the type arguments is assembly information
+            // and is dropped; a plain name such as System.String yields a single element.
+            string typeName = typeStringBuilder.ToString();
+            int typeArgumentsEnd = typeName.LastIndexOf(']') + 1;
+            string[] splittedFullType = typeName.Substring(typeArgumentsEnd).Split(new char[] { ',' });
+            splittedFullType[0] = typeName.Substring(0, typeArgumentsEnd) + splittedFullType[0];
 
-            // Find where the class name starts
-            int classnameIndex = splittedFullType[0].LastIndexOf('.');
+            // Find where the class name starts: the last '.' before any type arguments
+            int classnameIndex = splittedFullType[0].Split('[')[0].LastIndexOf('.');
 
             // Everything after the '.' belongs to the class name.
             string typename = splittedFullType[0].Substring(classnameIndex + 1);
 
-            // Get the namespace
-            string namespaceName = splittedFullType[0].Substring(0, classnameIndex);
+            // Get the namespace; a name without a '.' has an empty one
+            string namespaceName = splittedFullType[0].Substring(0, Math.Max(0, classnameIndex));
 
             TypeInformation typeInfo = new TypeInformation();
 
@@ -302,12 +308,14 @@ namespace Pelrovan.Common
                 case "BIGINT":
                     return typeof(long);
                 case "SMALLMONEY":
-                    return typeof(int);
+                    return typeof(decimal);
                 case "MONEY":
-                    return typeof(long);
-                // Only bare FLOAT and REAL map to float; forms with a precision, such as
-                // FLOAT(53), reach the prefix test below and map to double.
+                    return typeof(decimal);
+                // A bare FLOAT has the default precision of 53 bits and maps to double, as do forms
+                // with a precision, such as FLOAT(53), through the prefix test below; REAL maps to
+                // float.
                 case "FLOAT":
+                    return typeof(double);
                 case "REAL":
                     return typeof(float);
                 // Only the exact length-one forms map to char; CHAR(10) or NCHAR(2) fall through
@@ -323,8 +331,9 @@ namespace Pelrovan.Common
                 case "DATETIME":
                 case "DATETIME2":
                 case "DATE":
-                case "TIME":
                     return typeof(DateTime);
+                case "TIME":
+                    return typeof(TimeSpan);
                 case "DATETIMEOFFSET":
                     return typeof(DateTimeOffset);
                 case "IMAGE":
