@@ -17,6 +17,8 @@ namespace PelroVan.Common.Tests.Core
         {
             var files = new[] { "file10", "file 2", "file1b", "file1a" };
             Assert.Equal(new[] { "file1a", "file1b", "file 2", "file10" }, files.NaturalOrderBy(f => f).ToArray());
+            var serials = new[] { "v20000000000000000000", "v9", "v10000000000000000000" };
+            Assert.Equal(new[] { "v9", "v10000000000000000000", "v20000000000000000000" }, serials.NaturalOrderBy(f => f).ToArray());
 
             Assert.Equal(new[] { "a" }, new[] { "a", "b", "a", "a" }.Duplicates(s => s).ToArray());
             Assert.Equal(new[] { "ax", "by" }, new[] { "ax", "by", "az" }.DistinctBy(s => s[0]).ToArray());
@@ -90,6 +92,9 @@ namespace PelroVan.Common.Tests.Core
             Assert.True(coll.Remove(a.Guid));
             Assert.False(coll.Remove(a.Guid));
             Assert.Equal(new[] { b2 }, coll.ToArray());
+
+            coll.Add(new Item(null));
+            Assert.Same(b2, coll.Select("Name", "b2").Single());
         }
     }
 }

@@ -66,7 +66,7 @@ namespace Pelrovan.Common.Collections
             GuidIdentifiableCollection<T> collTmp = new GuidIdentifiableCollection<T>();
             foreach (var objItem in m_lstCollection)
             {
-                if (typeof(T).InvokeMember(propertyName, BindingFlags.GetProperty, null, objItem, null).Equals(propertyValue))
+                if (object.Equals(typeof(T).InvokeMember(propertyName, BindingFlags.GetProperty, null, objItem, null), propertyValue))
                     collTmp.Add(objItem);
             }
             

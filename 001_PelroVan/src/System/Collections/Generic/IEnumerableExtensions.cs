@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Numerics;
 using System.Text.RegularExpressions;
 
 namespace System.Collections.Generic
@@ -123,11 +124,12 @@ namespace System.Collections.Generic
         /// <returns></returns>
         public static IEnumerable<T> NaturalOrderBy<T>(this IEnumerable<T> items, Func<T, string> getter)
         {
-            // Digit runs become int so that they compare by value; other pieces stay strings.
+            // Digit runs become BigInteger, of any length, so that they compare by value; other
+            // pieces stay strings.
             Func<string, object> maybeToInt32 = str =>
             {
-                int i;
-                if (int.TryParse(str, out i))
+                BigInteger i;
+                if (BigInteger.TryParse(str, out i))
                     return i;
                 return str;
             };
