@@ -71,6 +71,16 @@ namespace PelroVan.Common.Tests.Core
             cancelling.RequestCancel();
             Assert.True(finished.WaitOne(10000));
             Assert.True(done.Cancelled);
+
+            // The next run starts without the earlier cancellation and waits for its own.
+            started.Reset();
+            finished.Reset();
+            cancelling.RunAsync();
+            Assert.True(started.WaitOne(10000));
+            Assert.False(finished.WaitOne(300));
+            cancelling.RequestCancel();
+            Assert.True(finished.WaitOne(10000));
+            Assert.True(done.Cancelled);
         }
 
         class Context : IDisposable
@@ -130,7 +140,7 @@ namespace PelroVan.Common.Tests.Core
             Assert.Equal("it-IT", it.CultureInfo.Name);
             Assert.Equal("(it) italiano", it.ToString());
             Assert.Equal("de-CH", new pbCultureInfoWrapper("de-CH").CultureInfo.Name);
-            Assert.ThrowsAny<ArgumentException>(() => new pbCultureInfoWrapper("zz-QQ-x").Text);
+            Assert.Equal("(zz-QQ-x) ???", new pbCultureInfoWrapper("zz-QQ-x").Text);
         }
 
         // A folder name cleaned of the characters folders may not hold.

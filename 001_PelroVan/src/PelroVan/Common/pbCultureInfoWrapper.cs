@@ -58,8 +58,14 @@ namespace Pelrovan.Common
         {
             get
             {
-                if (m_cultInfo == null)
-                    SetCultInfo();
+                try
+                {
+                    if (m_cultInfo == null)
+                        SetCultInfo();
+                }
+                catch (CultureNotFoundException)
+                {
+                }
 
                 if (m_cultInfo == null)
                     return "(" + m_languageShortName + ") " + "???";

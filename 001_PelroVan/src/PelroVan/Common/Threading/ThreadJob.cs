@@ -272,6 +272,9 @@ namespace Pelrovan.Common.Threading
 				// single target, so RunJob should have exactly one subscriber.
 				AsyncCallback cb = new AsyncCallback(ReportCompletion);
 
+				// A cancellation requested for an earlier run does not carry over
+				CancellationPending = false;
+
 				// Start the thread job
 				RunJob.BeginInvoke(this, args, cb, args);
 			}
