@@ -14,7 +14,7 @@ namespace Pelrovan.Common
     /// </summary>
     public class OperationExecutionSignaler
     {
-        private bool m_interruptExecution;
+        private volatile bool m_interruptExecution;
 
         /// <summary>
         /// This class never resets the flag, so once it is set to true it stays true until someone

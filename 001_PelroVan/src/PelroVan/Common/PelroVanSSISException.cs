@@ -4,6 +4,7 @@
  * The location, PelroVanMessage and ToString behavior all come unchanged from the base class.
  */
 using System;
+using System.Runtime.Serialization;
 
 namespace Pelrovan.Common
 {
@@ -88,6 +89,14 @@ namespace Pelrovan.Common
         /// <param name="innerException">The inner exception.</param>
         public PelroVanSSISException(string message, Exception innerException) : base(
             message, innerException)
+        {
+        }
+
+        /// <summary>
+        /// Restores the base fields; the two objects are not serialized and come back null.
+        /// </summary>
+        protected PelroVanSSISException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
         {
         }
 

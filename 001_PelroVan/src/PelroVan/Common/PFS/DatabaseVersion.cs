@@ -171,7 +171,7 @@ namespace Pelrovan.Common.PFS
                     majorVersion = 0;
                 }
 
-                if (!Int32.TryParse(versionParts[1],
+                if (versionParts.Length < 2 || !Int32.TryParse(versionParts[1],
                     System.Globalization.NumberStyles.Any,
                     CultureInfo.InvariantCulture,
                     out minorVersion))
