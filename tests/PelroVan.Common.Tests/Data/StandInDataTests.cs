@@ -152,6 +152,14 @@ namespace PelroVan.Common.Tests.Data
             Assert.Contains(name, SqlServerInstance.GetServerDatabaseList(master));
             Assert.Contains(instance.Databases, d => d.Name == name);
 
+            // a catalog name with a space is queried as one name
+            string spaced = "Sales " + name;
+            using (var executer = new SqlExecuter(master))
+            {
+                executer.ExecuteNonQuery("CREATE DATABASE [" + spaced + "]");
+            }
+            instance.AssertCanQueryCatalog(spaced);
+
             instance.DropDatabase(name);
             Assert.False(instance.DatabaseExists(name));
             Assert.DoesNotContain(name, SqlServerInstance.GetServerDatabaseList(master, 30));

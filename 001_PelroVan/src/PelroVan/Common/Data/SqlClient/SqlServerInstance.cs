@@ -294,7 +294,7 @@ namespace Pelrovan.Common.Data.SqlClient
         public void AssertCanQueryCatalog(string catalog)
         {
             string sql = String.Format(
-                   "SELECT TOP 1 * FROM {0}.{1}", catalog,
+                   "SELECT TOP 1 * FROM {0}.{1}", QuoteIdentifier(catalog),
                    this.GetSysObjectName());
 
             using (SqlExecuter executer = new SqlExecuter(m_connStringBuilder.ConnectionString))
@@ -1096,7 +1096,7 @@ namespace Pelrovan.Common.Data.SqlClient
                 }
                 else
                 {
-                    dbName = dbName.Trim();
+                    dbName = QuoteIdentifier(dbName.Trim());
                 }
                 return (serverName + dbName);
             }
