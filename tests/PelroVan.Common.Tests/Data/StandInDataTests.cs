@@ -61,8 +61,10 @@ namespace PelroVan.Common.Tests.Data
                 TransactionMechanism transaction = ProviderFactory.CreateTransactionMechanism<SqlConnection, SqlTransaction>(cs);
                 using (new Scope<TransactionMechanism>(transaction))
                 {
+                    executer.ExecuteNonQuery("DELETE FROM Items WHERE Id = @id", new List<SqlParameter> { new SqlParameter("@id", 3) });
                     executer.ExecuteNonQuery("DELETE FROM Items");
                     Assert.Equal(0, executer.GetCount("SELECT * FROM Items", 30));
+                    Assert.Equal(0, executer.ExecuteScalar<int>("SELECT COUNT(*) FROM Items WHERE Id >= @id", new List<SqlParameter> { new SqlParameter("@id", 1) }, 30));
                     transaction.Transaction.Rollback();
                 }
                 transaction.DbConnection.Dispose();

@@ -304,6 +304,23 @@ namespace Pelrovan.Common.Data
             {
                 try
                 {
+                    if (Scope<TransactionMechanism>.Current != null)
+                    {
+                        _sqlCommand.Connection = Scope<TransactionMechanism>.Current.DbConnection as SqlConnection;
+                        _sqlCommand.Transaction = Scope<TransactionMechanism>.Current.Transaction as SqlTransaction;
+                        if (commandTimeout != null)
+                        {
+                            _sqlCommand.CommandTimeout = commandTimeout.Value;
+                        }
+                        _sqlCommand.Parameters.Clear();
+                        _sqlCommand.CommandText = sqlStatement;
+                        foreach (SqlParameter parameter in paramenters)
+                        {
+                            _sqlCommand.Parameters.Add(parameter);
+                        }
+                        return (_sqlCommand.ExecuteNonQuery());
+                    }
+
                     using (SqlConnection sqlConnection = ProviderFactory.CreateConnection<SqlConnection>(this.ConnectionString))
                     {
                         sqlConnection.Open();
@@ -681,10 +698,14 @@ namespace Pelrovan.Common.Data
 
             public T ExecuteScalar<T>(string sqlStatement, List<SqlParameter> parameters, int timeout = 0)
             {
-                using (SqlConnection sqlConnection = ProviderFactory.CreateConnection<SqlConnection>(this.ConnectionString))
+                TransactionMechanism scope = Scope<TransactionMechanism>.Current;
+                using (SqlConnection sqlConnection = scope != null ? null : ProviderFactory.CreateConnection<SqlConnection>(this.ConnectionString))
                 {
-                    sqlConnection.Open();
-                    using (SqlCommand cmd = new SqlCommand(sqlStatement, sqlConnection))
+                    if (sqlConnection != null)
+                    {
+                        sqlConnection.Open();
+                    }
+                    using (SqlCommand cmd = scope != null ? new SqlCommand(sqlStatement, scope.DbConnection as SqlConnection, scope.Transaction as SqlTransaction) : new SqlCommand(sqlStatement, sqlConnection))
                     {
                         cmd.CommandTimeout = timeout;
                         if (parameters != null)
@@ -1079,7 +1100,7 @@ namespace Pelrovan.Common.Data
                 tableName = SqlExecuter.StripSchemaFromName(tableName, out schema);
 
                 string sqlStatement = "SELECT COLUMNPROPERTY(OBJECT_ID('"
-                    + EscapeLiteral(SqlToken.EnsureNotEnclosed(tableName)) + "'),'" + EscapeLiteral(SqlToken.EnsureNotEnclosed(columnName)) + "','IsIdentity')";
+                    + EscapeLiteral(string.IsNullOrEmpty(schema) ? SqlToken.EnsureNotEnclosed(tableName) : SqlToken.EnsureEnclosed(schema) + "." + SqlToken.EnsureEnclosed(tableName)) + "'),'" + EscapeLiteral(SqlToken.EnsureNotEnclosed(columnName)) + "','IsIdentity')";
 
                 int val = this.ExecuteScalar<int>(sqlStatement);
 
@@ -1233,7 +1254,7 @@ namespace Pelrovan.Common.Data
                 tableName = SqlExecuter.StripSchemaFromName(tableName, out schema);
 
                 StringBuilder cmdBuilder = new StringBuilder("select c.TABLE_CATALOG, c.COLUMN_NAME, c.TABLE_NAME, c.DATA_TYPE,");
-                cmdBuilder.AppendLine("c.CHARACTER_MAXIMUM_LENGTH, c.NUMERIC_PRECISION,c.NUMERIC_SCALE, c.DATETIME_PRECISION, CAST(1 AS BIT) as IS_PRIMARY_KEY, c.ORDINAL_POSITION, c.IS_NULLABLE, c.COLUMN_DEFAULT, CAST(COLUMNPROPERTY(object_id(c.TABLE_NAME), c.COLUMN_NAME, 'IsIdentity') AS BIT) AS IS_IDENTITY ");                
+                cmdBuilder.AppendLine("c.CHARACTER_MAXIMUM_LENGTH, c.NUMERIC_PRECISION,c.NUMERIC_SCALE, c.DATETIME_PRECISION, CAST(1 AS BIT) as IS_PRIMARY_KEY, c.ORDINAL_POSITION, c.IS_NULLABLE, c.COLUMN_DEFAULT, CAST(COLUMNPROPERTY(object_id(c.TABLE_SCHEMA + '.' + c.TABLE_NAME), c.COLUMN_NAME, 'IsIdentity') AS BIT) AS IS_IDENTITY ");                
                 cmdBuilder.AppendLine("FROM INFORMATION_SCHEMA.COLUMNS c");
                 cmdBuilder.AppendLine("JOIN INFORMATION_SCHEMA.KEY_COLUMN_USAGE usage ON usage.COLUMN_NAME = c.COLUMN_NAME AND usage.TABLE_NAME = c.TABLE_NAME AND usage.TABLE_CATALOG = c.TABLE_CATALOG");
 
@@ -1257,7 +1278,7 @@ namespace Pelrovan.Common.Data
 
                 cmdBuilder.AppendLine("UNION");
                 cmdBuilder.AppendLine("select c.TABLE_CATALOG, c.COLUMN_NAME, c.TABLE_NAME, c.DATA_TYPE,");
-                cmdBuilder.AppendLine("c.CHARACTER_MAXIMUM_LENGTH,c.NUMERIC_PRECISION,c.NUMERIC_SCALE,c.DATETIME_PRECISION, CAST(0 AS BIT) as IS_PRIMARY_KEY, c.ORDINAL_POSITION, c.IS_NULLABLE, c.COLUMN_DEFAULT, CAST(COLUMNPROPERTY(object_id(c.TABLE_NAME), c.COLUMN_NAME, 'IsIdentity') AS BIT) AS IS_IDENTITY ");                
+                cmdBuilder.AppendLine("c.CHARACTER_MAXIMUM_LENGTH,c.NUMERIC_PRECISION,c.NUMERIC_SCALE,c.DATETIME_PRECISION, CAST(0 AS BIT) as IS_PRIMARY_KEY, c.ORDINAL_POSITION, c.IS_NULLABLE, c.COLUMN_DEFAULT, CAST(COLUMNPROPERTY(object_id(c.TABLE_SCHEMA + '.' + c.TABLE_NAME), c.COLUMN_NAME, 'IsIdentity') AS BIT) AS IS_IDENTITY ");                
                 cmdBuilder.AppendLine("FROM INFORMATION_SCHEMA.COLUMNS c ");
                 cmdBuilder.AppendLine("WHERE NOT EXISTS(select d.TABLE_CATALOG, d.COLUMN_NAME, d.TABLE_NAME");
                 cmdBuilder.AppendLine("FROM INFORMATION_SCHEMA.COLUMNS d");
@@ -1438,7 +1459,7 @@ namespace Pelrovan.Common.Data
                     return 0;
                 }
 
-                sql = "SELECT rows FROM sys.partitions WHERE object_id = " + tid.Value.ToString();
+                sql = "SELECT rows FROM sys.partitions WHERE index_id IN (0, 1) AND object_id = " + tid.Value.ToString();
                 using (DataTable ds = ExecuteStatement(sql))
                 {
                     long count = 0;
@@ -1648,12 +1669,15 @@ namespace Pelrovan.Common.Data
             {
                 try
                 {
-                    new SqlBulkCopy(ConnectionString)
+                    using (SqlBulkCopy bulkCopy = new SqlBulkCopy(ConnectionString)
                     {
                         DestinationTableName = targetTableName,
                         BatchSize = sourceData.Rows.Count,
                         BulkCopyTimeout = _commandTimeout
-                    }.WriteToServer(sourceData);
+                    })
+                    {
+                        bulkCopy.WriteToServer(sourceData);
+                    }
                 }
                 catch (System.Exception ex)
                 {
@@ -1665,12 +1689,15 @@ namespace Pelrovan.Common.Data
             {
                 try
                 {
-                    new SqlBulkCopy(ConnectionString)
+                    using (SqlBulkCopy bulkCopy = new SqlBulkCopy(ConnectionString)
                     {
                         BulkCopyTimeout = timeout,
                         DestinationTableName = targetTableName,
                         BatchSize = sourceData.Rows.Count
-                    }.WriteToServer(sourceData);
+                    })
+                    {
+                        bulkCopy.WriteToServer(sourceData);
+                    }
                 }
                 catch (System.Exception ex)
                 {
@@ -1733,20 +1760,26 @@ namespace Pelrovan.Common.Data
                         string colName = columns[i].Name;
                         if(!columnFilter.Any(c=>string.Equals(colName, c, StringComparison.OrdinalIgnoreCase)))
                         {
+                            if(columns[i].IsPrimaryKey)
+                            {
+                                primaryKeyStatement.Length = 0; // the key cannot be made without all of its columns
+                            }
                             columns.RemoveAt(i);
                         }
                     }
 
                     //now order the columns according to the column filter order
+                    int position = 0;
                     for(int i=0; i<columnFilter.Count; i++)
                     {
-                        for(int t=0; t<columns.Count; t++)
+                        for(int t=position; t<columns.Count; t++)
                         {
                             if(string.Equals(columns[t].Name, columnFilter[i], StringComparison.OrdinalIgnoreCase))
                             {
-                                SqlColumn tempColumn = columns[i];
-                                columns[i] = columns[t];
+                                SqlColumn tempColumn = columns[position];
+                                columns[position] = columns[t];
                                 columns[t] = tempColumn;
+                                position++;
                                 break;
                             }
                         }
@@ -1918,7 +1951,7 @@ namespace Pelrovan.Common.Data
             #region CreateTablePrimaryKeyScript
 
             /// <summary>
-            /// Creates a SQL script (as a StringBuilder) that can add the clustered primary key (if any) of a given SQL table
+            /// Creates a SQL script (as a StringBuilder) that can add the primary key (if any) of a given SQL table
             /// to another (existing) SQL table. The source table is read through sourceConnectionString and sourceObjectName,
             /// and the target table is given as targetObjectName only, since it is assumed that the target database is of same type and version as the source database.
             /// </summary>
@@ -1934,8 +1967,8 @@ namespace Pelrovan.Common.Data
                     string sourceSchemaName;
                     string sourceTableName = SqlExecuter.StripSchemaFromName(sourceObjectName, out sourceSchemaName);
 
-                    StringBuilder selectPKStmtBuilder = new StringBuilder("SELECT  ix.name AS PKName , c.name, ixc.is_descending_key FROM sys.tables t ");
-                    selectPKStmtBuilder.Append(" JOIN sys.indexes ix ON t.object_id = ix.object_id and ix.type = 1 "); // only get table clustered indexes, as per the select statement
+                    StringBuilder selectPKStmtBuilder = new StringBuilder("SELECT  ix.name AS PKName , ix.type_desc, c.name, ixc.is_descending_key FROM sys.tables t ");
+                    selectPKStmtBuilder.Append(" JOIN sys.indexes ix ON t.object_id = ix.object_id and ix.is_primary_key = 1 "); // only get the table's primary key index
                     selectPKStmtBuilder.Append(" JOIN sys.index_columns ixc ON ixc.object_id = t.object_id AND ixc.index_id= ix.index_id ");
                     selectPKStmtBuilder.Append(" JOIN sys.columns c ON c.object_id = t.object_id AND c.column_id = ixc.column_id ");
 
@@ -1956,8 +1989,8 @@ namespace Pelrovan.Common.Data
                     {
                         if (pkDataTable != null && pkDataTable.Rows.Count > 0)
                         {
-                            builder.AppendFormat("ALTER TABLE {0} ADD  CONSTRAINT [PK_{1}] PRIMARY KEY CLUSTERED ( ",
-                                SqlToken.EnsureSchemaIfMissing(targetObjectName, "dbo"), SqlExecuter.StripSchemaFromName(targetObjectName));
+                            builder.AppendFormat("ALTER TABLE {0} ADD  CONSTRAINT [PK_{1}] PRIMARY KEY {2} ( ",
+                                SqlToken.EnsureSchemaIfMissing(targetObjectName, "dbo"), SqlExecuter.StripSchemaFromName(targetObjectName), pkDataTable.Rows[0].Field<string>("type_desc"));
 
                             int i = 0;
                             foreach (DataRow row in pkDataTable.Rows)
@@ -1969,11 +2002,11 @@ namespace Pelrovan.Common.Data
 
                                 if (row.Field<bool>("is_descending_key"))
                                 {
-                                    builder.AppendFormat(" {0} DESC ", row.Field<string>("name"));
+                                    builder.AppendFormat(" {0} DESC ", SqlToken.EnsureEnclosed(row.Field<string>("name")));
                                 }
                                 else
                                 {
-                                    builder.AppendFormat(" {0} ASC ", row.Field<string>("name"));
+                                    builder.AppendFormat(" {0} ASC ", SqlToken.EnsureEnclosed(row.Field<string>("name")));
                                 }
                                 i++;
                             }
