@@ -1865,7 +1865,7 @@ namespace Pelrovan.Common.Data
                 {
                     statementBuilder.AppendFormat("SELECT {0} FROM {1}.{2} t",
                                                   string.Join(",", targetColumns.Where(c=>!c.IsIdentity).Select(c => "t." + SqlToken.EnsureEnclosed(c.Name))),
-                                                  scsb.InitialCatalog,
+                                                  SqlToken.EnsureEnclosed(scsb.InitialCatalog),
                                                   SqlToken.EnsureSchemaIfMissing(sourceObjectName, "dbo"));
                 }
 
