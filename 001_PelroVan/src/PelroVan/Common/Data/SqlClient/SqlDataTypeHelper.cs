@@ -321,16 +321,22 @@ namespace Pelrovan.Common.Data.SqlClient
                 return true;
             }
 
+            if (String.Equals(fromTrimmed, "MAX", StringComparison.OrdinalIgnoreCase) || String.Equals(fromTrimmed, "-1"))
+            {
+                return false;
+            }
+
             bool oneTokenCheck = IsPrecisionTokenGreaterThanOrEqual(fromPrecision, toPrecision, fromTrimmed, toTrimmed);
             if (oneTokenCheck == false)
             {
                 return false;
             }
 
-            //second token exists, must check it as well
+            //second token exists, must check it as well, and the digits left of the point too
             if (toPrecisionTokens.Length > 1)
             {
-                return IsPrecisionTokenGreaterThanOrEqual(fromPrecision, toPrecision, fromPrecisionTokens[1].Trim(), toPrecisionTokens[1].Trim());
+                return IsPrecisionTokenGreaterThanOrEqual(fromPrecision, toPrecision, fromPrecisionTokens[1].Trim(), toPrecisionTokens[1].Trim())
+                    && int.Parse(toTrimmed) - int.Parse(toPrecisionTokens[1]) >= int.Parse(fromTrimmed) - int.Parse(fromPrecisionTokens[1]);
             }
 
             return oneTokenCheck;
