@@ -17,7 +17,8 @@ namespace Pelrovan.Common.Data
 														typeof (OracleConnection),
 														typeof (OleDbConnection),
 														typeof (OdbcConnection),
-														typeof (OdbcConnection)
+														typeof (OdbcConnection),
+														typeof (OracleConnection)
 													};
 
 		private static Type[] m_commandTypes = new[]
@@ -26,7 +27,8 @@ namespace Pelrovan.Common.Data
 													typeof (OracleCommand),
 													typeof (OleDbCommand),
 													typeof (OdbcCommand),
-													typeof (OdbcCommand)
+													typeof (OdbcCommand),
+													typeof (OracleCommand)
 												};
 
 		public static DbConnection CreateConnection(ProviderType providerType)
