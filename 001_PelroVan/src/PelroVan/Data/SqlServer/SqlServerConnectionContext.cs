@@ -124,12 +124,14 @@ namespace Pelrovan.Data.SqlServer
             {
                 if (_connectionString != value)
                 {
+                    // Parsed first, so a malformed string throws before anything is stored.
+                    var scsb = new SqlConnectionStringBuilder(value);
+
                     // Stored before the two setters below run, because the Database setter edits
                     // _connectionString and must work on the new text.
                     _connectionString = value;
 
                     // Complete connection string used. Initialize the other properties.
-                    var scsb = new SqlConnectionStringBuilder(value);
                     // Each setter raises its own event, so a full assignment fires
                     // SqlServerInstance, then Database, then ConnectionString. Example: "Data
                     // Source=srv;Initial Catalog=db" on a fresh context sets srv and db.
