@@ -1,3 +1,4 @@
+using Pelrovan.Common.Data;
 using Pelrovan.Common.Data.SqlClient;
 using Pelrovan.Common.PFS;
 using Pelrovan.Data.SqlServer;
@@ -25,9 +26,19 @@ namespace PelroVan.Common.Tests.Data
         [InlineData("decimal(18,4)", "decimal(18,2)", true, false)]
         [InlineData("varchar(10)", "varchar(max)", true, true)]
         [InlineData("datetime", "uniqueidentifier", false, false)]
+        [InlineData("nvarchar(max)", "nvarchar(50)", true, false)]
+        [InlineData("nvarchar(-1)", "nvarchar(50)", true, false)]
+        [InlineData("decimal(10,2)", "decimal(10,4)", true, false)]
         public void CanCastBetweenSafely_checks_type_and_precision(string from, string to, bool checkPrecision, bool expected)
         {
             Assert.Equal(expected, SqlDataTypeHelper.CanCastBetweenSafely(from, to, checkPrecision));
+        }
+
+        [Fact]
+        public void GenericDataAccess_creates_an_oracle_connection_and_command_for_the_second_oracle_provider()
+        {
+            Assert.Equal("OracleConnection", GenericDataAccess.CreateConnection(ProviderType.Oracle2).GetType().Name);
+            Assert.Equal("OracleCommand", GenericDataAccess.CreateCommand(ProviderType.Oracle2).GetType().Name);
         }
 
         [Fact]
@@ -66,6 +77,9 @@ namespace PelroVan.Common.Tests.Data
 
                 context.Database = "dbB";
                 Assert.Equal("dbB", context.GetConnectionStringBuilder().InitialCatalog);
+
+                Assert.ThrowsAny<System.ArgumentException>(() => context.ConnectionString = "Data Source=srvC;Initial Catalog");
+                Assert.Equal("srvA", context.GetConnectionStringBuilder().DataSource);
 
                 changes.Clear();
                 context.Database = "dbB";
