@@ -136,6 +136,14 @@ namespace Pelrovan.Common.Data.SqlClient
 				if (m_cancelExecution)
 				{
 					m_sqlCommand.Cancel();
+					try
+					{
+						// Ends the cancelled call, so its reader does not keep the connection busy.
+						m_sqlCommand.EndExecuteReader(ar).Dispose();
+					}
+					catch (SqlException)
+					{
+					}
 
 					if (FinishedLoading != null)
 					{
@@ -162,6 +170,14 @@ namespace Pelrovan.Common.Data.SqlClient
 				if (m_cancelExecution)
 				{
 					m_sqlCommand.Cancel();
+					try
+					{
+						// Ends the cancelled call, so its reader does not keep the connection busy.
+						m_sqlCommand.EndExecuteReader(ar2).Dispose();
+					}
+					catch (SqlException)
+					{
+					}
 
 					if (FinishedLoading != null)
 					{

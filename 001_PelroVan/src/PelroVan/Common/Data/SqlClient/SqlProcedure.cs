@@ -400,6 +400,7 @@ namespace Pelrovan.Common.Data.SqlClient
                     TransactionMechanism scope = Scope<TransactionMechanism>.Current;
                     m_command.Connection = scope.DbConnection as SqlConnection;
                     m_command.Transaction = scope.Transaction as SqlTransaction;
+                    m_command.CommandTimeout = m_timeout;
                     m_command.Parameters.Clear();
                     m_command.CommandText = procedureName;
                     using (SqlDataReader sqlDataReader = m_command.ExecuteReader())
