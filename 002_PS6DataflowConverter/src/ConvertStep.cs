@@ -1017,6 +1017,10 @@ namespace PS6DataflowConverter
                 }
             }
 
+            /// No Module Groups to convert?
+            if ((moduleGroups == null) || (moduleGroups.Count == 0))
+                return false;
+
             /// Ensure corrrect connecton in solutionDb string
             solutionDb = CheckSolutionDbName(aFact.SolutionDb, conSb);
                       

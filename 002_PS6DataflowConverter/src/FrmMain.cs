@@ -158,9 +158,9 @@ namespace PS6DataflowConverter
                 return;
             }
 
-            var parts = cbxItem.Split('-');
+            var parts = cbxItem.Split(new[] { " - " }, StringSplitOptions.None);
 
-            if(parts.Length!=3)
+            if(parts.Length<3)
             {
                 return;
             }
@@ -169,7 +169,7 @@ namespace PS6DataflowConverter
 
             lblConnectionInfo.Text = "Connected to " + ConnectionBuilder.DataSource + "." + ConnectionBuilder.InitialCatalog;
 
-            SolutionId = parts[2].Trim();
+            SolutionId = parts[parts.Length - 1].Trim();
 
             FillDataflows();
         }
@@ -292,15 +292,15 @@ namespace PS6DataflowConverter
                     return;
                 }
 
-                var parts = cbxItem.Split('-');
+                var parts = cbxItem.Split(new[] { " - " }, StringSplitOptions.None);
 
-                if (parts.Length != 2)
+                if (parts.Length < 2)
                 {
                     return;
                 }
 
-                CurrentBatchName = parts[0].Trim();
-                CurrentBatchId = parts[1].Trim();
+                CurrentBatchName = string.Join(" - ", parts, 0, parts.Length - 1).Trim();
+                CurrentBatchId = parts[parts.Length - 1].Trim();
 
                 if(string.IsNullOrEmpty(CurrentBatchId))
                 {

@@ -1,7 +1,7 @@
 -- Sample 6.x solution database for the SQL Server stand-in (stubs/SqlServer), used on machines without
 -- SQL Server: one solution (SOL01) with three dataflows holding a step of every old command type the
 -- converter converts, their layout rows and the module, dimension-link and data-source-table rows the
--- conversions look up. Ids and names hold no '-' (the converter splits its list items on it).
+-- conversions look up. Ids hold no ' - ' (the converter splits its list items on it).
 -- Load: mono stubs/SqlServer/bin/Debug/net48/SqlServerStandIn.exe --port 14330 --data ./sqldata --seed stubs/SqlServer/SampleSolution.sql
 CREATE DATABASE pbSolSample
 GO

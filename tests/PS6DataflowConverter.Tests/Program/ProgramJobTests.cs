@@ -119,6 +119,21 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
+        public void ChooseSolutionAndDataflow_WithHyphensInTheirNames()
+        {
+            FormDriver.Run(d =>
+            {
+                d.Rows("UPDATE pbSolutionContentList SET Name = 'Sales - North' WHERE ContentID = 'SOL01'");
+                d.Rows("UPDATE pbSolutionContentList SET Name = 'Re-load - nightly' WHERE ContentID = 'DF01'");
+                frmMain form = StartWithSolution(d);
+                Assert.Equal(new[] { "Re-load - nightly - DF01", "Weekly OLAP - DF02" }, Items(form, "cbxSelectDFs").OrderBy(s => s));
+                FormDriver.Select(form, "cbxSelectDFs", Item(form, "cbxSelectDFs", "Re-load"));
+                Assert.Equal(8, Items(form, "lstDfSteps").Length);
+                Assert.Empty(d.Dialogs);
+            });
+        }
+
+        [Fact]
         public void ChooseDataflowAndStep_ListsConvertibleStepsAndShowsDetails()
         {
             FormDriver.Run(d =>
@@ -178,6 +193,20 @@ namespace PS6DataflowConverter.Tests.Program
                 Assert.Equal(2, removal.Commands.Count);
                 Assert.Contains("<ObjectName>Product</ObjectName>", removal.Commands[1]);
                 Assert.Equal("*ServerDB," + d.Server.DataSource + ",pbSolSample,*", removal.SolutionDb);
+            });
+        }
+
+        [Fact]
+        public void TryConvert_AggregateWithoutModuleGroupRowsIsRefused()
+        {
+            FormDriver.Run(d =>
+            {
+                d.Rows("DELETE FROM pbModuleDefinition");
+                frmMain form = StartWithSolution(d);
+                ConvertStep(form, "Nightly load", "Aggregate facts");
+                Assert.Equal("Error converting step..", FormDriver.Get<TextBox>(form, "tbMessage").Text);
+                Assert.False(FormDriver.Get<Button>(form, "btnSave").Enabled);
+                Assert.Empty(d.Dialogs);
             });
         }
 
