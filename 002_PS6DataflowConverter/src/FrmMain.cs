@@ -16,6 +16,7 @@ namespace PS6DataflowConverter
         private string CurrentBatchName { get; set; }
         private BatchStep CurrentStep { get; set; }
         private List<string> AdditionalCommands { get; set; }
+        private SqlTransaction SaveTransaction { get; set; }
 
         public frmMain()
         {
@@ -846,6 +847,7 @@ namespace PS6DataflowConverter
         private bool SaveSteps(List<NewBatchStep> batchStepList)
         {
             NewBatchStep firstStep = batchStepList[0];
+            SqlConnection saveConnection = null;
             try
             {
                 if (batchStepList.Count == 1)
@@ -858,15 +860,11 @@ namespace PS6DataflowConverter
                 }
                 else if (batchStepList.Count > 1)
                 {
+                    // one transaction: a failure leaves no sequence moved and no step written
+                    saveConnection = new SqlConnection(ConnectionBuilder.ConnectionString);
+                    saveConnection.Open();
+                    SaveTransaction = saveConnection.BeginTransaction();
                     FixBatchSequences(CurrentStep.BatchID, CurrentStep.Sequence, batchStepList.Count);
-                    foreach (BatchStep listed in lstDfSteps.Items)
-                    {
-                        // the steps still listed follow the moved sequences
-                        if (listed.BatchID == CurrentStep.BatchID && listed.Sequence > CurrentStep.Sequence)
-                        {
-                            listed.Sequence += batchStepList.Count;
-                        }
-                    }
 
                     for (int i = 1; i < batchStepList.Count; i++)
                     {
@@ -896,6 +894,15 @@ namespace PS6DataflowConverter
                         if (result)
                         {
                             UpdateBatchUIInfo(batchStepList);
+                            SaveTransaction.Commit();
+                            foreach (BatchStep listed in lstDfSteps.Items)
+                            {
+                                // the steps still listed follow the moved sequences
+                                if (listed.BatchID == CurrentStep.BatchID && listed.Sequence > CurrentStep.Sequence)
+                                {
+                                    listed.Sequence += batchStepList.Count;
+                                }
+                            }
                         }
 
                         return result;
@@ -909,6 +916,13 @@ namespace PS6DataflowConverter
                 lstLog.Items.Add(string.Format("Error saving step {0}.{1}/{2}: {3}", CurrentBatchName, firstStep.OrgStep.Name, firstStep.CLRType, ex.Message));
                 throw;
             }
+            finally
+            {
+                // disposed uncommitted, the transaction rolls back
+                SaveTransaction?.Dispose();
+                SaveTransaction = null;
+                saveConnection?.Dispose();
+            }
         }
 
         private bool UpdateCurrentStep(string batchId, string batchStepId, string clrType, string expression, string goNextConditions, NewBatchStep stepInfo)
@@ -917,10 +931,10 @@ namespace PS6DataflowConverter
             {
                 string sql = "UPDATE pbBatchStep SET CLRType=@clrTyp, Expression=@expression, GoNextConditions=@goNext, LastChanged=GetDate(), LastChangedBy=@user  WHERE BatchID=@batchId AND BatchStepID=@batchStepId";
 
-                using (var connection = new SqlConnection(ConnectionBuilder.ConnectionString))
+                using (var connection = SaveTransaction == null ? new SqlConnection(ConnectionBuilder.ConnectionString) : null)
                 {
-                    connection.Open();
-                    using (SqlCommand command = new SqlCommand(sql, connection))
+                    connection?.Open();
+                    using (SqlCommand command = new SqlCommand(sql, connection ?? SaveTransaction.Connection, SaveTransaction))
                     {
                         command.Parameters.Add("@clrTyp", System.Data.SqlDbType.NVarChar, 200).Value = clrType;
                         command.Parameters.Add("@expression", System.Data.SqlDbType.Text).Value = expression;
@@ -989,10 +1003,10 @@ namespace PS6DataflowConverter
             {
                 string sql = "INSERT INTO pbBatchStep (BatchID,BatchStepID,SolutionID,[Name],[Description],[Sequence],[CLRType],[Expression],[GoNextConditions],[Created],[CreatedBy]) VALUES (@batchId, @batchStepId, @solutionId, @name, @description, @sequence, @clrType, @expression, @goNext, GETDATE(), @user)";
 
-                using (var connection = new SqlConnection(ConnectionBuilder.ConnectionString))
+                using (var connection = SaveTransaction == null ? new SqlConnection(ConnectionBuilder.ConnectionString) : null)
                 {
-                    connection.Open();
-                    using (SqlCommand command = new SqlCommand(sql, connection))
+                    connection?.Open();
+                    using (SqlCommand command = new SqlCommand(sql, connection ?? SaveTransaction.Connection, SaveTransaction))
                     {
                         command.Parameters.AddWithValue("@batchId", batchId ?? "");
                         command.Parameters.AddWithValue("@batchStepId", batchStepId ?? "");
@@ -1081,10 +1095,10 @@ namespace PS6DataflowConverter
             {
                 var sql = string.Format("UPDATE pbBatchStep SET Sequence=Sequence + {0} WHERE BatchID=@batchId AND Sequence > {1}", count, sequence);
 
-                using (var connection = new SqlConnection(ConnectionBuilder.ConnectionString))
+                using (var connection = SaveTransaction == null ? new SqlConnection(ConnectionBuilder.ConnectionString) : null)
                 {
-                    connection.Open();
-                    using (SqlCommand command = new SqlCommand(sql, connection))
+                    connection?.Open();
+                    using (SqlCommand command = new SqlCommand(sql, connection ?? SaveTransaction.Connection, SaveTransaction))
                     {
                         command.Parameters.AddWithValue("@batchId", batchId ?? "");
 
@@ -1125,10 +1139,10 @@ namespace PS6DataflowConverter
 
                 var sql = "SELECT X,Y FROM pbBatchUIInfo WHERE BatchID=@batchId AND BatchStepID=@batchStepId";
 
-                using (var connection = new SqlConnection(ConnectionBuilder.ConnectionString))
+                using (var connection = SaveTransaction == null ? new SqlConnection(ConnectionBuilder.ConnectionString) : null)
                 {
-                    connection.Open();
-                    using (SqlCommand command = new SqlCommand(sql, connection))
+                    connection?.Open();
+                    using (SqlCommand command = new SqlCommand(sql, connection ?? SaveTransaction.Connection, SaveTransaction))
                     {
                         command.Parameters.AddWithValue("@batchId", firstStep.OrgStep.BatchID ?? "");
                         command.Parameters.AddWithValue("@batchStepId", firstStep.OrgStep.BatchStepID ?? "");

@@ -244,6 +244,28 @@ namespace PS6DataflowConverter.Tests.Program
         }
 
         [Fact]
+        public void Save_FailedInsertLeavesTheDataflowAsItWas()
+        {
+            FormDriver.Run(d =>
+            {
+                d.Rows("INSERT INTO pbBatchStep (BatchID, BatchStepID, Name, CLRType, Sequence) VALUES ('DF02', 'S0202_1', 'Notify', 'GenericSQLCommand', 99)");
+                string sql = "SELECT BatchStepID, CLRType, Sequence FROM pbBatchStep WHERE BatchID='DF02' ORDER BY Sequence";
+                List<string> before = d.Rows(sql);
+                frmMain form = StartWithSolution(d);
+                ConvertStep(form, "Weekly OLAP", "Build cubes");
+                FormDriver.Click(form, "btnSave");
+                Assert.Equal(new[] { "Error inserting new step" }, d.Dialogs.Select(t => t.Split(':')[0]));
+                Assert.Equal(before, d.Rows(sql));
+
+                // a later multi-step save still moves the sequences after its own step
+                ConvertStep(form, "Weekly OLAP", "Process cubes");
+                FormDriver.Click(form, "btnSave");
+                Assert.Equal("S0201 S0202 S0203 S0204 S0204_1 S0205 S0206 S0207 S0202_1",
+                    string.Join(" ", d.Rows("SELECT BatchStepID FROM pbBatchStep WHERE BatchID='DF02' ORDER BY Sequence")));
+            });
+        }
+
+        [Fact]
         public void ConvertSelectedDataflows_WithAndWithoutLoadSourceData()
         {
             FormDriver.Run(d =>
