@@ -146,6 +146,42 @@ namespace PelroVan.Common.Tests.Interop
             Assert.True(item.GetToolStripMenuItem().Available);
         }
 
+        // An override with exceptions hides all the publisher's items but the excepted ones, and can be
+        // given again with other exceptions.
+        [Fact]
+        public void OverrideExceptionsCanBeReplaced()
+        {
+            MenuContractItem open = Item("Open", null, new PathToken("File"));
+            MenuContractItem save = Item("Save", null, new PathToken("File"));
+            var addIn = new AddIn("A", open, save);
+            var manager = new MenuManager(new MenuStrip());
+            Build(manager, addIn);
+
+            manager.InvokePublisherSourceShowStrategyOverride(addIn, MenuContractStrategy.Hide, new[] { open });
+            Assert.True(open.GetToolStripMenuItem().Available);
+            Assert.False(save.GetToolStripMenuItem().Available);
+
+            manager.InvokePublisherSourceShowStrategyOverride(addIn, MenuContractStrategy.Hide, new[] { save });
+            Assert.False(open.GetToolStripMenuItem().Available);
+            Assert.True(save.GetToolStripMenuItem().Available);
+        }
+
+        // An item moved to another group leaves the group it was in.
+        [Fact]
+        public void ItemMovedToAnotherGroupLeavesTheFormerGroup()
+        {
+            MenuContractItemGroup first = MenuContractItemGroupManager.CreateOrGetGroup(Guid.NewGuid().ToString());
+            MenuContractItemGroup second = MenuContractItemGroupManager.CreateOrGetGroup(Guid.NewGuid().ToString());
+            MenuContractItem item = Item("Open", null, new PathToken("File"));
+
+            item.Group = first;
+            item.Group = second;
+
+            Assert.DoesNotContain(item, first.AssociatedItems);
+            Assert.Same(item, second.AssociatedItems.Single());
+            Assert.Same(second, item.Group);
+        }
+
         // An add-in registered with the add-in manager is announced and found there.
         [Fact]
         public void RegisteredAddInIsAnnounced()

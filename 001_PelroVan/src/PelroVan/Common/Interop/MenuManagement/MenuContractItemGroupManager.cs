@@ -93,6 +93,11 @@ namespace Pelrovan.Common.Interop.MenuManagement
                 throw new ArgumentNullException("group");
             }
 
+            if (item.OwnerGroup != group)
+            {
+                RemoveGroupAssociaction(item);
+            }
+
             if (!m_associations.ContainsKey(group.GroupName))
             {
                 List<MenuContractItem> groupItems = new List<MenuContractItem>();

@@ -145,7 +145,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
 
             if (exceptions != null)
             {
-                m_showStrategyOverridesExceptions.Add(publisher, exceptions);
+                m_showStrategyOverridesExceptions[publisher] = exceptions;
             }
             InvokePublisherSourceShowStrategyOverride(publisher, showStrategy);
          }
@@ -500,8 +500,8 @@ namespace Pelrovan.Common.Interop.MenuManagement
             ToolStripItem item1 = dropDownItems[index1];
             ToolStripItem item2 = dropDownItems[index2];
 
-            dropDownItems.RemoveAt(index1);
             dropDownItems.RemoveAt(index2);
+            dropDownItems.RemoveAt(index1);
 
             dropDownItems.Insert(index1, item2);
             dropDownItems.Insert(index2, item1);
