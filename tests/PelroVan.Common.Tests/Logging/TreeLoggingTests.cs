@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using Pelrovan.Common.Logging;
 using Xunit;
 
@@ -59,6 +60,26 @@ namespace PelroVan.Common.Tests.Logging
                 Assert.Same(child, StandardLogBranch.GetCurrent<StandardLogBranch>());
             }
             Assert.Null(StandardLogBranch.GetCurrent<StandardLogBranch>());
+        }
+
+        // The data contract serializer runs no constructor; the entry still reads back and tracks changes.
+        [Fact]
+        public void Log_entry_reads_back_through_the_data_contract_serializer()
+        {
+            var entry = new StandardLogEntry("W021", "Recovery model not set", LogType.Warning, "details", null);
+            var serializer = new DataContractSerializer(typeof(StandardLogEntry));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, entry);
+            stream.Position = 0;
+
+            var read = (StandardLogEntry)serializer.ReadObject(stream);
+
+            Assert.Equal(entry.Id, read.Id);
+            Assert.Equal("Recovery model not set", read.Message);
+            Assert.Equal(LogType.Warning, read.LogType);
+            Assert.Equal("details", read.Details);
+            read.Message = "changed";
+            Assert.Equal("changed", read.Message);
         }
 
         [Fact]

@@ -120,7 +120,7 @@ namespace Pelrovan.Common.Logging
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
         

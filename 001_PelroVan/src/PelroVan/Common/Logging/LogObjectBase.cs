@@ -281,6 +281,7 @@ namespace Pelrovan.Common.Logging
         private void OnDeserializingInner(StreamingContext streamingContext)
         {
             _synchRoot = new Object();
+            _updatedValues = new Dictionary<String, Object>();
             OnDeserializing(streamingContext);
         }
 

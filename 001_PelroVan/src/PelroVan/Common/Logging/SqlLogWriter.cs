@@ -191,11 +191,12 @@ namespace Pelrovan.Common.Logging
 		private void ExecuteWithDeadlockRetry(SqlCommand command)
 		{
 			int retries = 0;
-			while (!SqlLogWriter.TryExecute(command) && retries < this._deadlockRetryCount)
+			bool executed;
+			while (!(executed = SqlLogWriter.TryExecute(command)) && retries < this._deadlockRetryCount)
 			{
 				retries++;
 			}
-			if (retries >= this._deadlockRetryCount)
+			if (!executed)
 			{
 				throw new Exception(string.Format("Unable to update Log Table. Deadlock occurred. Try setting the SqlLogWriter_DeadlockRetryCount app setting to a higher value and / or truncate the log table ('{0}').", "pbMessageLog"));
 			}
