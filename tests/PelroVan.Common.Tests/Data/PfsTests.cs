@@ -114,6 +114,20 @@ namespace PelroVan.Common.Tests.Data
         }
 
         [Fact]
+        public void CreateDatabaseFromPFS_takes_a_name_in_brackets()
+        {
+            string pfs = Package("6.1.2", Objects(new object[] { "Items", "6.1.2", "U", 2, "CREATE TABLE Items (Id int NOT NULL)" }));
+            var instance = new MetaModelServerInstance(m_server.ConnectionString().ConnectionString);
+
+            Assert.True(instance.CreateDatabaseFromPFS("[PfsBracketed]", null, pfs, NewLog("Create")));
+
+            using (var executer = new SqlExecuter(m_server.ConnectionString("PfsBracketed").ConnectionString))
+            {
+                Assert.Equal("6.1.2", executer.ExecuteScalar<string>("SELECT VersionID FROM _pbDBCURVER"));
+            }
+        }
+
+        [Fact]
         public void CreateDatabaseFromPFS_with_a_failing_object_reports_errors_and_marks_the_version_invalid()
         {
             string pfs = Package("6.1.3", Objects(new object[] { "Broken", "1", "U", 2, "CREATE TABLE Broken (" }));
@@ -160,6 +174,30 @@ namespace PelroVan.Common.Tests.Data
             StandardLogBranch objects = log.Content.OfType<StandardLogBranch>().Single();
             Assert.Equal(new[] { "IPCPFSm012", "IPCPFSm120", "IPCPFSm122" }, objects.Content.Select(e => e.MessageCode));
             Assert.Equal("Completed with success.", log.Message);
+        }
+
+        // an empty version table reads as no version, and the upgrade applies every version of the package
+        [Fact]
+        public void UpgradeDatabaseFromPFS_without_a_recorded_version_applies_each_version()
+        {
+            MetaModelDatabase database = CreatedDatabase("PfsUnversioned");
+            using (var executer = new SqlExecuter(database.ConnectionString))
+            {
+                executer.ExecuteNonQuery("DELETE FROM _pbDBCURVER");
+            }
+            Assert.Equal("??.??", database.DatabaseVersion);
+            string pfs = Package("6.1.4", Objects(
+                new object[] { "Orders", "6.1.3", "U", 2, "CREATE TABLE Orders (Id int NOT NULL)" },
+                new object[] { "Lines", "6.1.4", "U", 3, "CREATE TABLE Lines (Id int NOT NULL)" }));
+
+            Assert.True(database.UpgradeDatabaseFromPFS(pfs, NewLog("Upgrade")));
+
+            using (var executer = new SqlExecuter(database.ConnectionString))
+            {
+                Assert.True(executer.TableExists("Orders"));
+                Assert.True(executer.TableExists("Lines"));
+            }
+            Assert.Equal("6.1.4", database.RefreshVersion().ToString().Replace(".00", "."));
         }
 
         [Fact]

@@ -293,7 +293,7 @@ namespace Pelrovan.Common.PFS.Deployment
                     {
                         // Find the current version of the database. This is used to identify which
                         // objects that needs update.
-                        sCurrentDbVersion = SqlExecuter.ExecuteScalar(@"Select VersionID from _pbDBCURVER", oCon).ToString();
+                        sCurrentDbVersion = Convert.ToString(SqlExecuter.ExecuteScalar(@"Select VersionID from _pbDBCURVER", oCon));
 
                         // If there is no version or the version is invalid, 
                         // we will assume that the database is missing base data
@@ -1093,12 +1093,13 @@ namespace Pelrovan.Common.PFS.Deployment
                         ///         tables that has filtering columns that are not covered by generic sql)
                         if (oTblScr.Rows.Count > 0)
                         {
-                            var filter = " WHERE ";
+                            var filter = "";
                             if (!String.IsNullOrEmpty(rowCurDefDta["IsDbStdDtaMod"].ToString()))
                             {
-                                filter += "NOT " + rowCurDefDta["IsDbStdDtaMod"];
+                                filter += " AND (NOT " + rowCurDefDta["IsDbStdDtaMod"];
                                 if (!String.IsNullOrEmpty(rowCurDefDta["IsDbStdDta"].ToString()))
                                     filter += " AND " + rowCurDefDta["IsDbStdDta"];
+                                filter += ")";
                             }
 
                             ///  get rid of data first - use transaction in case data deletion fails
@@ -1138,11 +1139,13 @@ namespace Pelrovan.Common.PFS.Deployment
                                     {
                                         if (oSqlTmpTbl.Rows.Count > 0)
                                         {
-                                            sql = "DELETE FROM " + sTabId + " WHERE " + searchCriteria;
+                                            sql = "DELETE FROM " + sTabId + " WHERE " + searchCriteria + filter;
                                             using (var fooDelete = new SqlCommand(sql, oCon))
                                             {
                                                 fooDelete.Transaction = oTran;
-                                                fooDelete.ExecuteNonQuery();
+                                                // a row the client changed stays, so the package's row for its key is not loaded
+                                                if (fooDelete.ExecuteNonQuery() == 0)
+                                                    oTblScr.Rows.RemoveAt(i);
                                             }
                                         }
                                     }
@@ -1955,7 +1958,7 @@ namespace Pelrovan.Common.PFS.Deployment
                     }
                     try
                     {
-                        var versionId = SqlExecuter.ExecuteScalar(@"Select VersionID from _pbDBCURVER", oCon).ToString();
+                        var versionId = Convert.ToString(SqlExecuter.ExecuteScalar(@"Select VersionID from _pbDBCURVER", oCon));
                         if (String.IsNullOrEmpty(versionId))
                             versionId = "??.??";
                         

@@ -391,7 +391,7 @@ namespace Pelrovan.Common.PFS.Deployment
 
                 sql = string.Format(sql, EscapeSqlLiteral(_versionNo), EscapeSqlLiteral(tblVersion.Rows[0]["VersionDescription"].ToString()));
                 SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(this.ConnectionString);
-                builder.InitialCatalog = databaseName;
+                builder.InitialCatalog = dbName.Substring(1, dbName.Length - 2);
                 sqlExecuter = new SqlExecuter(builder.ToString());
                 try
                 {
