@@ -122,10 +122,13 @@ namespace Pelrovan.Common.DirectoryServices {
         /// Gets a user's display name.
         /// </summary>
         /// <param name="userName">User name to get display name for.</param>
-        /// <returns>A string that represents a user's display name.</returns>
+        /// <returns>A string that represents a user's display name, or null if the user is not found or has none.</returns>
         public string GetUserDisplayName(string userName) {
             SearchResult searchResult = FindByUserName(userName);
-            var displayName = searchResult.GetDirectoryEntry().Properties["displayName"][0].ToString();
+            if (searchResult == null) {
+                return null;
+            }
+            var displayName = searchResult.GetDirectoryEntry().Properties["displayName"].Value as string;
             return (displayName);
         }
 
@@ -185,7 +188,7 @@ namespace Pelrovan.Common.DirectoryServices {
 
             List<DirectoryItem> rList = this.GetUsersAndGroupsImpl(filter);
 
-            returnList.AddRange(rList.Select(p => string.Format(string.Format("{0} ({1})", p.SAMAccountName, p.Name))));
+            returnList.AddRange(rList.Select(p => string.Format("{0} ({1})", p.SAMAccountName, p.Name)));
 
             return returnList;
         }
@@ -273,14 +276,15 @@ namespace Pelrovan.Common.DirectoryServices {
             List<string> returnList = new List<string>();
             this.Filter = filter;            
 
-            foreach (SearchResult oResult in base.FindAll()) {
-                string groupName = "";
+            using (SearchResultCollection results = base.FindAll())
+            foreach (SearchResult oResult in results) {
+                List<string> groupNames = new List<string>();
                 string uID = "";
                 foreach (string sPropertyKey in oResult.Properties.PropertyNames) {
                     if (sPropertyKey == "memberof" || sPropertyKey == "samaccountname") {
                         foreach (var oPropertyValue in oResult.Properties[sPropertyKey]) {                            
                             if (sPropertyKey == "memberof") {
-                                groupName = oPropertyValue.ToString();
+                                groupNames.Add(oPropertyValue.ToString());
                             }
                             else if (sPropertyKey == "samaccountname" && oPropertyValue.ToString() == userID) {
                                     uID = oPropertyValue.ToString();
@@ -288,7 +292,11 @@ namespace Pelrovan.Common.DirectoryServices {
                         }
                     }
                 }
-                if (uID != "" && groupName != "") {
+                if (uID == "") {
+                    continue;
+                }
+                foreach (string memberOf in groupNames) {
+                    string groupName = memberOf;
                     int pos = groupName.IndexOf("=", 1);
                     int pos2 = groupName.IndexOf(",", 1);
                     if (pos == -1) {

@@ -43,6 +43,10 @@ namespace Pelrovan.Common.Security.Authentication
             {
                 throw new ArgumentException("userName cannot be null or empty", "userName");
             }
+            if (String.IsNullOrEmpty(password))
+            {
+                throw new ArgumentException("password cannot be null or empty", "password");
+            }
             string domain, user;
             if (userName.IndexOf('\\') == -1)
             {
@@ -59,12 +63,14 @@ namespace Pelrovan.Common.Security.Authentication
                   
             try
             {
-                DirectoryEntry entry = new DirectoryEntry("LDAP://" + domain, userName, password);
-                DirectorySearcher searcher = new DirectorySearcher(entry, "(sAMAccountName=" + EscapeLdapFilterValue(user) + ")");              
-                searcher.PropertiesToLoad.Add("cn");
-                if (searcher.FindOne() == null)
+                using (DirectoryEntry entry = new DirectoryEntry("LDAP://" + domain, userName, password))
+                using (DirectorySearcher searcher = new DirectorySearcher(entry, "(sAMAccountName=" + EscapeLdapFilterValue(user) + ")"))
                 {
-                    throw new AuthenticationException(String.Format("User '{0}' could not be authenticated on domain '{1}'", user, domain));
+                    searcher.PropertiesToLoad.Add("cn");
+                    if (searcher.FindOne() == null)
+                    {
+                        throw new AuthenticationException(String.Format("User '{0}' could not be authenticated on domain '{1}'", user, domain));
+                    }
                 }
             }
             catch (Exception)

@@ -66,7 +66,10 @@ namespace Pelrovan.Common.Security.Authentication
 
         public string GetSecurityTokenForAuthenticatedUser(string userName)
         {
-            return this._securityTokens[userName.ToUpperInvariant()];
+            lock (this._lockObject)
+            {
+                return this._securityTokens[userName.ToUpperInvariant()];
+            }
         }
 
     }
