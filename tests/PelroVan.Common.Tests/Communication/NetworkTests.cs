@@ -127,21 +127,7 @@ namespace PelroVan.Common.Tests.Communication
         [Fact]
         public void DiscoveryFindsServerAndPayload()
         {
-            int port = FreeTcpPort();
-            DiscoveryDataEventArg reply = null;
-            var done = new ManualResetEventSlim();
-            using (var server = new DiscoveryServer(port))
-            using (var client = new DiscoveryClient(port))
-            {
-                server.BroadcastReceieved += () => PayloadBuilder.CreatePayload("Studio", "6.2", "SQL01", "pbSol1");
-                server.Start();
-                client.BroadcastAddress = IPAddress.Loopback;
-                client.DiscoveryReply += (s, e) => { reply = e; done.Set(); };
-                client.Start();
-                client.SendDiscoveryMessageRequest();
-                Assert.True(done.Wait(10000));
-                Assert.True(client.HasResponse);
-            }
+            DiscoveryDataEventArg reply = Discover(() => PayloadBuilder.CreatePayload("Studio", "6.2", "SQL01", "pbSol1"));
 
             Assert.Equal(Dns.GetHostName(), reply.HostName);
             var payload = new PayloadBuilder(reply.Payload);
@@ -154,22 +140,29 @@ namespace PelroVan.Common.Tests.Communication
         [Fact]
         public void DiscoveryReadsAReplyLargerThanItsBuffer()
         {
-            int port = FreeTcpPort();
             string payload = new string('x', 6000);
+            Assert.Equal(payload, Discover(() => payload).Payload);
+        }
+
+        // A discovery server on a free port answers with the payload; the client's first reply.
+        private static DiscoveryDataEventArg Discover(Func<string> payload)
+        {
+            int port = FreeTcpPort();
             DiscoveryDataEventArg reply = null;
             var done = new ManualResetEventSlim();
             using (var server = new DiscoveryServer(port))
             using (var client = new DiscoveryClient(port))
             {
-                server.BroadcastReceieved += () => payload;
+                server.BroadcastReceieved += payload;
                 server.Start();
                 client.BroadcastAddress = IPAddress.Loopback;
                 client.DiscoveryReply += (s, e) => { reply = e; done.Set(); };
                 client.Start();
                 client.SendDiscoveryMessageRequest();
                 Assert.True(done.Wait(10000));
+                Assert.True(client.HasResponse);
             }
-            Assert.Equal(payload, reply.Payload);
+            return reply;
         }
 
         [Fact]
