@@ -135,14 +135,17 @@ namespace Pelrovan.Common.Device
 
 				var list = new List<KeyValuePair<string, string>>();
 
-				foreach (ManagementObject wmi_HD in m_searcher.Get())
+				using (ManagementObjectCollection media = m_searcher.Get())
 				{
-					if (wmi_HD["Tag"] != null && wmi_HD["SerialNumber"] != null)
+					foreach (ManagementObject wmi_HD in media)
 					{
-						list.Add(new KeyValuePair<string, string>(wmi_HD["Tag"].ToString(), wmi_HD["SerialNumber"].ToString()));
-					}
+						if (wmi_HD["Tag"] != null && wmi_HD["SerialNumber"] != null)
+						{
+							list.Add(new KeyValuePair<string, string>(wmi_HD["Tag"].ToString(), wmi_HD["SerialNumber"].ToString()));
+						}
 
-					wmi_HD.Dispose();
+						wmi_HD.Dispose();
+					}
 				}
 
 

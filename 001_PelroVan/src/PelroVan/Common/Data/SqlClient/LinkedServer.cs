@@ -441,6 +441,11 @@ namespace Pelrovan.Common.Data.SqlClient
 
 				return linkedServerName;
 			}
+			catch (PelroVanException pex) when (pex.InnerException is SqlException ex && ex.Number == 18456 && sourceConnectionString.IntegratedSecurity)
+			{
+				// the callees wrap the SqlException in the application exception
+				throw new Exception(GetLinkedServerAuthenticationFailureErrorMessage(ex, targetMasterConnStrBldr.DataSource), ex);
+			}
 			catch (SqlException ex)
 			{
 				// distinguish the most issues with authentication
