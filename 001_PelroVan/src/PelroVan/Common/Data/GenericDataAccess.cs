@@ -36,10 +36,7 @@ namespace Pelrovan.Common.Data
 			try
 			{
 
-				var dbConn = (DbConnection)Activator.CreateInstance(m_connectionTypes[(int)providerType]);
-
-
-				return dbConn;
+				return (DbConnection)Activator.CreateInstance(m_connectionTypes[(int)providerType]);
 			}
 			catch (Exception)
 			{
@@ -52,9 +49,7 @@ namespace Pelrovan.Common.Data
 		{
 			try
 			{
-				var paramObj=new object[]{connectionString};
-                var dbConn = (DbConnection)Activator.CreateInstance(m_connectionTypes[(int)providerType], paramObj);
-				return dbConn;
+				return (DbConnection)Activator.CreateInstance(m_connectionTypes[(int)providerType], new object[] { connectionString });
 			}
 			catch(Exception)
 			{
@@ -68,9 +63,7 @@ namespace Pelrovan.Common.Data
 		{
 			try
 			{
-				var dbCmd = (DbCommand)Activator.CreateInstance(m_commandTypes[(int)providerType]);
-
-				return dbCmd;
+				return (DbCommand)Activator.CreateInstance(m_commandTypes[(int)providerType]);
 			}
 			catch (Exception)
 			{
@@ -84,9 +77,7 @@ namespace Pelrovan.Common.Data
 		{
 			try
 			{
-				var paramObj = new object[] { commandText };
-                var dbCmd = (DbCommand)Activator.CreateInstance(m_commandTypes[(int)providerType], paramObj);
-				return dbCmd;
+				return (DbCommand)Activator.CreateInstance(m_commandTypes[(int)providerType], new object[] { commandText });
 			}
 			catch (Exception)
 			{

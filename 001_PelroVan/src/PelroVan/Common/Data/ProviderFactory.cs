@@ -14,7 +14,7 @@ namespace Pelrovan.Common.Data
 			{
 				lock (_lockObject)
 				{
-					var conn = (IDbConnection)CreateConnection<T>(connectionString);
+					var conn = CreateConnection<T>(connectionString);
 					conn.Open();
 
 					return new TransactionMechanism(conn.BeginTransaction(),conn, true);
@@ -34,7 +34,7 @@ namespace Pelrovan.Common.Data
 			{
 				lock (_lockObject)
 				{
-					var conn = (IDbConnection)CreateConnection<T>(connectionString);
+					var conn = CreateConnection<T>(connectionString);
 					conn.Open();
 
 					return new TransactionMechanism(conn.BeginTransaction(transactionIsolationLevel), conn, true);
@@ -55,10 +55,10 @@ namespace Pelrovan.Common.Data
 			{
 				lock (_lockObject)
 				{
-					var conn = (IDbConnection)Activator.CreateInstance<T>();
+					T conn = Activator.CreateInstance<T>();
 					conn.ConnectionString = connectionString;
 
-					return (T)conn;
+					return conn;
 				}
 
 			}
@@ -76,10 +76,10 @@ namespace Pelrovan.Common.Data
 			{
 				lock (_lockObject)
 				{
-					var cmd = (IDbCommand)Activator.CreateInstance<T>();
+					T cmd = Activator.CreateInstance<T>();
 					cmd.CommandText = commandText;
 					cmd.CommandTimeout = m_commandTimeout;
-					return (T)cmd;
+					return cmd;
 				}
 			}
 			catch (Exception e)
@@ -96,10 +96,10 @@ namespace Pelrovan.Common.Data
 			{
 				lock (_lockObject)
 				{
-					var cmd = (IDbCommand)Activator.CreateInstance<T>();
+					T cmd = Activator.CreateInstance<T>();
 
 					cmd.CommandTimeout = m_commandTimeout;
-					return (T)cmd;
+					return cmd;
 				}
 			}
 			catch (Exception e)

@@ -79,7 +79,7 @@ namespace Pelrovan.Common.Data.SqlClient
             }
         }
 
-        public virtual int ExecuteNonQuery(string procedureName, List<SqlParameter> paramenters)
+        public virtual int ExecuteNonQuery(string procedureName, List<SqlParameter> parameters)
         {
 
             try
@@ -92,7 +92,7 @@ namespace Pelrovan.Common.Data.SqlClient
                     m_command.CommandTimeout = m_timeout;
                     m_command.Parameters.Clear();
                     m_command.CommandText = procedureName;
-                    foreach (SqlParameter parameter in paramenters)
+                    foreach (SqlParameter parameter in parameters)
                     {
                         m_command.Parameters.Add(parameter);
                     }
@@ -106,7 +106,7 @@ namespace Pelrovan.Common.Data.SqlClient
                     m_command.CommandTimeout = m_timeout;
                     m_command.Parameters.Clear();
                     m_command.CommandText = procedureName;
-                    foreach (SqlParameter parameter in paramenters)
+                    foreach (SqlParameter parameter in parameters)
                     {
                         m_command.Parameters.Add(parameter);
                     }
@@ -486,7 +486,7 @@ namespace Pelrovan.Common.Data.SqlClient
             }
         }
 
-        public virtual DataTable Execute(string procedureName, List<SqlParameter> paramenters)
+        public virtual DataTable Execute(string procedureName, List<SqlParameter> parameters)
         {
 
             try
@@ -499,7 +499,7 @@ namespace Pelrovan.Common.Data.SqlClient
                     m_command.CommandTimeout = m_timeout;
                     m_command.Parameters.Clear();
                     m_command.CommandText = procedureName;
-                    foreach (SqlParameter parameter in paramenters)
+                    foreach (SqlParameter parameter in parameters)
                     {
                         m_command.Parameters.Add(parameter);
                     }
@@ -518,7 +518,7 @@ namespace Pelrovan.Common.Data.SqlClient
                     m_command.CommandTimeout = m_timeout;
                     m_command.Parameters.Clear();
                     m_command.CommandText = procedureName;
-                    foreach (SqlParameter parameter in paramenters)
+                    foreach (SqlParameter parameter in parameters)
                     {
                         m_command.Parameters.Add(parameter);
                     }
@@ -542,7 +542,7 @@ namespace Pelrovan.Common.Data.SqlClient
             }
         }
 
-        public virtual DataTable Execute(string procedureName, List<SqlParameter> paramenters, int queryTimeout)
+        public virtual DataTable Execute(string procedureName, List<SqlParameter> parameters, int queryTimeout)
         {
 
             try
@@ -555,7 +555,7 @@ namespace Pelrovan.Common.Data.SqlClient
                     m_command.Parameters.Clear();
                     m_command.CommandText = procedureName;
                     m_command.CommandTimeout = queryTimeout;
-                    foreach (SqlParameter parameter in paramenters)
+                    foreach (SqlParameter parameter in parameters)
                     {
                         m_command.Parameters.Add(parameter);
                     }
@@ -574,7 +574,7 @@ namespace Pelrovan.Common.Data.SqlClient
                     m_command.Parameters.Clear();
                     m_command.CommandText = procedureName;
                     m_command.CommandTimeout = queryTimeout;
-                    foreach (SqlParameter parameter in paramenters)
+                    foreach (SqlParameter parameter in parameters)
                     {
                         m_command.Parameters.Add(parameter);
                     }

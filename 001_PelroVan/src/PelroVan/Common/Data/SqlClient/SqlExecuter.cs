@@ -290,17 +290,17 @@ namespace Pelrovan.Common.Data
                 }
             }
 
-            public int ExecuteNonQuery(string sqlStatement, List<SqlParameter> paramenters)
+            public int ExecuteNonQuery(string sqlStatement, List<SqlParameter> parameters)
             {
-                return ExecuteNonQueryParameterized(sqlStatement, null, paramenters);
+                return ExecuteNonQueryParameterized(sqlStatement, null, parameters);
             }
 
-            public int ExecuteNonQuery(string sqlStatement, int commandTimeout, List<SqlParameter> paramenters)
+            public int ExecuteNonQuery(string sqlStatement, int commandTimeout, List<SqlParameter> parameters)
             {
-                return ExecuteNonQueryParameterized(sqlStatement, commandTimeout, paramenters);
+                return ExecuteNonQueryParameterized(sqlStatement, commandTimeout, parameters);
             }
 
-            private int ExecuteNonQueryParameterized(string sqlStatement, int? commandTimeout, List<SqlParameter> paramenters)
+            private int ExecuteNonQueryParameterized(string sqlStatement, int? commandTimeout, List<SqlParameter> parameters)
             {
                 try
                 {
@@ -314,7 +314,7 @@ namespace Pelrovan.Common.Data
                         }
                         _sqlCommand.Parameters.Clear();
                         _sqlCommand.CommandText = sqlStatement;
-                        foreach (SqlParameter parameter in paramenters)
+                        foreach (SqlParameter parameter in parameters)
                         {
                             _sqlCommand.Parameters.Add(parameter);
                         }
@@ -331,7 +331,7 @@ namespace Pelrovan.Common.Data
                         _sqlCommand.Connection = sqlConnection;
                         _sqlCommand.Parameters.Clear();
                         _sqlCommand.CommandText = sqlStatement;
-                        foreach (SqlParameter parameter in paramenters)
+                        foreach (SqlParameter parameter in parameters)
                         {
                             _sqlCommand.Parameters.Add(parameter);
                         }
@@ -1538,7 +1538,7 @@ namespace Pelrovan.Common.Data
                     return null;
                 }
 
-                Dictionary<string, string> columns = new Dictionary<string, string>();
+                Dictionary<string, string> foreignKeys = new Dictionary<string, string>();
 
                 string schema = null;
                 if (!string.IsNullOrEmpty(schemaName))
@@ -1576,15 +1576,15 @@ namespace Pelrovan.Common.Data
                                 foreach(DataRow row in ds.Rows)
                                 {
                                     string constraint = row.Field<string>(0);
-                                    string referencedTable = row.Field<string>(1);
-                                    columns.Add(constraint, referencedTable);
+                                    string referencingTable = row.Field<string>(1);
+                                    foreignKeys.Add(constraint, referencingTable);
                                 }
                             }
                         }
                     }
                 }
 
-                return columns;
+                return foreignKeys;
             }
 
 
@@ -1601,7 +1601,7 @@ namespace Pelrovan.Common.Data
                     return null;
                 }
 
-                List<string> columns = new List<string>();
+                List<string> indexes = new List<string>();
 
                 string schema = null;
                 if (!string.IsNullOrEmpty(schemaName))
@@ -1645,14 +1645,14 @@ namespace Pelrovan.Common.Data
                                 foreach (DataRow row in ds.Rows)
                                 {
                                     string index = row.Field<string>(0);
-                                    columns.Add(index);
+                                    indexes.Add(index);
                                 }
                             }
                         }
                     }
                 }
 
-                return columns;
+                return indexes;
             }
 
             #endregion
