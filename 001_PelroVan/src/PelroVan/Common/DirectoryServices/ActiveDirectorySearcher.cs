@@ -175,8 +175,7 @@ namespace Pelrovan.Common.DirectoryServices {
         }
 
         public List<DirectoryItem> GetUsersAndGroupsData(string filter) {
-            List<DirectoryItem> rList = this.GetUsersAndGroupsImpl(filter);
-            return rList;
+            return this.GetUsersAndGroupsImpl(filter);
         }
 
         /// <summary>
@@ -186,9 +185,7 @@ namespace Pelrovan.Common.DirectoryServices {
         public List<string> GetUserAndGroups(string filter) {
             List<string> returnList = new List<string>();
 
-            List<DirectoryItem> rList = this.GetUsersAndGroupsImpl(filter);
-
-            returnList.AddRange(rList.Select(p => string.Format("{0} ({1})", p.SAMAccountName, p.Name)));
+            returnList.AddRange(this.GetUsersAndGroupsImpl(filter).Select(p => string.Format("{0} ({1})", p.SAMAccountName, p.Name)));
 
             return returnList;
         }
@@ -208,44 +205,44 @@ namespace Pelrovan.Common.DirectoryServices {
             }
 
             SearchResultCollection sResultSet = base.FindAll();
-            foreach (SearchResult resEnt1 in sResultSet) {
-                DirectoryItem directoryEntry = CreateDirectoryItem(resEnt1, m_domain);
-                returnList.Add(directoryEntry);
+            foreach (SearchResult searchResult in sResultSet) {
+                DirectoryItem directoryItem = CreateDirectoryItem(searchResult, m_domain);
+                returnList.Add(directoryItem);
             }
             sResultSet.Dispose();
 
             return returnList;
         }
 
-        private static DirectoryItem CreateDirectoryItem(SearchResult resEnt1, string defaultDomainName) {
+        private static DirectoryItem CreateDirectoryItem(SearchResult searchResult, string defaultDomainName) {
             var domainDescription = GetDomainFriendlyName(defaultDomainName);
 
-            DirectoryItem directoryEntry = new DirectoryItem();
-            directoryEntry.Domain = domainDescription;
+            DirectoryItem directoryItem = new DirectoryItem();
+            directoryItem.Domain = domainDescription;
 
-            foreach (string propertyName in resEnt1.Properties.PropertyNames) {
+            foreach (string propertyName in searchResult.Properties.PropertyNames) {
 
-                ResultPropertyValueCollection propertyValue = resEnt1.Properties[propertyName];
+                ResultPropertyValueCollection propertyValue = searchResult.Properties[propertyName];
                 if (propertyValue.Count > 0) {
                     if (string.Equals(propertyName, "name", StringComparison.OrdinalIgnoreCase)) {
-                        directoryEntry.Name = propertyValue[0].ToString();
+                        directoryItem.Name = propertyValue[0].ToString();
                     }
                     else if (string.Equals(propertyName, "samaccountname", StringComparison.OrdinalIgnoreCase)) {
-                        directoryEntry.SAMAccountName = propertyValue[0].ToString();
+                        directoryItem.SAMAccountName = propertyValue[0].ToString();
                     }
                     else if (string.Equals(propertyName, "objectsid", StringComparison.OrdinalIgnoreCase)) {
-                        directoryEntry.SID = new SecurityIdentifier((byte[])propertyValue[0], 0).ToString();
+                        directoryItem.SID = new SecurityIdentifier((byte[])propertyValue[0], 0).ToString();
                     }
                     else if (string.Equals("distinguishedname", propertyName, StringComparison.OrdinalIgnoreCase)) {
-                        directoryEntry.DistinguishedName = propertyValue[0].ToString();
+                        directoryItem.DistinguishedName = propertyValue[0].ToString();
                     }
                     else if (string.Equals("samaccounttype", propertyName, StringComparison.OrdinalIgnoreCase)) {
-                        directoryEntry.sAMAccountType = (sAMAccountTypes)(int)propertyValue[0];
+                        directoryItem.sAMAccountType = (sAMAccountTypes)(int)propertyValue[0];
                     }
                 }
             }
 
-            return directoryEntry;
+            return directoryItem;
         }
 
         /// <summary>
@@ -305,8 +302,8 @@ namespace Pelrovan.Common.DirectoryServices {
                     groupName = groupName.Substring(pos + 1, pos2 - pos - 1);
                     if (!returnList.Contains(groupName)) {
                         returnList.Add(groupName);
-                        var listaGrupa = this.GetGroupsForGroupID(groupName);
-                        foreach (string member in listaGrupa) {
+                        var parentGroups = this.GetGroupsForGroupID(groupName);
+                        foreach (string member in parentGroups) {
                             if (!returnList.Contains(member)) {
                                 returnList.Add(member);
                             }
@@ -384,9 +381,9 @@ namespace Pelrovan.Common.DirectoryServices {
         /// <param name="commonName">First name.</param> 
         /// <param name="surName">Last name.</param>
         /// <returns>A collection of objects.</returns>
-        public SearchResultCollection FindAll(string commonName, string surName, ObjectNameComparisonType fistNameSearchLogic, ObjectNameComparisonType lastNameSearchLogic) {
+        public SearchResultCollection FindAll(string commonName, string surName, ObjectNameComparisonType firstNameSearchLogic, ObjectNameComparisonType lastNameSearchLogic) {
             string filter = this.Filter;
-            this.Filter = CreateSearchFilter(commonName, surName, fistNameSearchLogic, lastNameSearchLogic);
+            this.Filter = CreateSearchFilter(commonName, surName, firstNameSearchLogic, lastNameSearchLogic);
             SearchResultCollection resultSet = base.FindAll();
             this.Filter = filter;
             return resultSet;

@@ -27,9 +27,7 @@ namespace Pelrovan.Common.OS
                 this.Status = "NA";
                 this.FreePhysicalMemory = "NA";
                 this.TotalVirtualMemorySize = "NA";
-                this.ProcessorArcitecture = PlatformArchitectures.Unknown;
-
-                PropertyData myPropertyData;
+                this.ProcessorArchitecture = PlatformArchitectures.Unknown;
 
                 try
                 {
@@ -41,14 +39,13 @@ namespace Pelrovan.Common.OS
                             {
                                 if (item.Value != null)
                                 {
-                                    myPropertyData = item;
-                                    switch (myPropertyData.Name)
+                                    switch (item.Name)
                                     {
                                         case "Caption":
-                                            this.OSName = myPropertyData.Value.ToString();
+                                            this.OSName = item.Value.ToString();
                                             break;
                                         case "OSArchitecture":
-                                            string osArc = myPropertyData.Value.ToString();
+                                            string osArc = item.Value.ToString();
                                             if (osArc.StartsWith("32"))
                                             {
                                                 this.OSArchitecture = OSArchitectures.b32;
@@ -63,25 +60,25 @@ namespace Pelrovan.Common.OS
                                             }
                                             break;
                                         case "OSProductSuite":
-                                            this.OSProductSuite = myPropertyData.Value.ToString();
+                                            this.OSProductSuite = item.Value.ToString();
                                             break;
                                         case "CodeSet":
-                                            this.CodeSet = myPropertyData.Value.ToString();
+                                            this.CodeSet = item.Value.ToString();
                                             break;
                                         case "CountryCode":
-                                            this.CountryCode = myPropertyData.Value.ToString();
+                                            this.CountryCode = item.Value.ToString();
                                             break;
                                         case "CSName":
-                                            this.CSName = myPropertyData.Value.ToString();
+                                            this.CSName = item.Value.ToString();
                                             break;
                                         case "Status":
-                                            this.Status = myPropertyData.Value.ToString();
+                                            this.Status = item.Value.ToString();
                                             break;
                                         case "FreePhysicalMemory":
-                                            this.FreePhysicalMemory = myPropertyData.Value.ToString();
+                                            this.FreePhysicalMemory = item.Value.ToString();
                                             break;
                                         case "TotalVirtualMemorySize":
-                                            this.TotalVirtualMemorySize = myPropertyData.Value.ToString();
+                                            this.TotalVirtualMemorySize = item.Value.ToString();
                                             break;
                                     }
                                 }
@@ -96,7 +93,7 @@ namespace Pelrovan.Common.OS
                 {
                     using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new ObjectQuery("SELECT * FROM Win32_Processor")))
                     {
-                        this.ProcessorArcitecture = PlatformArchitectures.Unknown;
+                        this.ProcessorArchitecture = PlatformArchitectures.Unknown;
 
                         foreach (ManagementObject queryObj in searcher.Get())
                         {
@@ -104,34 +101,33 @@ namespace Pelrovan.Common.OS
                             {
                                 if (item.Value != null)
                                 {
-                                    myPropertyData = item;
-                                    if (myPropertyData.Name == "Architecture")
+                                    if (item.Name == "Architecture")
                                     {
                                         int procArch = -1;
-                                        if ( int.TryParse(myPropertyData.Value.ToString(),out procArch))
+                                        if ( int.TryParse(item.Value.ToString(),out procArch))
                                         {
                                             switch (procArch)
                                             {
                                                 case 0:
-                                                    this.ProcessorArcitecture = PlatformArchitectures.X86;
+                                                    this.ProcessorArchitecture = PlatformArchitectures.X86;
                                                     break;
                                                 case 1:
-                                                    this.ProcessorArcitecture = PlatformArchitectures.MIPS;
+                                                    this.ProcessorArchitecture = PlatformArchitectures.MIPS;
                                                     break;
                                                 case 2:
-                                                    this.ProcessorArcitecture = PlatformArchitectures.ALPHA;
+                                                    this.ProcessorArchitecture = PlatformArchitectures.ALPHA;
                                                     break;
                                                 case 3:
-                                                    this.ProcessorArcitecture = PlatformArchitectures.POWERPC;
+                                                    this.ProcessorArchitecture = PlatformArchitectures.POWERPC;
                                                     break;
                                                 case 6:
-                                                    this.ProcessorArcitecture = PlatformArchitectures.IA64;
+                                                    this.ProcessorArchitecture = PlatformArchitectures.IA64;
                                                     break;
                                                 case 9:
-                                                    this.ProcessorArcitecture = PlatformArchitectures.X64;
+                                                    this.ProcessorArchitecture = PlatformArchitectures.X64;
                                                     break;
                                                 default:
-                                                    this.ProcessorArcitecture = PlatformArchitectures.Unknown;
+                                                    this.ProcessorArchitecture = PlatformArchitectures.Unknown;
                                                     break;
                                             }
 
@@ -194,7 +190,7 @@ namespace Pelrovan.Common.OS
         /// <summary>
         /// Get or Set the processor architecture
         /// </summary>
-        public PlatformArchitectures ProcessorArcitecture { get; set; }
+        public PlatformArchitectures ProcessorArchitecture { get; set; }
 
         /// <summary>
         /// Returns true if the running os is 64-bit
@@ -223,7 +219,7 @@ namespace Pelrovan.Common.OS
             {
                 try
                 {
-                    return ProcessorArcitecture;
+                    return ProcessorArchitecture;
                 }
                 catch
                 {

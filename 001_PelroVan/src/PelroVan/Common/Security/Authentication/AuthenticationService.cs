@@ -39,7 +39,7 @@ namespace Pelrovan.Common.Security.Authentication
             {
                 throw new ArgumentNullException("authenticationProvider", "AuthenticationProvider cannot be null");
             }
-            this._authenticationProvider = (IAuthenticationProvider)authenticationProvider;
+            this._authenticationProvider = authenticationProvider;
         }
 
         public bool Authenticate(string userName, string password)
