@@ -153,7 +153,7 @@ namespace PelroVan.Common.Tests.Communication
             using (var server = new DiscoveryServer(port))
             using (var client = new DiscoveryClient(port))
             {
-                server.BroadcastReceieved += payload;
+                server.BroadcastReceived += payload;
                 server.Start();
                 client.BroadcastAddress = IPAddress.Loopback;
                 client.DiscoveryReply += (s, e) => { reply = e; done.Set(); };

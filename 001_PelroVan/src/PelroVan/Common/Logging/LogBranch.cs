@@ -31,7 +31,7 @@ namespace Pelrovan.Common.Logging
             : this()
         {
             this.Message = heading;
-            LogItemType = "LogBranch";
+            LogItemType = LogItemTypes.LogItemType_Branch;
         }
 
         private void ContentCollectionInitialization()
@@ -56,9 +56,9 @@ namespace Pelrovan.Common.Logging
                 this.SynchronizationContext);
         }
 
-        protected override void OnDerserialized(StreamingContext streamingContext)
+        protected override void OnDeserialized(StreamingContext streamingContext)
         {
-            base.OnDerserialized(streamingContext);
+            base.OnDeserialized(streamingContext);
             // Serializers do not run constructors, so the collection and its callbacks are rebuilt
             // here as a new, empty collection.
             ContentCollectionInitialization();

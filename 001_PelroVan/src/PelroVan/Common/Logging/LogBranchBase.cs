@@ -63,7 +63,7 @@ namespace Pelrovan.Common.Logging
 
         protected LogBranchBase()
         {
-            LogItemType = "LogBranch";
+            LogItemType = LogItemTypes.LogItemType_Branch;
         }
 
         protected virtual void ItemBuildUp(LogObjectBase item)

@@ -27,7 +27,7 @@ namespace Pelrovan.Common.Logging
             if (_localInits.ContainsKey(typeof(TWriter)))
                 throw new ArgumentException("A LogWriter of the same type has already been registered");
 
-            _localInits.Add(typeof(TWriter), new KeyValuePair<Func<ILogWriter>, Action<ILogWriter>>(() => (ILogWriter)localInit(), 
+            _localInits.Add(typeof(TWriter), new KeyValuePair<Func<ILogWriter>, Action<ILogWriter>>(() => localInit(), 
                                                                                                     d => onUnload((TWriter)d)));
         }
 
@@ -37,7 +37,7 @@ namespace Pelrovan.Common.Logging
             if (_localInits.ContainsKey(typeof(TWriter)))
                 throw new ArgumentException("A LogWriter of the same type has already been registered");
 
-            _localInits.Add(typeof(TWriter), new KeyValuePair<Func<ILogWriter>, Action<ILogWriter>>(() => (ILogWriter)localInit(), null));
+            _localInits.Add(typeof(TWriter), new KeyValuePair<Func<ILogWriter>, Action<ILogWriter>>(() => localInit(), null));
         }
 
         public void RegisterLogWriter<TWriter>()
@@ -46,7 +46,7 @@ namespace Pelrovan.Common.Logging
             if (_localInits.ContainsKey(typeof(TWriter)))
                 throw new ArgumentException("A LogWriter of the same type has already been registered");
 
-            _localInits.Add(typeof(TWriter), new KeyValuePair<Func<ILogWriter>, Action<ILogWriter>>(() => (ILogWriter)new TWriter(), null));
+            _localInits.Add(typeof(TWriter), new KeyValuePair<Func<ILogWriter>, Action<ILogWriter>>(() => new TWriter(), null));
         }
 
         public void RegisterLogWriter<TWriter>(Action<TWriter> onUnload)
@@ -58,7 +58,7 @@ namespace Pelrovan.Common.Logging
             if (_localInits.ContainsKey(typeof(TWriter)))
                 throw new ArgumentException("A LogWriter of the same type has already been registered");
 
-            _localInits.Add(typeof(TWriter), new KeyValuePair<Func<ILogWriter>, Action<ILogWriter>>(() => (ILogWriter)new TWriter(),
+            _localInits.Add(typeof(TWriter), new KeyValuePair<Func<ILogWriter>, Action<ILogWriter>>(() => new TWriter(),
                                                                                                     c => onUnload((TWriter)c)));
         }
 

@@ -291,10 +291,10 @@ namespace Pelrovan.Common.Logging
         [OnDeserialized]
         private void OnDeserializedInner(StreamingContext streamingContext)
         {
-            OnDerserialized(streamingContext);
+            OnDeserialized(streamingContext);
         }
 
-        protected virtual void OnDerserialized(StreamingContext streamingContext)
+        protected virtual void OnDeserialized(StreamingContext streamingContext)
         { }
 
         protected virtual void OnSynchronizationContextChanged(SynchronizationContext synchronizationContext)

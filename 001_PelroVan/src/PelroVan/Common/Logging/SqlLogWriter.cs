@@ -96,7 +96,7 @@ namespace Pelrovan.Common.Logging
 			this._reflectionInfo = new Dictionary<Type, SqlLogWriter.LogObjectReflectionInfo>();
 			if (!int.TryParse(ConfigurationManager.AppSettings["SqlLogWriter_DeadlockRetryCount"], out this._deadlockRetryCount))
 			{
-				this._deadlockRetryCount = 100;
+				this._deadlockRetryCount = DeadlockRetryCount;
 			}
 		}
 
@@ -105,18 +105,17 @@ namespace Pelrovan.Common.Logging
 			using (SqlConnection sqlConnection = new SqlConnection(this._dbConnectionString))
 			{
 				sqlConnection.Open();
-				using (SqlCommand sqlCommand = new SqlCommand(string.Format("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = '{0}' AND table_type <> 'VIEW'", "pbMessageLog"), sqlConnection))
+				using (SqlCommand sqlCommand = new SqlCommand(string.Format("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = '{0}' AND table_type <> 'VIEW'", LogTableNames.StandardMessageLogTableName), sqlConnection))
 				{
 					sqlCommand.CommandTimeout = 120;
-					object obj = sqlCommand.ExecuteScalar();
-					if (obj == null || obj == DBNull.Value)
+					object existingTableName = sqlCommand.ExecuteScalar();
+					if (existingTableName == null || existingTableName == DBNull.Value)
 					{
 						using (Stream manifestResourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Pelrovan.Common.Logging.LogWriters.DefaultLogTableScript.txt"))
 						{
 							using (StreamReader streamReader = new StreamReader(manifestResourceStream))
 							{
-								string commandText = streamReader.ReadToEnd();
-								sqlCommand.CommandText = commandText;
+								sqlCommand.CommandText = streamReader.ReadToEnd();
 								sqlCommand.ExecuteNonQuery();
 							}
 						}
@@ -167,16 +166,16 @@ namespace Pelrovan.Common.Logging
 						this.ExecuteWithDeadlockRetry(sqlCommand);
 						logEntity.ClearUpdatedValues();
 					}
-					bool isMessageLogTable = string.Equals(info.TableName, "pbMessageLog", StringComparison.OrdinalIgnoreCase);
+					bool isMessageLogTable = string.Equals(info.TableName, LogTableNames.StandardMessageLogTableName, StringComparison.OrdinalIgnoreCase);
 					if (logEntity.IsUpdate)
 					{
-						if (logEntity.IsLogTypeChangedSinceLastWrite && (int)logEntity.LogType > 2 && isMessageLogTable)
+						if (logEntity.IsLogTypeChangedSinceLastWrite && logEntity.LogType > LogType.Trace && isMessageLogTable)
 						{
 							logEntity.IsLogTypeChangedSinceLastWrite = false;
 							this.UpdateAncestorLogTypes(logEntity, sqlConnection);
 						}
 					}
-					else if ((int)logEntity.LogType > 2 && isMessageLogTable)
+					else if (logEntity.LogType > LogType.Trace && isMessageLogTable)
 					{
 						this.UpdateAncestorLogTypes(logEntity, sqlConnection);
 					}
@@ -198,7 +197,7 @@ namespace Pelrovan.Common.Logging
 			}
 			if (!executed)
 			{
-				throw new Exception(string.Format("Unable to update Log Table. Deadlock occurred. Try setting the SqlLogWriter_DeadlockRetryCount app setting to a higher value and / or truncate the log table ('{0}').", "pbMessageLog"));
+				throw new Exception(string.Format("Unable to update Log Table. Deadlock occurred. Try setting the SqlLogWriter_DeadlockRetryCount app setting to a higher value and / or truncate the log table ('{0}').", LogTableNames.StandardMessageLogTableName));
 			}
 		}
 
@@ -235,16 +234,16 @@ namespace Pelrovan.Common.Logging
 			stringBuilder.AppendLine("DECLARE @TMP TABLE (Id nvarchar(50),ParentId nvarchar(50),LogType int);");
 			stringBuilder.Append("WITH MLog(Id,ParentId, LogType) AS (");
 			stringBuilder.Append(" SELECT l.Id, l.ParentId, l.LogType ");
-			stringBuilder.AppendFormat("\tFROM [dbo].[{0}] l WITH(NOLOCK)", "pbMessageLog");
+			stringBuilder.AppendFormat("\tFROM [dbo].[{0}] l WITH(NOLOCK)", LogTableNames.StandardMessageLogTableName);
 			stringBuilder.Append(" WHERE l.Id = @Id ");
 			stringBuilder.Append(" UNION ALL ");
-			stringBuilder.AppendFormat(" SELECT a.Id, a.ParentId, d.LogType FROM [dbo].[{0}] a WITH(NOLOCK) ", "pbMessageLog");
+			stringBuilder.AppendFormat(" SELECT a.Id, a.ParentId, d.LogType FROM [dbo].[{0}] a WITH(NOLOCK) ", LogTableNames.StandardMessageLogTableName);
 			stringBuilder.Append(" INNER JOIN MLog d ON a.Id = d.ParentId ");
-			stringBuilder.AppendFormat(" WHERE a.LogType < d.LogType AND a.LogItemType = '{0}' )", "LogBranch");
+			stringBuilder.AppendFormat(" WHERE a.LogType < d.LogType AND a.LogItemType = '{0}' )", LogItemTypes.LogItemType_Branch);
 			stringBuilder.AppendLine();
 			stringBuilder.AppendLine("INSERT INTO @TMP (Id, ParentId, LogType) SELECT * FROM MLog");
 			stringBuilder.Append(" UPDATE lg WITH(ROWLOCK) SET lg.LogType = m.LogType, lg.LastChanged = getdate() ");
-			stringBuilder.AppendFormat(" FROM [dbo].[{0}] lg ", "pbMessageLog");
+			stringBuilder.AppendFormat(" FROM [dbo].[{0}] lg ", LogTableNames.StandardMessageLogTableName);
 			stringBuilder.Append(" JOIN @TMP m ON lg.Id = m.Id ");
 			stringBuilder.Append(" WHERE m.Id <> @Id");
 			stringBuilder.AppendLine();
@@ -265,22 +264,22 @@ namespace Pelrovan.Common.Logging
 
 		private SqlLogWriter.LogObjectReflectionInfo ResolveReflectionInfo(LogObjectBase logEntity, Type logEntityType)
 		{
-			object[] customAttributes = logEntityType.GetCustomAttributes(typeof(LogTableAttribute), true);
-			if (customAttributes.Length == 0)
+			object[] tableAttributes = logEntityType.GetCustomAttributes(typeof(LogTableAttribute), true);
+			if (tableAttributes.Length == 0)
 			{
 				throw new ArgumentException("The log entity type does not have LogTableAttribute defined. SqlLogWriter cannot process the request");
 			}
 			SqlLogWriter.LogObjectReflectionInfo logObjectReflectionInfo = new SqlLogWriter.LogObjectReflectionInfo();
-			LogTableAttribute logTableAttribute = (LogTableAttribute)customAttributes[0];
+			LogTableAttribute logTableAttribute = (LogTableAttribute)tableAttributes[0];
 			logObjectReflectionInfo.TableName = logTableAttribute.TableName;
 			PropertyInfo[] properties = logEntityType.GetProperties();
 			for (int i = 0; i < properties.Length; i++)
 			{
 				PropertyInfo propertyInfo = properties[i];
-				object[] customAttributes2 = propertyInfo.GetCustomAttributes(typeof(LogColumnAttribute), true);
-				if (customAttributes2.Length != 0)
+				object[] columnAttributes = propertyInfo.GetCustomAttributes(typeof(LogColumnAttribute), true);
+				if (columnAttributes.Length != 0)
 				{
-					LogColumnAttribute logColumnAttribute = (LogColumnAttribute)customAttributes2[0];
+					LogColumnAttribute logColumnAttribute = (LogColumnAttribute)columnAttributes[0];
 					logObjectReflectionInfo.PropertyData.Add(new SqlLogWriter.PropertyData(propertyInfo, logColumnAttribute.ColumnName, logColumnAttribute.PropertyPath, logColumnAttribute.IsKey, logColumnAttribute.ValueExpression));
 				}
 			}
@@ -292,21 +291,21 @@ namespace Pelrovan.Common.Logging
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.AppendFormat("INSERT INTO {0} (", reflectionInfo.TableName);
-			foreach (SqlLogWriter.PropertyData current in reflectionInfo.PropertyData)
+			foreach (SqlLogWriter.PropertyData column in reflectionInfo.PropertyData)
 			{
-				stringBuilder.AppendFormat("{0},", current.ColumnName);
+				stringBuilder.AppendFormat("{0},", column.ColumnName);
 			}
 			stringBuilder.Remove(stringBuilder.Length - 1, 1);
 			stringBuilder.Append(") VALUES(");
-			foreach (SqlLogWriter.PropertyData current2 in reflectionInfo.PropertyData)
+			foreach (SqlLogWriter.PropertyData column in reflectionInfo.PropertyData)
 			{
-				if (current2.ValueExpression == null)
+				if (column.ValueExpression == null)
 				{
-					stringBuilder.AppendFormat("@{0},", Regex.Replace(current2.ColumnName, "\\[|\\]|\\s+", ""));
+					stringBuilder.AppendFormat("@{0},", Regex.Replace(column.ColumnName, "\\[|\\]|\\s+", ""));
 				}
 				else
 				{
-					stringBuilder.AppendFormat("{0},", current2.ValueExpression);
+					stringBuilder.AppendFormat("{0},", column.ValueExpression);
 				}
 			}
 			stringBuilder.Remove(stringBuilder.Length - 1, 1);
@@ -316,40 +315,40 @@ namespace Pelrovan.Common.Logging
 
 		private string BuildSqlUpdateStatement(LogObjectBase logEntity, SqlLogWriter.LogObjectReflectionInfo reflectionInfo)
 		{
-			List<SqlLogWriter.PropertyData> list = reflectionInfo.PropertyData.Where((SqlLogWriter.PropertyData c) => c.IsKeyColumn).ToList<SqlLogWriter.PropertyData>();
-			if (list.Count == 0)
+			List<SqlLogWriter.PropertyData> keyColumns = reflectionInfo.PropertyData.Where((SqlLogWriter.PropertyData c) => c.IsKeyColumn).ToList<SqlLogWriter.PropertyData>();
+			if (keyColumns.Count == 0)
 			{
 				throw new Exception("No PK columns defined");
 			}
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.AppendFormat("UPDATE {0} WITH(ROWLOCK) SET ", reflectionInfo.TableName);
 			Dictionary<string, object> updatedValues = logEntity.GetUpdatedValues();
-			foreach (SqlLogWriter.PropertyData current in reflectionInfo.PropertyData.Where((SqlLogWriter.PropertyData c) => !c.IsKeyColumn))
+			foreach (SqlLogWriter.PropertyData column in reflectionInfo.PropertyData.Where((SqlLogWriter.PropertyData c) => !c.IsKeyColumn))
 			{
-				if (current.ValueExpression == null)
+				if (column.ValueExpression == null)
 				{
-					if (updatedValues.ContainsKey(current.Property.Name))
+					if (updatedValues.ContainsKey(column.Property.Name))
 					{
-						if (string.Equals(current.ColumnName, "[LogType]", StringComparison.OrdinalIgnoreCase))
+						if (string.Equals(column.ColumnName, "[LogType]", StringComparison.OrdinalIgnoreCase))
 						{
-							stringBuilder.AppendFormat("{0} = (CASE WHEN @{1} > {0} THEN @{1} ELSE {0} END),", current.ColumnName, Regex.Replace(current.ColumnName, "\\[|\\]|\\s+", ""));
+							stringBuilder.AppendFormat("{0} = (CASE WHEN @{1} > {0} THEN @{1} ELSE {0} END),", column.ColumnName, Regex.Replace(column.ColumnName, "\\[|\\]|\\s+", ""));
 						}
 						else
 						{
-							stringBuilder.AppendFormat("{0} = @{1},", current.ColumnName, Regex.Replace(current.ColumnName, "\\[|\\]|\\s+", ""));
+							stringBuilder.AppendFormat("{0} = @{1},", column.ColumnName, Regex.Replace(column.ColumnName, "\\[|\\]|\\s+", ""));
 						}
 					}
 				}
 				else
 				{
-					stringBuilder.AppendFormat("{0} = {1},", current.ColumnName, current.ValueExpression);
+					stringBuilder.AppendFormat("{0} = {1},", column.ColumnName, column.ValueExpression);
 				}
 			}
 			stringBuilder.Length -= 1;
 			stringBuilder.AppendFormat(" WHERE ", new object[0]);
-			foreach (SqlLogWriter.PropertyData current2 in list)
+			foreach (SqlLogWriter.PropertyData keyColumn in keyColumns)
 			{
-				stringBuilder.AppendFormat("({0} = @{1}) AND ", current2.ColumnName, Regex.Replace(current2.ColumnName, "\\[|\\]|\\s+", ""));
+				stringBuilder.AppendFormat("({0} = @{1}) AND ", keyColumn.ColumnName, Regex.Replace(keyColumn.ColumnName, "\\[|\\]|\\s+", ""));
 			}
 			stringBuilder.Length -= 4;
 			return stringBuilder.ToString();

@@ -198,7 +198,7 @@ namespace Pelrovan.Common.Communication.Network
                             bytesReceived = m_socket.ReceiveFrom(messageBytes, 0, _bufferSize, SocketFlags.Peek, ref ep);
                             if (bytesReceived == _bufferSize)
                             {
-                                throw new SocketException(10040);
+                                throw new SocketException((int)SocketError.MessageSize);
                             }
                             bytesReceived = m_socket.ReceiveFrom(messageBytes, 0, _bufferSize, SocketFlags.None, ref ep);
 
@@ -216,7 +216,7 @@ namespace Pelrovan.Common.Communication.Network
                         catch (SocketException sex)
                         {
                             // A message larger than buffer size:
-                            if (sex.ErrorCode == 10040) // WSAEMSGSIZE
+                            if (sex.ErrorCode == (int)SocketError.MessageSize)
                             {
                                 // Double the buffer size
                                 _bufferSize *= 2;

@@ -8,7 +8,7 @@ using System.Threading;
 namespace Pelrovan.Common.Communication.Network
 {
     /// <summary>
-    /// Used to send data to discovery clients. The server will listen for incoming requests.  When a request is receieved,
+    /// Used to send data to discovery clients. The server will listen for incoming requests.  When a request is received,
     /// it looks for the protocol recognized by this class and invokes the BroadcastReceived event for retrieving the payload
     /// and then sends the payload back to the discovery client.
     /// </summary>
@@ -28,7 +28,7 @@ namespace Pelrovan.Common.Communication.Network
         /// Event is raised when a discovery client sends a request to this server.
         /// </summary>
         /// <returns>Func&lt;string&gt;.Returns a datagram payload that is sent back to a discovery client.</returns>
-        public event Func<string> BroadcastReceieved;
+        public event Func<string> BroadcastReceived;
 
         /// <summary>
         /// Intializes the server to listen to the given port
@@ -52,7 +52,7 @@ namespace Pelrovan.Common.Communication.Network
             {
                 if (disposing)
                 {
-                    BroadcastReceieved = null;
+                    BroadcastReceived = null;
 
                     if (m_socket != null)
                     {
@@ -176,7 +176,7 @@ namespace Pelrovan.Common.Communication.Network
 
         private string GetDataPayload()
         {
-            var del = BroadcastReceieved;
+            var del = BroadcastReceived;
 
             if (del != null)
             {

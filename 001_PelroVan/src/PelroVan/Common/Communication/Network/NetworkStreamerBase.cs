@@ -34,7 +34,7 @@ namespace Pelrovan.Common.Communication.Network
 
             byte[] buffer = new byte[1024];
 
-            StringBuilder mm = new StringBuilder();
+            StringBuilder messageBuilder = new StringBuilder();
 
             // The decoder keeps a character split between two reads until its last bytes arrive.
             Decoder decoder = Encoding.UTF8.GetDecoder();
@@ -46,11 +46,11 @@ namespace Pelrovan.Common.Communication.Network
             {
                 numRead = ns.Read(buffer, 0, buffer.Length);
 
-                mm.Append(chars, 0, decoder.GetChars(buffer, 0, numRead, chars, 0));
+                messageBuilder.Append(chars, 0, decoder.GetChars(buffer, 0, numRead, chars, 0));
             }
             while (ns.DataAvailable);
 
-            return mm.ToString();
+            return messageBuilder.ToString();
         }
 
         /// <summary>

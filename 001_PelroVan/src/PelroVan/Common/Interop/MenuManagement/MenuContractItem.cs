@@ -66,7 +66,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
         /// <summary>
         /// The event handler to wire to the clicked-event of the menu item when generated from the menu contract
         /// </summary>
-        public EventHandler ClickEventHander
+        public EventHandler ClickEventHandler
         {
             get { return m_clickEventHandler; }
             set { m_clickEventHandler = value; }

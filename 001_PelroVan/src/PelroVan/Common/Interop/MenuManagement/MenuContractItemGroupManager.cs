@@ -81,7 +81,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
         /// </summary>
         /// <param name="item">The item.</param>
         /// <param name="group">The group.</param>
-        protected virtual void SetGroupAssociaction(MenuContractItem item, MenuContractItemGroup group)
+        protected virtual void SetGroupAssociation(MenuContractItem item, MenuContractItemGroup group)
         {
 
             if (item == null)
@@ -95,7 +95,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
 
             if (item.OwnerGroup != group)
             {
-                RemoveGroupAssociaction(item);
+                RemoveGroupAssociation(item);
             }
 
             if (!m_associations.ContainsKey(group.GroupName))
@@ -121,7 +121,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
         /// Removes a group association. 
         /// </summary>
         /// <param name="item">The item to remove the association from.</param>
-        protected virtual void RemoveGroupAssociaction(MenuContractItem item)
+        protected virtual void RemoveGroupAssociation(MenuContractItem item)
         {
             if (item == null)
             {
@@ -218,7 +218,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
         /// <param name="group">The group.</param>
         internal static void SetAssociation(MenuContractItem item, MenuContractItemGroup group)
         {
-            Instance.SetGroupAssociaction(item, group);
+            Instance.SetGroupAssociation(item, group);
         }
 
         /// <summary>
@@ -243,7 +243,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
 
         internal static void RemoveAssociation(MenuContractItem item)
         {
-            Instance.RemoveGroupAssociaction(item);
+            Instance.RemoveGroupAssociation(item);
         }
 
         #endregion

@@ -79,12 +79,12 @@ namespace Pelrovan.Common.Interop.MenuManagement
 
              if (!m_menuSources.Contains(source))
              {
-                 bool sourceVisable = source.IsVisible();
+                 bool sourceVisible = source.IsVisible();
 
                  List<MenuContractItem> contract = source.GetContract();
                  for (int k = 0; k < contract.Count; k++)
                  {
-                     m_actualVisibility.Add(contract[k].Name, sourceVisable);
+                     m_actualVisibility.Add(contract[k].Name, sourceVisible);
                  }
 
                 source.PublisherVisibleChanged += new EventHandler<GenericEventArgs<bool>>(source_PublisherVisibleChanged);
@@ -103,7 +103,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
             {
                 source.PublisherVisibleChanged -= new EventHandler<GenericEventArgs<bool>>(source_PublisherVisibleChanged);
 
-                RemovePubliserItems(source);
+                RemovePublisherItems(source);
 
                 m_menuSources.Remove(source);
             }
@@ -170,9 +170,9 @@ namespace Pelrovan.Common.Interop.MenuManagement
             Update(publisher, publisher.IsVisible());
         }
 
-        private void RemovePubliserItems(IMenuContractPublisher publiser)
+        private void RemovePublisherItems(IMenuContractPublisher publisher)
         {
-            List<MenuContractItem> contract = publiser.GetContract();
+            List<MenuContractItem> contract = publisher.GetContract();
 
             for (int i = 0; i < contract.Count; i++)
             {
@@ -563,15 +563,15 @@ namespace Pelrovan.Common.Interop.MenuManagement
         private void SetVisibility(IMenuContractPublisher publisher, MenuContractItem item, bool visible)
         {
             bool valueToBeSet = true;
-            bool useStrategyOveriding = false;
+            bool useStrategyOverride = false;
             MenuContractStrategy strategy = MenuContractStrategy.ShowAlways;
             if (m_showStrategyOverrides.ContainsKey(publisher) && !IsOverrideShowStrategyException(publisher, item))
             {
                 strategy = m_showStrategyOverrides[publisher];
-                useStrategyOveriding = true;
+                useStrategyOverride = true;
             }
 
-            if (useStrategyOveriding)
+            if (useStrategyOverride)
             {
                 if (!visible)
                 {
@@ -604,7 +604,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
 
             for (int j = 0; j < item.Items.Count; j++)
             {
-                if (useStrategyOveriding)
+                if (useStrategyOverride)
                 {
                     if (!visible)
                     {
@@ -641,7 +641,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
         {
             if (m_showStrategyOverridesExceptions.ContainsKey(publisher))
             {
-                bool flag = false;
+                bool isException = false;
                 IEnumerable<MenuContractItem> excepts = m_showStrategyOverridesExceptions[publisher];
 
                 if (excepts == null)
@@ -653,12 +653,12 @@ namespace Pelrovan.Common.Interop.MenuManagement
                 {
                     if(item == itm)
                     {
-                        flag = true;
+                        isException = true;
                         break;
                     }
                 }
 
-                return flag;
+                return isException;
             }
             
             return false;
@@ -750,9 +750,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
                     return null;
                 }
 
-                ToolStripSeparator separator = dropDownItems[index] as ToolStripSeparator;
-
-                return separator;
+                return dropDownItems[index] as ToolStripSeparator;
             }
         }
 

@@ -3,7 +3,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
     public class PathToken
     {
         private string m_text;
-        private PathTokenParseStrategy m_parseStragety;
+        private PathTokenParseStrategy m_parseStrategy;
 
         public string Text
         {
@@ -22,18 +22,18 @@ namespace Pelrovan.Common.Interop.MenuManagement
         {
             get
             {
-                return m_parseStragety;
+                return m_parseStrategy;
             }
             set
             {
-                m_parseStragety = value;
+                m_parseStrategy = value;
             }
         }
 
         public PathToken(string text, PathTokenParseStrategy parseStrategy)
         {
             m_text = text;
-            m_parseStragety = parseStrategy;
+            m_parseStrategy = parseStrategy;
         }
 
         public PathToken(string text)

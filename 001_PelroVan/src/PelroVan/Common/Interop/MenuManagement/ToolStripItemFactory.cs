@@ -9,7 +9,7 @@ namespace Pelrovan.Common.Interop.MenuManagement
         {
             if (typeof(ToolStripMenuItem).Equals(typeof(T)))
             {
-                ToolStripMenuItem menu = new ToolStripMenuItem(source.Text, null, source.ClickEventHander);
+                ToolStripMenuItem menu = new ToolStripMenuItem(source.Text, null, source.ClickEventHandler);
                 menu.Name = source.Name;
                 for (int i = 0; i < source.Items.Count; i++)
                 {

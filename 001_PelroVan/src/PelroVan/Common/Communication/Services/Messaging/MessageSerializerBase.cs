@@ -20,14 +20,14 @@ namespace Pelrovan.Common.Communication.Services.Messaging
     public abstract class MessageSerializerBase : IMexFormatSerializer
     {
         #region Fields
-        private SynchronizationContext _syncronizationContext;
+        private SynchronizationContext _synchronizationContext;
         #endregion
 
         #region Public Properties
         public SynchronizationContext SynchronizationContext
         {
-            get { return _syncronizationContext; }
-            set { _syncronizationContext = value; }
+            get { return _synchronizationContext; }
+            set { _synchronizationContext = value; }
         }
         #endregion
 
@@ -57,12 +57,12 @@ namespace Pelrovan.Common.Communication.Services.Messaging
 
                 if (mexMessageContent != null)
                 {
-                    string attributeReferenceValue = mexMessageContent.GetAttribute("TypeReference");
+                    string typeReferenceValue = mexMessageContent.GetAttribute("TypeReference");
 
-                    string attributeValue = mexMessageContent.GetAttribute("CodeReference");
+                    string codeReferenceValue = mexMessageContent.GetAttribute("CodeReference");
 
-                    if (string.Equals(attributeReferenceValue, typeReference, StringComparison.OrdinalIgnoreCase) &&
-                        string.Equals(attributeValue, codeReference, StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(typeReferenceValue, typeReference, StringComparison.OrdinalIgnoreCase) &&
+                        string.Equals(codeReferenceValue, codeReference, StringComparison.OrdinalIgnoreCase))
                     {
                         yield return mexMessageContent;
                     }
