@@ -62,7 +62,7 @@ namespace Pelrovan.Common.PFS.Deployment
         #region *** Public Events ***
 
         public static event PfsDatabaseObjectsUpgradedHandler PfsRaiseObjectsUpgradeEvent;
-        public static event PfsDatabaseUpgradededHandler PfsRaiseDatabaseUpgradedEvent;
+        public static event PfsDatabaseUpgradedHandler PfsRaiseDatabaseUpgradedEvent;
 
         #endregion
 
@@ -376,8 +376,8 @@ namespace Pelrovan.Common.PFS.Deployment
 
                         localLogBranch.Log("I"+ _msgCode + "012", "Upgrading database objects to version " + sVerIdProcessing, LogType.Information, sVerIdProcessing, null);
 
-                        var stdUpgradeSpNameArr = new List<string>();
-                        stdUpgradeSpNameArr.Clear();
+                        var stdUpgradeSpNames = new List<string>();
+                        stdUpgradeSpNames.Clear();
 
                         errorCounter = 0;
 
@@ -408,9 +408,9 @@ namespace Pelrovan.Common.PFS.Deployment
                             sSQL = "SELECT Max (ObjVerID) FROM _pbOBJCURVER WHERE ObjID = '" + sObjId + "'";
                             try
                             {
-                                var tmo = sqlExec.ExecuteScalar(sSQL, 300);
-                                if (tmo != null)
-                                    if (tmo.ToString() == sVerIdProcessing)
+                                var recordedObjVerId = sqlExec.ExecuteScalar(sSQL, 300);
+                                if (recordedObjVerId != null)
+                                    if (recordedObjVerId.ToString() == sVerIdProcessing)
                                         bRunScript = false;
                             }
                             catch (Exception)
@@ -451,7 +451,7 @@ namespace Pelrovan.Common.PFS.Deployment
                                             if (CreateDbObject(oTrans, row, oCon, sqlExec, sVerIdProcessing, ref errorCounter))
                                             {
                                                 if (sObjId.StartsWith("_pbUPG", StringComparison.InvariantCultureIgnoreCase))
-                                                    stdUpgradeSpNameArr.Add(sObjId);
+                                                    stdUpgradeSpNames.Add(sObjId);
 
                                                 if (sObjId.StartsWith("_pbPostDataUPG", StringComparison.InvariantCultureIgnoreCase))
                                                     sStoredPfsScriptNames.Add(sObjId);
@@ -517,7 +517,7 @@ namespace Pelrovan.Common.PFS.Deployment
                             break;
                         }
 
-                        if (stdUpgradeSpNameArr.Count > 0)
+                        if (stdUpgradeSpNames.Count > 0)
                         {
                             var sCurrentUpdSpName = "";
                             try
@@ -527,7 +527,7 @@ namespace Pelrovan.Common.PFS.Deployment
                                     exeCmd.Connection = oCon;
                                     exeCmd.CommandTimeout = _executionTimeout;
 
-                                    foreach (string sUpdSpName in stdUpgradeSpNameArr)
+                                    foreach (string sUpdSpName in stdUpgradeSpNames)
                                     {
                                         localLogBranch.Log("I" + _msgCode + "014", "Running Upgrade Script: [" + sUpdSpName + "]", LogType.Information, null, sUpdSpName);
                                         sCurrentUpdSpName = sUpdSpName;
@@ -612,9 +612,9 @@ namespace Pelrovan.Common.PFS.Deployment
                             foreach (DataRowView rview in selectVersionDataView)
                             {
                                 var row = rview.Row;
-                                DataTable oTblScr = null;
+                                DataTable oTblSrc = null;
 
-                                // 5) Read the data content of [ID]_pbUPGTBLCONTENTS_[TABLENO].TBL file into SQL Datatable oTblScr
+                                // 5) Read the data content of [ID]_pbUPGTBLCONTENTS_[TABLENO].TBL file into SQL Datatable oTblSrc
                                 if (row.IsNull("IsDbStdDtaMod"))
                                     row["IsDbStdDtaMod"] = "";
                                 if (row.IsNull("IsDbStdDta"))
@@ -635,10 +635,10 @@ namespace Pelrovan.Common.PFS.Deployment
                                 string sPackId = row["ObjPackID"].ToString().ToUpper();
                                 
                                 if (sPackId == "*REPLACE" || sPackId == "*BASEUPD" || sPackId == "*BASEADD" || sPackId == "*UPDADD" || sPackId == "*ADD" || sPackId == "*ADDIFEMPTY")
-                                    oTblScr = DbHelper.DeserializeToDataSet(pfsFileFolder + "_pbDBCURDTA" + row["ObjTabNo"].ToString() + ".TBL").Tables[0];
+                                    oTblSrc = DbHelper.DeserializeToDataSet(pfsFileFolder + "_pbDBCURDTA" + row["ObjTabNo"].ToString() + ".TBL").Tables[0];
 
                                 // 6) Update the the database content content using the PFS content file
-                                UpdateDbData(oTblScr, row, ConnectionString, oCon, sqlExec, sPfsVerId, ref errorCounter);
+                                UpdateDbData(oTblSrc, row, ConnectionString, oCon, sqlExec, sPfsVerId, ref errorCounter);
                             }
                         }
                     }
@@ -804,7 +804,6 @@ namespace Pelrovan.Common.PFS.Deployment
             if (int.TryParse(SqlExecuter.ExecuteScalar(sql, con).ToString(), out result))
                 sql = result != 0 ? @"UPDATE _pbDBCURVER SET VersionID = '{0}' , VersionDescription = '{1}', VersionDate = GetDate()" : @"INSERT INTO _pbDBCURVER VALUES ( '{0}', GetDate(), '{1}')";
 
-            var sVerID = verID;
 
             foreach (DataRow row in oTblDBCURVER.Rows)
             {
@@ -815,7 +814,7 @@ namespace Pelrovan.Common.PFS.Deployment
                 }
             }
 
-            sql = String.Format(sql, EscapeSqlString(sVerID), EscapeSqlString(sVerDescr));
+            sql = String.Format(sql, EscapeSqlString(verID), EscapeSqlString(sVerDescr));
             sqlExec.ExecuteNonQuery(sql, 300);
         }
 
@@ -943,7 +942,7 @@ namespace Pelrovan.Common.PFS.Deployment
         /// <returns></returns>
         private bool CreateDbObject(SqlTransaction oTrans, DataRow row, SqlConnection oCon, SqlExecuter sqlExec, string pfsVer, ref int iErr)
         {
-            var commandExcecuting = "";
+            var commandExecuting = "";
             try
             {
                 var sql = row["ObjSqlCreate"].ToString();
@@ -971,13 +970,13 @@ namespace Pelrovan.Common.PFS.Deployment
                         {
                             if (!String.IsNullOrEmpty(s))
                             {
-                                commandExcecuting = s;
+                                commandExecuting = s;
                                 cmdCreateDbObj.CommandText = s;
                                 cmdCreateDbObj.ExecuteNonQuery();
                             }
                         }
 
-                        commandExcecuting = null;
+                        commandExecuting = null;
                         
                         sql = "SELECT * FROM _pbOBJCURVER WHERE ObjID = '" + row["ObjID"].ToString() + "'";
 
@@ -1019,7 +1018,7 @@ namespace Pelrovan.Common.PFS.Deployment
 
                         if (!string.IsNullOrEmpty(sql))
                         {
-                            commandExcecuting = sql;
+                            commandExecuting = sql;
                             cmdCreateDbObj.CommandText = sql;
                             cmdCreateDbObj.ExecuteNonQuery();
                         }
@@ -1027,7 +1026,7 @@ namespace Pelrovan.Common.PFS.Deployment
                     catch (Exception ex)
                     {
                         var sMessage = "Error upgrading object: " + row["ObjID"].ToString();
-                        _currentLogBranch.Log("E"+ _msgCode + "201" , sMessage, LogType.Error, row["ObjID"].ToString() + Environment.NewLine + ex.ToString(), commandExcecuting);
+                        _currentLogBranch.Log("E"+ _msgCode + "201" , sMessage, LogType.Error, row["ObjID"].ToString() + Environment.NewLine + ex.ToString(), commandExecuting);
                         iErr += 1;
                         return false;
                     }
@@ -1043,7 +1042,7 @@ namespace Pelrovan.Common.PFS.Deployment
         /// <summary>
         /// Updates database data content
         /// </summary>
-        /// <param name="oTblScr">Datatable with source data</param>
+        /// <param name="oTblSrc">Datatable with source data</param>
         /// <param name="rowCurDefDta">Datarow from _pbDBCURDEFDTA.TBL</param>
         /// <param name="fullConnectionString">Sql connection string</param>
         /// <param name="oCon">Sql connection</param>
@@ -1051,7 +1050,7 @@ namespace Pelrovan.Common.PFS.Deployment
         /// <param name="pfsVer">ID of the PFS version used to update database</param>
         /// <param name="iErr">Error counting</param>
         /// <returns></returns>
-        private bool UpdateDbData(DataTable oTblScr, DataRow rowCurDefDta, string fullConnectionString, SqlConnection oCon, SqlExecuter sqlExec, string pfsVer, ref int iErr)
+        private bool UpdateDbData(DataTable oTblSrc, DataRow rowCurDefDta, string fullConnectionString, SqlConnection oCon, SqlExecuter sqlExec, string pfsVer, ref int iErr)
         {
             var debugMsg = "";
             try
@@ -1064,10 +1063,10 @@ namespace Pelrovan.Common.PFS.Deployment
                 ///  2. read the first column for 
                 ///  
                 var sAddTableFields = "";
-                if (oTblScr != null)
+                if (oTblSrc != null)
                 {
                     // Construct sqlstatement with the right columns
-                    foreach (DataColumn col in oTblScr.Columns)
+                    foreach (DataColumn col in oTblSrc.Columns)
                     {
                         if (sAddTableFields.Length > 0)
                             sAddTableFields += ", ";
@@ -1091,7 +1090,7 @@ namespace Pelrovan.Common.PFS.Deployment
                         ///  
                         ///         Where the filtering criteria will be extended and registered manually below for those
                         ///         tables that has filtering columns that are not covered by generic sql)
-                        if (oTblScr.Rows.Count > 0)
+                        if (oTblSrc.Rows.Count > 0)
                         {
                             var filter = "";
                             if (!String.IsNullOrEmpty(rowCurDefDta["IsDbStdDtaMod"].ToString()))
@@ -1106,7 +1105,7 @@ namespace Pelrovan.Common.PFS.Deployment
                             oTran = oCon.BeginTransaction();
                             SqlDataAdapter oBase_Da = null;
 
-                            ///  * Delete foos with primary key that already exists in table to be update in Db
+                            ///  * Delete rows with primary key that already exists in table to be update in Db
                             sql = "SELECT * FROM " + sTabId + " WHERE 1=2";
 
                             DataTable oBase_Tbl = GetDataTableWithSchema(ref oCon, ref oBase_Da, sql, 300, oTran);
@@ -1118,17 +1117,17 @@ namespace Pelrovan.Common.PFS.Deployment
                             // that sqlConnection and Command is Disposed and not locked
                             using (var sqlExecuter = new SqlExecuter(fullConnectionString))
                             {
-                                for (var i = oTblScr.Rows.Count - 1; i >= 0; i += -1)
+                                for (var i = oTblSrc.Rows.Count - 1; i >= 0; i += -1)
                                 {
                                     ///  check if this table fill need to use filter in delete				
-                                    var row = oTblScr.Rows[i];
+                                    var row = oTblSrc.Rows[i];
                                     var searchCriteria = "";
                                     foreach (DataColumn col in oBase_Tbl.PrimaryKey)
                                     {
                                         if (!String.IsNullOrEmpty(searchCriteria)) searchCriteria += " AND ";
 
                                         searchCriteria += col.ColumnName + "=";
-                                        if (col.DataType.Name.ToString().StartsWith("int", StringComparison.InvariantCultureIgnoreCase))
+                                        if (col.DataType.Name.StartsWith("int", StringComparison.InvariantCultureIgnoreCase))
                                             searchCriteria +=  row[col.ColumnName].ToString();
                                         else
                                             searchCriteria += "'" + EscapeSqlString(row[col.ColumnName].ToString()) + "'";
@@ -1140,25 +1139,25 @@ namespace Pelrovan.Common.PFS.Deployment
                                         if (oSqlTmpTbl.Rows.Count > 0)
                                         {
                                             sql = "DELETE FROM " + sTabId + " WHERE " + searchCriteria + filter;
-                                            using (var fooDelete = new SqlCommand(sql, oCon))
+                                            using (var deleteCommand = new SqlCommand(sql, oCon))
                                             {
-                                                fooDelete.Transaction = oTran;
+                                                deleteCommand.Transaction = oTran;
                                                 // a row the client changed stays, so the package's row for its key is not loaded
-                                                if (fooDelete.ExecuteNonQuery() == 0)
-                                                    oTblScr.Rows.RemoveAt(i);
+                                                if (deleteCommand.ExecuteNonQuery() == 0)
+                                                    oTblSrc.Rows.RemoveAt(i);
                                             }
                                         }
                                     }
                                 }
                             }
 
-                            ///  * Insert foos into db to which they were just been prevously been deleted.
+                            ///  * Insert rows into db to which they were just been prevously been deleted.
                             ///  
                             sql = "SELECT " + sAddTableFields + " FROM " + sTabId + " WHERE 1=2";
 
                             oBase_Da = null;
                             oBase_Tbl = GetDataTableWithSchema(ref oCon, ref oBase_Da, sql, 300, oTran);
-                            foreach (DataRow row in oTblScr.Rows)
+                            foreach (DataRow row in oTblSrc.Rows)
                                 oBase_Tbl.LoadDataRow(row.ItemArray, false);
                             oBase_Da.Update(oBase_Tbl);
                             oBase_Tbl.AcceptChanges();
@@ -1200,12 +1199,12 @@ namespace Pelrovan.Common.PFS.Deployment
                         else if (!String.IsNullOrEmpty(rowCurDefDta["IsDbStdDta"].ToString()))
                             sql = sql + " WHERE " + rowCurDefDta["IsDbStdDta"];
 
-                        using (var foo_delete = new SqlCommand(sql, oCon))
+                        using (var deleteCommand = new SqlCommand(sql, oCon))
                         {
-                            foo_delete.Transaction = oTran;
-                            foo_delete.ExecuteNonQuery();
+                            deleteCommand.Transaction = oTran;
+                            deleteCommand.ExecuteNonQuery();
 
-                            /// * Insert foos into db to which they were just been deleted.
+                            /// * Insert rows into db to which they were just been deleted.
                             sql = "SELECT " + sAddTableFields + " FROM " + sTabId;
                             if (!String.IsNullOrEmpty(rowCurDefDta["IsDbStdDta"].ToString()))
                                 sql = sql + " WHERE " + rowCurDefDta["IsDbStdDta"];
@@ -1213,7 +1212,7 @@ namespace Pelrovan.Common.PFS.Deployment
                             SqlDataAdapter oBase_Da = null;
                             DataTable oBase_Tbl = GetDataTableWithSchema(ref oCon, ref oBase_Da, sql, 300, oTran);
 
-                            foreach (DataRow row in oTblScr.Rows)
+                            foreach (DataRow row in oTblSrc.Rows)
                             {
                                 var sRowKeys = "";
 
@@ -1224,7 +1223,7 @@ namespace Pelrovan.Common.PFS.Deployment
                                     else
                                         sRowKeys = sRowKeys + " AND " + col.ColumnName + "= ";
 
-                                    if (col.DataType.Name.ToString().StartsWith("int", StringComparison.InvariantCultureIgnoreCase))
+                                    if (col.DataType.Name.StartsWith("int", StringComparison.InvariantCultureIgnoreCase))
                                         sRowKeys += row[col.ColumnName].ToString();
                                     else
                                         sRowKeys = sRowKeys + "'" + row[col.ColumnName].ToString() + "'";
@@ -1257,7 +1256,7 @@ namespace Pelrovan.Common.PFS.Deployment
                         debugMsg = "*BASEADD";
 
                         DataTable tblCurDef = null;
-                        var bSouceOK = false;
+                        var bSourceOK = false;
                         sql = "SELECT " + sAddTableFields + " FROM " + sTabId;
 
                         if (!String.IsNullOrEmpty(rowCurDefDta["IsDbStdDta"].ToString()))
@@ -1269,37 +1268,37 @@ namespace Pelrovan.Common.PFS.Deployment
                             SqlTransaction vTrans = null;
                             tblCurDef = GetDataTable(ref oCon, ref vDA, vsql, 300, ref vTrans);
                             if (tblCurDef.Rows.Count > 0) // Only if data
-                                bSouceOK = true;
+                                bSourceOK = true;
                             sql = sql + " WHERE " + rowCurDefDta["IsDbStdDta"];
                         }
 
                         oTran = oCon.BeginTransaction();
                         SqlDataAdapter oBase_Da = null;
-                        var foo_Tbl = GetDataTableWithSchema(ref oCon, ref oBase_Da, sql, 300, oTran);
+                        var oBase_Tbl = GetDataTableWithSchema(ref oCon, ref oBase_Da, sql, 300, oTran);
 
                         var sWhere = "";
                         var iKeyColNo = 0;
                         // For updating, we will assume that all primary keys are set in the search
-                        if (bSouceOK)
+                        if (bSourceOK)
                         {
-                            foreach (DataColumn DataColumn in foo_Tbl.PrimaryKey)
+                            foreach (DataColumn keyColumn in oBase_Tbl.PrimaryKey)
                             {
                                 if (String.IsNullOrEmpty(sWhere))
-                                    sWhere = DataColumn.ColumnName + "= '{" + iKeyColNo + "}'";
+                                    sWhere = keyColumn.ColumnName + "= '{" + iKeyColNo + "}'";
                                 else
-                                    sWhere = sWhere + " AND " + DataColumn.ColumnName + "= '{" + iKeyColNo + "}'";
+                                    sWhere = sWhere + " AND " + keyColumn.ColumnName + "= '{" + iKeyColNo + "}'";
                                 iKeyColNo++;
                             }
                         }
 
-                        foreach (DataRow row in oTblScr.Rows)
+                        foreach (DataRow row in oTblSrc.Rows)
                         {
                             var bPfsOK = true;
-                            if (bSouceOK)
+                            if (bSourceOK)
                             {
                                 //// compare all keys
                                 var sRowkeys = "";
-                                foreach (DataColumn col in foo_Tbl.PrimaryKey)
+                                foreach (DataColumn col in oBase_Tbl.PrimaryKey)
                                 {
                                     if (String.IsNullOrEmpty(sRowkeys))
                                         sRowkeys = row[col.ColumnName].ToString();
@@ -1309,10 +1308,10 @@ namespace Pelrovan.Common.PFS.Deployment
                                 bPfsOK = tblCurDef.Select(String.Format(sWhere, sRowkeys.Split('¤'))).Length == 0;
                             }
 
-                            if (bPfsOK) foo_Tbl.LoadDataRow(row.ItemArray, LoadOption.Upsert);
+                            if (bPfsOK) oBase_Tbl.LoadDataRow(row.ItemArray, LoadOption.Upsert);
                         }
-                        oBase_Da.Update(foo_Tbl);
-                        foo_Tbl.AcceptChanges();
+                        oBase_Da.Update(oBase_Tbl);
+                        oBase_Tbl.AcceptChanges();
                         oTran.Commit();
                     }
                     else if (rowCurDefDta["ObjPackID"].ToString().ToUpper() == "*UPDADD")
@@ -1346,9 +1345,9 @@ namespace Pelrovan.Common.PFS.Deployment
                                         var vBase_Tbl = GetDataTableWithSchema(ref oCon, ref vBase_Da, sql, 300, vTrans);
                                         var bDataUpdated = false;
 
-                                        for (var i = oTblScr.Rows.Count - 1; i >= 0; i--)
+                                        for (var i = oTblSrc.Rows.Count - 1; i >= 0; i--)
                                         {
-                                            var pfsRow = oTblScr.Rows[i];
+                                            var pfsRow = oTblSrc.Rows[i];
                                             var RowRemoved = false;
 
                                             var searchCriteria = "";
@@ -1393,7 +1392,7 @@ namespace Pelrovan.Common.PFS.Deployment
                                                 }
                                             }
 
-                                            if (RowRemoved == true) oTblScr.Rows.RemoveAt(i);
+                                            if (RowRemoved == true) oTblSrc.Rows.RemoveAt(i);
                                         }
 
                                         if (bDataUpdated == true)
@@ -1422,7 +1421,7 @@ namespace Pelrovan.Common.PFS.Deployment
                             }
                         }
 
-                        if (oTblScr.Rows.Count > 0)
+                        if (oTblSrc.Rows.Count > 0)
                         {
                             // Add data that is not in database
                             debugMsg = "*UPDADD/Add";
@@ -1436,7 +1435,7 @@ namespace Pelrovan.Common.PFS.Deployment
 
                                     var bDataWasAdded = false;
 
-                                    foreach (DataRow row in oTblScr.Rows)
+                                    foreach (DataRow row in oTblSrc.Rows)
                                     {
                                         var searchCriteria = "";
                                         ///  Check if primary keys exist already to each entry     
@@ -1456,10 +1455,10 @@ namespace Pelrovan.Common.PFS.Deployment
                                     if (bDataWasAdded)
                                     {
                                         debugMsg = "*UPDADD.Add";
-                                        foreach (DataRow abcdefRow in oBase_Tbl.Rows)
+                                        foreach (DataRow baseRow in oBase_Tbl.Rows)
                                         {
-                                            if (!abcdefRow.IsNull(0))
-                                                debugMsg = debugMsg + "|" + abcdefRow[0].ToString();
+                                            if (!baseRow.IsNull(0))
+                                                debugMsg = debugMsg + "|" + baseRow[0].ToString();
                                         }
                                         oBase_Da.Update(oBase_Tbl);
                                         oBase_Tbl.AcceptChanges();
@@ -1485,9 +1484,9 @@ namespace Pelrovan.Common.PFS.Deployment
                         debugMsg = "*ADDIFEMPTY";
                         ///   Return if there is any data in existing table
                         sql = "SELECT  COUNT(*) FROM " + sTabId;
-                        using (var abc = new SqlCommand(sql, oCon) )
+                        using (var countCommand = new SqlCommand(sql, oCon) )
                         {
-                            var o = abc.ExecuteScalar();
+                            var o = countCommand.ExecuteScalar();
                             if (o != null)
                             {
                                 try
@@ -1513,9 +1512,9 @@ namespace Pelrovan.Common.PFS.Deployment
                                 SqlDataAdapter vBase_Da = null;
                                 using (var vBase_Tbl = GetDataTableWithSchema(ref oCon, ref vBase_Da, sql, 300, vTrans))
                                 {
-                                    foreach (var pfsRow in oTblScr.Rows)
+                                    foreach (DataRow pfsRow in oTblSrc.Rows)
                                     {
-                                        vBase_Tbl.LoadDataRow(((DataRow) pfsRow).ItemArray, LoadOption.Upsert);
+                                        vBase_Tbl.LoadDataRow(pfsRow.ItemArray, LoadOption.Upsert);
                                     }
                                     vBase_Da.Update(vBase_Tbl);
                                     vBase_Tbl.AcceptChanges();
@@ -1540,18 +1539,18 @@ namespace Pelrovan.Common.PFS.Deployment
                         ///  
                         /// 
                         sql = "SELECT * FROM " + sTabId;
-                        SqlDataAdapter vBase_Da2 = null;
-                        var vBase_Tbl1 = GetDataTableWithSchema(ref oCon, ref vBase_Da2, sql, 300, oTran);
+                        SqlDataAdapter vBase_Da = null;
+                        var vBase_Tbl = GetDataTableWithSchema(ref oCon, ref vBase_Da, sql, 300, oTran);
 
-                        /// iterate oTblScr backwards 
-                        for (var i = oTblScr.Rows.Count - 1; i >= 0; i--)
+                        /// iterate oTblSrc backwards 
+                        for (var i = oTblSrc.Rows.Count - 1; i >= 0; i--)
                         {
-                            var pfsRow = oTblScr.Rows[i];
-                            var rowAleadyExist = false;
+                            var pfsRow = oTblSrc.Rows[i];
+                            var rowAlreadyExists = false;
 
                             var searchCriteria = "";
                             ///  Check if primary keys exist already to each entry     
-                            foreach (DataColumn col in vBase_Tbl1.PrimaryKey)
+                            foreach (DataColumn col in vBase_Tbl.PrimaryKey)
                             {
                                 if (!String.IsNullOrEmpty(searchCriteria)) searchCriteria += " AND ";
                                 if (!pfsRow.IsNull(col.ColumnName))
@@ -1577,14 +1576,14 @@ namespace Pelrovan.Common.PFS.Deployment
                                 ///  
 
                                 // For each row already found, we remove the row from tmp datatable
-                                foreach (DataRow VBase_Tbl in vBase_Tbl1.Select(searchCriteria))
-                                    rowAleadyExist = true;
+                                foreach (DataRow existingRow in vBase_Tbl.Select(searchCriteria))
+                                    rowAlreadyExists = true;
                             }
 
-                            if (rowAleadyExist == true) oTblScr.Rows.RemoveAt(i);
+                            if (rowAlreadyExists == true) oTblSrc.Rows.RemoveAt(i);
                         }
 
-                        if (oTblScr.Rows.Count > 0)
+                        if (oTblSrc.Rows.Count > 0)
                         {
                             debugMsg = "*ADD/add from pfs";
                             using (var newTrans = oCon.BeginTransaction())
@@ -1599,7 +1598,7 @@ namespace Pelrovan.Common.PFS.Deployment
 
                                     var bDataWasAdded = false;
 
-                                    foreach (DataRow row in oTblScr.Rows)
+                                    foreach (DataRow row in oTblSrc.Rows)
                                     {
                                         var searchCriteria = "";
                                         ///  Check if primary keys exist already to each entry     
@@ -1619,10 +1618,10 @@ namespace Pelrovan.Common.PFS.Deployment
                                     if (bDataWasAdded)
                                     {
                                         debugMsg = "*ADD.Add";
-                                        foreach (DataRow abcdefRow in oBase_Tbl.Rows)
+                                        foreach (DataRow baseRow in oBase_Tbl.Rows)
                                         {
-                                            if (!abcdefRow.IsNull(0))
-                                                debugMsg = debugMsg + "|" + abcdefRow[0].ToString();
+                                            if (!baseRow.IsNull(0))
+                                                debugMsg = debugMsg + "|" + baseRow[0].ToString();
                                         }
                                         oBase_Da.Update(oBase_Tbl);
                                         oBase_Tbl.AcceptChanges();
@@ -1657,13 +1656,13 @@ namespace Pelrovan.Common.PFS.Deployment
                 {
                     try
                     {
-                        DataRow[] arrDataRows = oTblScr.Select("CategoryID = 67");
+                        DataRow[] arrDataRows = oTblSrc.Select("CategoryID = 67");
                         if (arrDataRows != null && arrDataRows.Length != 0)
                         {
                             var sIds = "";
-                            foreach (DataRow _dataRow in arrDataRows)
+                            foreach (DataRow pfsRow in arrDataRows)
                             {
-                                var sId = _dataRow["NameDefinitionID"].ToString();
+                                var sId = pfsRow["NameDefinitionID"].ToString();
                                 if (!String.IsNullOrEmpty(sId))
                                 {
                                     if (!String.IsNullOrEmpty(sIds)) sIds += ",";
@@ -1674,28 +1673,28 @@ namespace Pelrovan.Common.PFS.Deployment
                             using (var nameTrans = oCon.BeginTransaction())
                             {
                                 SqlDataAdapter oBase_Da = null;
-                                var foo_Tbl = GetDataTableWithSchema(ref oCon, ref oBase_Da, sql, 300, nameTrans);
-                                foreach (DataRow foo_row in foo_Tbl.Rows)
+                                var oBase_Tbl = GetDataTableWithSchema(ref oCon, ref oBase_Da, sql, 300, nameTrans);
+                                foreach (DataRow dbRow in oBase_Tbl.Rows)
                                 {
-                                    foreach (DataRow _dataRow in arrDataRows)
+                                    foreach (DataRow pfsRow in arrDataRows)
                                     {
-                                        if (foo_row.Field<string>("NameDefinitionID").Equals(_dataRow.Field<string>("NameDefinitionID"), StringComparison.OrdinalIgnoreCase))
+                                        if (dbRow.Field<string>("NameDefinitionID").Equals(pfsRow.Field<string>("NameDefinitionID"), StringComparison.OrdinalIgnoreCase))
                                         {
-                                            foreach (DataColumn col in foo_Tbl.Columns)
+                                            foreach (DataColumn col in oBase_Tbl.Columns)
                                             {
-                                                if (oTblScr.Columns.Contains(col.ColumnName))
+                                                if (oTblSrc.Columns.Contains(col.ColumnName))
                                                 {
-                                                    foo_row[col.ColumnName] = _dataRow[col.ColumnName];
+                                                    dbRow[col.ColumnName] = pfsRow[col.ColumnName];
                                                 }
                                             }
-                                            if (foo_row.RowState != DataRowState.Unchanged) break; //  we have updated with pfs values
-                                            foo_row.SetModified(); // here we have to set the updated status to pfs for data to be updated
+                                            if (dbRow.RowState != DataRowState.Unchanged) break; //  we have updated with pfs values
+                                            dbRow.SetModified(); // here we have to set the updated status to pfs for data to be updated
                                             break; // data updated.. break foreach.. 
                                         }
                                     }
                                 }
-                                oBase_Da.Update(foo_Tbl);
-                                foo_Tbl.AcceptChanges();
+                                oBase_Da.Update(oBase_Tbl);
+                                oBase_Tbl.AcceptChanges();
                                 nameTrans.Commit();
                             }
                         }

@@ -42,7 +42,7 @@ namespace Pelrovan.Common.PFS.Deployment
             SqlConnection con = null;
             SqlTransaction sqlTransaction = null;
             string pfsFile;
-            string _versionNo;
+            string versionNo;
             DataTable tblVersion;
             DataTable dbObjectsTable;
             int numberOfErrors = 0;
@@ -54,29 +54,29 @@ namespace Pelrovan.Common.PFS.Deployment
             {
                 _currentLogBranch = logBranch;
 
-                string guidPath = (Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\PFS\");
+                string pfsFileFolder = (Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\PFS\");
 
-                if (!Directory.Exists(guidPath))
+                if (!Directory.Exists(pfsFileFolder))
                 {
-                    Directory.CreateDirectory(guidPath);
+                    Directory.CreateDirectory(pfsFileFolder);
                 }
 
-                System.IO.FileInfo ff = new System.IO.FileInfo(pfsFilePath);
+                System.IO.FileInfo sourceFile = new System.IO.FileInfo(pfsFilePath);
                 pfsFile = Path.GetFileName(pfsFilePath);
-                ff.CopyTo(guidPath + pfsFile, true);
-                File.SetAttributes((guidPath + pfsFile), FileAttributes.Normal);
+                sourceFile.CopyTo(pfsFileFolder + pfsFile, true);
+                File.SetAttributes((pfsFileFolder + pfsFile), FileAttributes.Normal);
 
                 logBranch.Log("I" + _msgCode + "001", $"Extracting PFS File.", LogType.Information, pfsFilePath);
 
                 try
                 {
 
-                    using (Pelrovan.Common.Compression.ZipFile zip = Pelrovan.Common.Compression.ZipFile.Read(guidPath + pfsFile))
+                    using (Pelrovan.Common.Compression.ZipFile zip = Pelrovan.Common.Compression.ZipFile.Read(pfsFileFolder + pfsFile))
                     {
                         foreach (Pelrovan.Common.Compression.ZipEntry e in zip)
                         {
                             e.FileName = FixFileName(e.FileName);
-                            e.Extract(guidPath, true);
+                            e.Extract(pfsFileFolder, true);
                         }
                     }
                 }
@@ -231,10 +231,10 @@ namespace Pelrovan.Common.PFS.Deployment
 
                 #region Create tables, views and stored procedures from xml-file
 
-                tblVersion = DbHelper.DeserializeToDataSet(guidPath + @"_pbDBCURVER.TBL").Tables[0];
+                tblVersion = DbHelper.DeserializeToDataSet(pfsFileFolder + @"_pbDBCURVER.TBL").Tables[0];
 
-                dbObjectsTable = DbHelper.DeserializeToDataSet(guidPath + @"_pbDBCURDEF.TBL").Tables[0];
-                DataTable dbDataTable = DbHelper.DeserializeToDataSet(guidPath + @"_pbDBCURDEFDTA.TBL").Tables[0];
+                dbObjectsTable = DbHelper.DeserializeToDataSet(pfsFileFolder + @"_pbDBCURDEF.TBL").Tables[0];
+                DataTable dbDataTable = DbHelper.DeserializeToDataSet(pfsFileFolder + @"_pbDBCURDEFDTA.TBL").Tables[0];
                 logBranch.Log("I" + _msgCode + "030", "Creating Database Objects.", LogType.Information);
 
 
@@ -282,7 +282,6 @@ namespace Pelrovan.Common.PFS.Deployment
                                 catch (Exception ex)
                                 {
                                     sqlSuccessfullyExecuted = false;
-                                    string errMsg = "Error creating object: " + dbObjects[i]["ObjID"].ToString();
                                     logBranch.Log("E" + _msgCode + "031", "Error creating database object.", LogType.Error, dbObjects[i]["ObjID"].ToString(), ex.ToString());
                                     numberOfErrors += 1;
                                     if (sqlTransaction != null)
@@ -324,7 +323,6 @@ namespace Pelrovan.Common.PFS.Deployment
                                             }
                                             catch (Exception ex2)
                                             {
-                                                string errMsg = "Error setting version for object: " + dbObjects[i]["ObjID"].ToString();
                                                 logBranch.Log("E" + _msgCode + "032", "Error setting version for  object.", LogType.Error, dbObjects[i]["ObjID"].ToString(), ex2.ToString());
                                                 numberOfErrors += 1;
                                                 if (sqlTransaction != null)
@@ -335,7 +333,6 @@ namespace Pelrovan.Common.PFS.Deployment
                                         }
                                         else
                                         {
-                                            string errMsg = "Error setting version for object: " + dbObjects[i]["ObjID"].ToString();
                                             logBranch.Log("E" + _msgCode + "032", "Error setting version for  object.", LogType.Error, dbObjects[i]["ObjID"].ToString(), ex.ToString());
                                             numberOfErrors += 1;
                                             if (sqlTransaction != null)
@@ -347,7 +344,6 @@ namespace Pelrovan.Common.PFS.Deployment
                                     }
                                     catch (Exception ex)
                                     {
-                                        string errMsg = "Error updating version for object: " + dbObjects[i]["ObjID"].ToString();
                                         logBranch.Log("E" + _msgCode + "032", "Error setting version for  object.", LogType.Error, dbObjects[i]["ObjID"].ToString(), ex.ToString());
                                         numberOfErrors += 1;
                                         if (sqlTransaction != null)
@@ -379,17 +375,17 @@ namespace Pelrovan.Common.PFS.Deployment
                     }
                 }
 
-                _versionNo = "";
+                versionNo = "";
                 if (numberOfErrors == 0)
                 {
-                    _versionNo = tblVersion.Rows[0]["VersionID"].ToString();
+                    versionNo = tblVersion.Rows[0]["VersionID"].ToString();
                 }
                 else
                 {
-                    _versionNo = "Invalid";
+                    versionNo = "Invalid";
                 }
 
-                sql = string.Format(sql, EscapeSqlLiteral(_versionNo), EscapeSqlLiteral(tblVersion.Rows[0]["VersionDescription"].ToString()));
+                sql = string.Format(sql, EscapeSqlLiteral(versionNo), EscapeSqlLiteral(tblVersion.Rows[0]["VersionDescription"].ToString()));
                 SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(this.ConnectionString);
                 builder.InitialCatalog = dbName.Substring(1, dbName.Length - 2);
                 sqlExecuter = new SqlExecuter(builder.ToString());
@@ -416,8 +412,8 @@ namespace Pelrovan.Common.PFS.Deployment
                 {
                     try
                     {
-                        DataTable dataTable = DbHelper.DeserializeToDataSet(guidPath + @"_pbDBCURDTA" + dataTables[i]["ObjTabNo"].ToString() + ".TBL").Tables[0];
-                        sql = sql = "SELECT * FROM " + dataTables[i]["ObjID"].ToString();
+                        DataTable dataTable = DbHelper.DeserializeToDataSet(pfsFileFolder + @"_pbDBCURDTA" + dataTables[i]["ObjTabNo"].ToString() + ".TBL").Tables[0];
+                        sql = "SELECT * FROM " + dataTables[i]["ObjID"].ToString();
                         SqlDataAdapter adap = null;
                         SqlTransaction tran = null;
                         DataTable tbl = GetDataTable(ref con, ref adap, sql, 0, ref tran);
@@ -436,7 +432,7 @@ namespace Pelrovan.Common.PFS.Deployment
                     }
                 }
 
-                DirectoryInfo diRemove = new DirectoryInfo(guidPath);
+                DirectoryInfo diRemove = new DirectoryInfo(pfsFileFolder);
                 diRemove.Delete(true);
                 #endregion Insert data to tables
 

@@ -3,5 +3,5 @@
  */
 namespace Pelrovan.Common.PFS.Deployment
 {
-    public delegate void PfsDatabaseUpgradededHandler(object sender, PfsUpgradeEventArgs e);
+    public delegate void PfsDatabaseUpgradedHandler(object sender, PfsUpgradeEventArgs e);
 }
