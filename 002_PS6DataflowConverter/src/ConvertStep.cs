@@ -27,7 +27,7 @@ namespace PS6DataflowConverter
                     case "DeleteOLAPDBCommand":
                     case "BackupOLAPDBCommand":
                     case "RestoreOLAPDBCommand":
-                        return CreateSSSASCommand(bs, conSb, out additionalCommands);
+                        return CreateSSASCommand(bs, conSb, out additionalCommands);
                     case "AggregateModuleFactsCommand":
                     case "LoadModuleDefinitionFactsCommand":
                     case "LoadCubeFactDataCommand":
@@ -48,7 +48,7 @@ namespace PS6DataflowConverter
             }
         }
 
-        private static bool CreateSSSASCommand(BatchStep bs, SqlConnectionStringBuilder conSb, 
+        private static bool CreateSSASCommand(BatchStep bs, SqlConnectionStringBuilder conSb, 
                                                 out List<string> additionalCommands)
         {
             try
@@ -372,14 +372,14 @@ namespace PS6DataflowConverter
                     {
                         foreach (CompositeProperty cp in cList.Descendants)
                         {
-                            ModuleProcessItem ci = new ModuleProcessItem();
-                            ci.IsPartition = true;
-                            ci.Id = cp.Id;
-                            ci.Name = cp.DisplayValue;
+                            ModuleProcessItem partitionItem = new ModuleProcessItem();
+                            partitionItem.IsPartition = true;
+                            partitionItem.Id = cp.Id;
+                            partitionItem.Name = cp.DisplayValue;
 
-                            if (item.Childs == null)
-                                item.Childs = new List<ModuleProcessItem>();
-                            item.Childs.Add(ci);
+                            if (item.Children == null)
+                                item.Children = new List<ModuleProcessItem>();
+                            item.Children.Add(partitionItem);
                         }
                     }
 
@@ -404,7 +404,7 @@ namespace PS6DataflowConverter
             /// 
             /// Locate the moudle group process items
             /// 
-            List<ModuleProcessItem> moduleGroupItem = new List<ModuleProcessItem>();
+            List<ModuleProcessItem> moduleGroupItems = new List<ModuleProcessItem>();
 
             using (SqlConnection conn = new SqlConnection(conSb.ConnectionString))
             {
@@ -427,19 +427,19 @@ namespace PS6DataflowConverter
 
                                     string id = reader.GetString(2);
                                     string name = reader.GetString(3);
-                                    bool flag = false;
+                                    bool hasMatchingDefinition = false;
                                     foreach (ModuleProcessItem mpi in items)
                                     {
                                         if (mpi.Id.Equals(id, StringComparison.OrdinalIgnoreCase))
                                         {
-                                            flag = true;
-                                            if (groupItem.Childs == null)
-                                                groupItem.Childs = new List<ModuleProcessItem>();
-                                            groupItem.Childs.Add(mpi);
+                                            hasMatchingDefinition = true;
+                                            if (groupItem.Children == null)
+                                                groupItem.Children = new List<ModuleProcessItem>();
+                                            groupItem.Children.Add(mpi);
                                         }
                                     }
-                                    if (flag)
-                                        moduleGroupItem.Add(groupItem);
+                                    if (hasMatchingDefinition)
+                                        moduleGroupItems.Add(groupItem);
                                 }                                
                             }
                         }
@@ -448,15 +448,15 @@ namespace PS6DataflowConverter
             }
 
             /// No Module Groups to convert?
-            if ((moduleGroupItem == null) || (moduleGroupItem.Count == 0))
+            if ((moduleGroupItems == null) || (moduleGroupItems.Count == 0))
                 return false;
                        
             bool firstStep = false;
             bs.Message = "Converting step " + bs.Name + " - " + pCube.CommandName;
-            bs.Message += Environment.NewLine + "From ProcessCubeCommand to " + moduleGroupItem.Count.ToString() + " OlapCommand(s).Process";
+            bs.Message += Environment.NewLine + "From ProcessCubeCommand to " + moduleGroupItems.Count.ToString() + " OlapCommand(s).Process";
 
             firstStep = true;
-            foreach (ModuleProcessItem mItem in moduleGroupItem)
+            foreach (ModuleProcessItem mItem in moduleGroupItems)
             {
                 OlapCommand oCmd = new OlapCommand();
 
@@ -474,27 +474,27 @@ namespace PS6DataflowConverter
 
                 //OlapCommandItem -- list has one for each item
                 int i = 0;
-                foreach (ModuleProcessItem kvp in mItem.Childs)
+                foreach (ModuleProcessItem moduleDefinition in mItem.Children)
                 {
                     OlapCommandItem oItem = null;
 
-                    if (kvp.Childs != null && kvp.Childs.Count > 0)
+                    if (moduleDefinition.Children != null && moduleDefinition.Children.Count > 0)
                     {
-                        oItem = new OlapCommandItem(i, "Process specific partition(s)", mItem.Id, OLAPCommandType.MeasureGroup, "ProcessSpecificPartitions", kvp.Id, kvp.Name);
+                        oItem = new OlapCommandItem(i, "Process specific partition(s)", mItem.Id, OLAPCommandType.MeasureGroup, "ProcessSpecificPartitions", moduleDefinition.Id, moduleDefinition.Name);
                         string optionalPara = "Mode=Full;Partition=";
                         string partList = "";
-                        foreach (ModuleProcessItem mItemC in kvp.Childs)
+                        foreach (ModuleProcessItem partitionItem in moduleDefinition.Children)
                         {
                             if (partList.Length > 0)
                                 partList += ",";
-                            partList += mItemC.Id;
+                            partList += partitionItem.Id;
                         }
                         optionalPara += partList + ";" + GetDefProcessingParams();
                         oItem.OptionalParameter = optionalPara;
                     }
                     else
                     {
-                        oItem = new OlapCommandItem(i, "Process measure group", mItem.Id, OLAPCommandType.MeasureGroup, "Process", kvp.Id, kvp.Name);
+                        oItem = new OlapCommandItem(i, "Process measure group", mItem.Id, OLAPCommandType.MeasureGroup, "Process", moduleDefinition.Id, moduleDefinition.Name);
                         oItem.OptionalParameter = "Mode=Full;" + GetDefProcessingParams();
                     }
 
@@ -539,7 +539,7 @@ namespace PS6DataflowConverter
             string solutionId = null;
             string solutionDb = null;
             ProcessOLAPDBCommand pOLAP = null;
-            List<KeyValuePair<string, string>> olapDabases = null;
+            List<KeyValuePair<string, string>> olapDatabases = null;
 
             try {
                 pOLAP = ServerCommandSerializer.Deserialize(bs.CLRType, bs.Expression) as ProcessOLAPDBCommand;
@@ -548,18 +548,18 @@ namespace PS6DataflowConverter
 
                 foreach (CompositeProperty cp in pOLAP.OLAPDatabases)
                 {
-                    if (olapDabases == null)
-                        olapDabases = new List<KeyValuePair<string, string>>();
-                    olapDabases.Add(new KeyValuePair<string, string>(cp.Id, cp.DisplayValue));
+                    if (olapDatabases == null)
+                        olapDatabases = new List<KeyValuePair<string, string>>();
+                    olapDatabases.Add(new KeyValuePair<string, string>(cp.Id, cp.DisplayValue));
                 }
             }
             catch (Exception)
             {
-                olapDabases = null;
+                olapDatabases = null;
             }
 
             /// No Dbs to convert?
-            if ((olapDabases == null) || (olapDabases.Count == 0))
+            if ((olapDatabases == null) || (olapDatabases.Count == 0))
                 return false;
 
             solutionId = pOLAP.SolutionId;
@@ -569,10 +569,10 @@ namespace PS6DataflowConverter
 
             bool firstStep = false;
             bs.Message = "Converting step " + bs.Name + " - " + pOLAP.CommandName;
-            bs.Message += Environment.NewLine + "From ProcessOLAPDBCommand to " + olapDabases.Count.ToString() + " OlapCommand(s).Process";
+            bs.Message += Environment.NewLine + "From ProcessOLAPDBCommand to " + olapDatabases.Count.ToString() + " OlapCommand(s).Process";
 
             firstStep = true;
-            foreach (KeyValuePair<string, string> kvp in olapDabases)
+            foreach (KeyValuePair<string, string> kvp in olapDatabases)
             {
                 OlapCommand oCmd = new OlapCommand();
 
@@ -588,9 +588,8 @@ namespace PS6DataflowConverter
                 }
 
                 //OlapCommandItem -- one for each item, only one here
-                string optPara = "Mode=Full;" + GetDefProcessingParams();
                 OlapCommandItem oItem = new OlapCommandItem(0, "Process entire SSAS database", kvp.Key, OLAPCommandType.OlapDatabase, "Process", kvp.Key, kvp.Value);   // olapCommand -> OlapDatabase
-                oItem.OptionalParameter = optPara;
+                oItem.OptionalParameter = "Mode=Full;" + GetDefProcessingParams();
                 using (StringWriter sw = new StringWriter())
                 {
                     XmlSerializer serializer = new XmlSerializer(oItem.GetType());
@@ -642,7 +641,7 @@ namespace PS6DataflowConverter
             string solutionId = null;
             string solutionDb = null;
             DeleteOLAPDBCommand dOLAP = null;
-            List<KeyValuePair<string, string>> olapDabases = null;
+            List<KeyValuePair<string, string>> olapDatabases = null;
 
             try
             {
@@ -652,18 +651,18 @@ namespace PS6DataflowConverter
 
                 foreach (CompositeProperty cp in dOLAP.OLAPDatabases)
                 {
-                    if (olapDabases == null)
-                        olapDabases = new List<KeyValuePair<string, string>>();
-                    olapDabases.Add(new KeyValuePair<string, string>(cp.Id, cp.DisplayValue));
+                    if (olapDatabases == null)
+                        olapDatabases = new List<KeyValuePair<string, string>>();
+                    olapDatabases.Add(new KeyValuePair<string, string>(cp.Id, cp.DisplayValue));
                 }
             }
             catch (Exception)
             {
-                olapDabases = null;
+                olapDatabases = null;
             }
 
             /// No Dbs to convert?
-            if ((olapDabases == null) || (olapDabases.Count == 0))
+            if ((olapDatabases == null) || (olapDatabases.Count == 0))
                 return false;
 
             solutionId = dOLAP.SolutionId;
@@ -673,10 +672,10 @@ namespace PS6DataflowConverter
 
             bool firstStep = false;
             bs.Message = "Converting step " + bs.Name + " - " + dOLAP.CommandName;
-            bs.Message += Environment.NewLine + "From DeleteOLAPDBCommand to " + olapDabases.Count.ToString() + " OlapCommand(s).Delete";
+            bs.Message += Environment.NewLine + "From DeleteOLAPDBCommand to " + olapDatabases.Count.ToString() + " OlapCommand(s).Delete";
 
             firstStep = true;
-            foreach (KeyValuePair<string, string> kvp in olapDabases)
+            foreach (KeyValuePair<string, string> kvp in olapDatabases)
             {
                 OlapCommand oCmd = new OlapCommand();
 
@@ -731,7 +730,7 @@ namespace PS6DataflowConverter
             string solutionId = null;
             string solutionDb = null;
             BackupOLAPDBCommand bOLAP = null;
-            List<KeyValuePair<string, string>> olapDabases = null;
+            List<KeyValuePair<string, string>> olapDatabases = null;
 
             try
             {
@@ -741,18 +740,18 @@ namespace PS6DataflowConverter
 
                 foreach (CompositeProperty cp in bOLAP.OLAPDatabases)
                 {
-                    if (olapDabases == null)
-                        olapDabases = new List<KeyValuePair<string, string>>();
-                    olapDabases.Add(new KeyValuePair<string, string>(cp.Id, cp.DisplayValue));
+                    if (olapDatabases == null)
+                        olapDatabases = new List<KeyValuePair<string, string>>();
+                    olapDatabases.Add(new KeyValuePair<string, string>(cp.Id, cp.DisplayValue));
                 }
             }
             catch (Exception)
             {
-                olapDabases = null;
+                olapDatabases = null;
             }
 
             /// No Dbs to convert?
-            if ((olapDabases == null) || (olapDabases.Count == 0))
+            if ((olapDatabases == null) || (olapDatabases.Count == 0))
                 return false;
 
             solutionId = bOLAP.SolutionId;
@@ -762,10 +761,10 @@ namespace PS6DataflowConverter
 
             bool firstStep = false;
             bs.Message = "Converting step " + bs.Name + " - " + bOLAP.CommandName;
-            bs.Message += Environment.NewLine + "From BackupOLAPDBCommand to " + olapDabases.Count.ToString() + " OlapCommand(s).BackupOlapDatabase";
+            bs.Message += Environment.NewLine + "From BackupOLAPDBCommand to " + olapDatabases.Count.ToString() + " OlapCommand(s).BackupOlapDatabase";
 
             firstStep = true;
-            foreach (KeyValuePair<string, string> kvp in olapDabases)
+            foreach (KeyValuePair<string, string> kvp in olapDatabases)
             {
                 OlapCommand oCmd = new OlapCommand();
 
@@ -821,7 +820,7 @@ namespace PS6DataflowConverter
             string solutionId = null;
             string solutionDb = null;
             RestoreOLAPDBCommand rOLAP = null;
-            List<KeyValuePair<string, string>> olapDabases = null;
+            List<KeyValuePair<string, string>> olapDatabases = null;
 
             try
             {
@@ -831,18 +830,18 @@ namespace PS6DataflowConverter
 
                 foreach (CompositeProperty cp in rOLAP.OLAPDatabases)
                 {
-                    if (olapDabases == null)
-                        olapDabases = new List<KeyValuePair<string, string>>();
-                    olapDabases.Add(new KeyValuePair<string, string>(cp.Id, cp.DisplayValue));
+                    if (olapDatabases == null)
+                        olapDatabases = new List<KeyValuePair<string, string>>();
+                    olapDatabases.Add(new KeyValuePair<string, string>(cp.Id, cp.DisplayValue));
                 }
             }
             catch (Exception)
             {
-                olapDabases = null;
+                olapDatabases = null;
             }
 
             /// No Dbs to convert?
-            if ((olapDabases == null) || (olapDabases.Count == 0))
+            if ((olapDatabases == null) || (olapDatabases.Count == 0))
                 return false;
 
             solutionId = rOLAP.SolutionId;
@@ -852,10 +851,10 @@ namespace PS6DataflowConverter
 
             bool firstStep = false;
             bs.Message = "Converting step " + bs.Name + " - " + rOLAP.CommandName;
-            bs.Message += Environment.NewLine + "From RestoreOLAPDBCommand to " + olapDabases.Count.ToString() + " OlapCommand(s).RestoreOlapDatabase";
+            bs.Message += Environment.NewLine + "From RestoreOLAPDBCommand to " + olapDatabases.Count.ToString() + " OlapCommand(s).RestoreOlapDatabase";
 
             firstStep = true;
-            foreach (KeyValuePair<string, string> kvp in olapDabases)
+            foreach (KeyValuePair<string, string> kvp in olapDatabases)
             {
                 OlapCommand oCmd = new OlapCommand();
 
@@ -1449,12 +1448,12 @@ namespace PS6DataflowConverter
                     // Reverse the itterations to avoid problems with the ByRef in .Net
                     for (int i = pCmd.Commands.Count - 1; i >= 0; i--)
                     {
-                        ServerCommandBase sb = pCmd.Commands[i];
-                        if (sb.CLRType.Equals("LoadSourceDataCommand", StringComparison.OrdinalIgnoreCase))
+                        ServerCommandBase subCommand = pCmd.Commands[i];
+                        if (subCommand.CLRType.Equals("LoadSourceDataCommand", StringComparison.OrdinalIgnoreCase))
                         {
                             /// Load complete reload command and replace it to ensure that all
                             /// Fact and View tables are reloaded!
-                            ReloadFactRecordsCommand rCmd = GetRelaodCommand(sb as LoadSourceDataCommand, conSb);
+                            ReloadFactRecordsCommand rCmd = GetReloadCommand(subCommand as LoadSourceDataCommand, conSb);
                             pCmd.Commands[i] = rCmd;
                             changedInternal = true;
                             countChanged++;
@@ -1495,7 +1494,7 @@ namespace PS6DataflowConverter
 
                 /// Load complete reload command and replace it to ensure that all
                 /// Fact and View tables are reloaded!
-                ReloadFactRecordsCommand rCmd = GetRelaodCommand(lDataCmd, conSb);
+                ReloadFactRecordsCommand rCmd = GetReloadCommand(lDataCmd, conSb);
 
                 bs.NewCLRType = "ReloadFactRecordsCommand";
                 bs.NewExpression = rCmd.Serialize();
@@ -1511,7 +1510,7 @@ namespace PS6DataflowConverter
             }
         }
 
-        private static ReloadFactRecordsCommand GetRelaodCommand(LoadSourceDataCommand orgCommand, SqlConnectionStringBuilder conSb)
+        private static ReloadFactRecordsCommand GetReloadCommand(LoadSourceDataCommand orgCommand, SqlConnectionStringBuilder conSb)
         {
             ReloadFactRecordsCommand rCmd = new ReloadFactRecordsCommand();
             rCmd.AutoUpdate = false;
@@ -1525,26 +1524,26 @@ namespace PS6DataflowConverter
             CompositeProperty dummy = new CompositeProperty("All", null, "All");
 
             /// Copies the Fact tables for complete reload.
-            foreach (CompositeProperty lastFTable in orgCommand.FactSourceTables)
+            foreach (CompositeProperty orgFactTable in orgCommand.FactSourceTables)
             {
-                if (!string.IsNullOrEmpty(lastFTable.Id))
+                if (!string.IsNullOrEmpty(orgFactTable.Id))
                 {
-                    CompositeProperty fTable = new CompositeProperty(lastFTable.Id, lastFTable.DisplayValue, lastFTable.TagData);
-                    if (string.IsNullOrEmpty(lastFTable.TagData)) // should not be the case, but a null ref error was reported...
-                        fTable.TagData = GetDataSourceIdFormTable(conSb, lastFTable.Id);
+                    CompositeProperty fTable = new CompositeProperty(orgFactTable.Id, orgFactTable.DisplayValue, orgFactTable.TagData);
+                    if (string.IsNullOrEmpty(orgFactTable.TagData)) // should not be the case, but a null ref error was reported...
+                        fTable.TagData = GetDataSourceIdFromTable(conSb, orgFactTable.Id);
                     ExtendedCompositeProperty ecProp = new ExtendedCompositeProperty(fTable, dummy);
                     rCmd.ReloadSettings.Add(ecProp);
                 }
             }
             
             /// Copy the Dim tables for complete reload (cannot be seen, but the PValue structre requires it..)
-            foreach (CompositeProperty lastDTable in orgCommand.DimSourceTables)
+            foreach (CompositeProperty orgDimTable in orgCommand.DimSourceTables)
             {
-                if (!string.IsNullOrEmpty(lastDTable.Id))
+                if (!string.IsNullOrEmpty(orgDimTable.Id))
                 {
-                    CompositeProperty dTable = new CompositeProperty(lastDTable.Id, lastDTable.DisplayValue, lastDTable.TagData);
-                    if (string.IsNullOrEmpty(lastDTable.TagData)) // should not be the case, but a null ref error was reported...
-                        dTable.TagData = GetDataSourceIdFormTable(conSb, lastDTable.Id);
+                    CompositeProperty dTable = new CompositeProperty(orgDimTable.Id, orgDimTable.DisplayValue, orgDimTable.TagData);
+                    if (string.IsNullOrEmpty(orgDimTable.TagData)) // should not be the case, but a null ref error was reported...
+                        dTable.TagData = GetDataSourceIdFromTable(conSb, orgDimTable.Id);
                     ExtendedCompositeProperty ecProp = new ExtendedCompositeProperty(dTable, dummy);
                     rCmd.ReloadSettings.Add(ecProp);
                 }
@@ -1553,7 +1552,7 @@ namespace PS6DataflowConverter
             return rCmd;
         }
 
-        private static string GetDataSourceIdFormTable(SqlConnectionStringBuilder conSb, string id)
+        private static string GetDataSourceIdFromTable(SqlConnectionStringBuilder conSb, string id)
         {
             try
             {
@@ -1563,11 +1562,11 @@ namespace PS6DataflowConverter
                     using (SqlCommand cmd = new SqlCommand("SELECT DataSourceID FROM pbDataSourceTable WHERE DataSourceTableID=@id", conn))
                     {
                         cmd.Parameters.AddWithValue("@id", (object)id ?? DBNull.Value);
-                        var fsObj = cmd.ExecuteScalar();
-                        if (fsObj == null)
+                        var dataSourceId = cmd.ExecuteScalar();
+                        if (dataSourceId == null)
                             return null;
 
-                        return fsObj.ToString();
+                        return dataSourceId.ToString();
                     }
                 }
             }
@@ -1653,13 +1652,13 @@ namespace PS6DataflowConverter
         private static string GetWhereFromModuleList(List<ModuleProcessItem> list)
         {
             string whereList = "";
-            foreach (ModuleProcessItem s in list)
+            foreach (ModuleProcessItem item in list)
             {
-                if (!string.IsNullOrEmpty(s.Id))
+                if (!string.IsNullOrEmpty(item.Id))
                 {
                     if (whereList.Length > 0)
                         whereList += ",";
-                    whereList += SqlQuote(s.Id);
+                    whereList += SqlQuote(item.Id);
                 }
             }
 
@@ -2461,7 +2460,7 @@ namespace PS6DataflowConverter
 
             public string Name { get; set; }
 
-            public List<ModuleProcessItem> Childs { get; set; }
+            public List<ModuleProcessItem> Children { get; set; }
         }
         #endregion
     }
