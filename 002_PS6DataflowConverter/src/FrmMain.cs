@@ -106,8 +106,8 @@ namespace PS6DataflowConverter
 
                             using (SqlCommand command = new SqlCommand("SELECT VersionID FROM _pbDBCURVER", connection))
                             {
-                                object obj = command.ExecuteScalar();
-                                if (obj != null && obj.ToString().StartsWith("6"))
+                                object versionId = command.ExecuteScalar();
+                                if (versionId != null && versionId.ToString().StartsWith("6"))
                                 {
                                     is6x = true;
                                 }
@@ -216,7 +216,7 @@ namespace PS6DataflowConverter
                     connection.Open();
 
                     string sql = "SELECT DISTINCT BatchID FROM pbBatchStep WHERE CLRType IN (" + BatchStep.GetClrTypes() + ")" + " OR " + BatchStep.GetLoadDataSourceWhere();
-                    string batchIds = "";
+                    string idParameters = "";
                     List<string> ids = new List<string>();
 
                     using (SqlCommand command = new SqlCommand(sql, connection))
@@ -230,11 +230,11 @@ namespace PS6DataflowConverter
                                     string id = dr.GetString(0);
                                     if(!string.IsNullOrEmpty(id))
                                     {
-                                        if(batchIds.Length>0)
+                                        if(idParameters.Length>0)
                                         {
-                                            batchIds += ",";
+                                            idParameters += ",";
                                         }
-                                        batchIds += "@id" + ids.Count.ToString();
+                                        idParameters += "@id" + ids.Count.ToString();
                                         ids.Add(id);
                                     }
                                 }
@@ -242,9 +242,9 @@ namespace PS6DataflowConverter
                         }
                     }
 
-                    if (batchIds.Length > 0)
+                    if (idParameters.Length > 0)
                     {
-                        using (SqlCommand command = new SqlCommand("SELECT Name,ContentID FROM pbSolutionContentList WHERE ContentID in (" + batchIds+ ")", connection))
+                        using (SqlCommand command = new SqlCommand("SELECT Name,ContentID FROM pbSolutionContentList WHERE ContentID in (" + idParameters+ ")", connection))
                         {
                             for (int i = 0; i < ids.Count; i++)
                             {
@@ -460,9 +460,7 @@ namespace PS6DataflowConverter
             {
                 try
                 {
-                    var winidentity = WindowsIdentity.GetCurrent();
-
-                    string user = winidentity.Name;
+                    string user = WindowsIdentity.GetCurrent().Name;
 
                     if (string.IsNullOrEmpty(user))
                     {
@@ -852,11 +850,7 @@ namespace PS6DataflowConverter
             {
                 if (batchStepList.Count == 1)
                 {
-                    string clrType = firstStep.CLRType;
-                    string expression = firstStep.Expression;
-                    string goNext = firstStep.OrgStep.GoNextConditions;
-
-                    return UpdateCurrentStep(firstStep.OrgStep.BatchID, firstStep.OrgStep.BatchStepID, clrType,  expression, goNext, firstStep);
+                    return UpdateCurrentStep(firstStep.OrgStep.BatchID, firstStep.OrgStep.BatchStepID, firstStep.CLRType, firstStep.Expression, firstStep.OrgStep.GoNextConditions, firstStep);
                 }
                 else if (batchStepList.Count > 1)
                 {
@@ -1120,9 +1114,9 @@ namespace PS6DataflowConverter
         {
             if (batchStepList.Count > 1)
             {
-                int colDist = 120;
-                int rowDist = 450;
-                int yHeigt = 160;
+                int leftColumnX = 120;
+                int rightColumnX = 450;
+                int rowHeight = 160;
 
                 int rows = (int) Math.Round((decimal) batchStepList.Count/2);
                 if(rows == 0)
@@ -1135,7 +1129,7 @@ namespace PS6DataflowConverter
                 int x = 0;
                 int y = 0;
 
-                int newSpaceNeeded = yHeigt*rows;
+                int newSpaceNeeded = rowHeight*rows;
 
                 var sql = "SELECT X,Y FROM pbBatchUIInfo WHERE BatchID=@batchId AND BatchStepID=@batchStepId";
 
@@ -1163,10 +1157,10 @@ namespace PS6DataflowConverter
                         if (x > 0)
                         {
                             bool single = false;
-                            if (x < rowDist-50)
+                            if (x < rightColumnX-50)
                             {
                                 single = true;
-                                newSpaceNeeded += yHeigt;
+                                newSpaceNeeded += rowHeight;
                                 rows++;
                             }
 
@@ -1182,33 +1176,33 @@ namespace PS6DataflowConverter
                             }
                         }
 
-                        int coulumn = 1;
+                        int column = 1;
                         int currRow = 0;
 
-                        if(x >= rowDist-50)
+                        if(x >= rightColumnX-50)
                         {
-                            coulumn = 2;
+                            column = 2;
                         }
 
                         var newStepIdParameter = command.Parameters.AddWithValue("@newBatchStepId", "");
 
                         for (int i = 1; i < batchStepList.Count; i++)
                         {
-                            int nextX = rowDist;
+                            int nextX = rightColumnX;
 
-                            if (coulumn == 2)
+                            if (column == 2)
                             {
-                                coulumn = 1;
+                                column = 1;
                                 currRow++;
-                                nextX = colDist;
+                                nextX = leftColumnX;
                             }
                             else
                             {
-                                coulumn = 2;
+                                column = 2;
                             }
 
 
-                            int nextY = y + (currRow*yHeigt);
+                            int nextY = y + (currRow*rowHeight);
 
                             var batchStep = batchStepList[i];
 
@@ -1247,9 +1241,9 @@ namespace PS6DataflowConverter
 
         private void btnConnect_Click(object sender, EventArgs e)
         {
-            using (Login l = new Login())
+            using (Login loginDialog = new Login())
             {
-                if (l.ShowDialog() == DialogResult.OK)
+                if (loginDialog.ShowDialog() == DialogResult.OK)
                 {
                     SetConnection();
                     FillSolutions();
