@@ -451,8 +451,7 @@ namespace Pelrovan.Common.Data.SqlClient
 				// distinguish the most issues with authentication
 				if ((ex.Number == 18456) && (sourceConnectionString.IntegratedSecurity))
 				{
-					string targetDataSource = targetMasterConnStrBldr.DataSource;
-					throw new Exception(GetLinkedServerAuthenticationFailureErrorMessage(ex, targetDataSource), ex);
+					throw new Exception(GetLinkedServerAuthenticationFailureErrorMessage(ex, targetMasterConnStrBldr.DataSource), ex);
 				}
 				else
 				{

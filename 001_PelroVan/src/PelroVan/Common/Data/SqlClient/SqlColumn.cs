@@ -65,8 +65,8 @@ namespace Pelrovan.Common.Data.SqlClient {
 			return GetDataType(bracketEncloseDataType);
 		}
 
-		private string GetDataType(bool brackedEnclosed) {
-			return brackedEnclosed ? "[" + this.DataType + "]" : this.DataType;
+		private string GetDataType(bool bracketEnclosed) {
+			return bracketEnclosed ? "[" + this.DataType + "]" : this.DataType;
 		}
 
 		public bool CanApplyDatabaseDefaultCollation() {

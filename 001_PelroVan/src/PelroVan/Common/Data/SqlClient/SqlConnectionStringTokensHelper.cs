@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 namespace Pelrovan.Common.Data.SqlClient
 {
 	public static class SqlConnectionStringTokensHelper {
-		private static char[] pattern = new char[14] {
+		private static char[] unsafeChars = new char[14] {
 			'$',
 			'<',
 			'>',
@@ -25,25 +25,24 @@ namespace Pelrovan.Common.Data.SqlClient
 			if (string.IsNullOrEmpty(token)) {
 				return token;
 			}
-			bool flag = false;
-			for (int i = 0; i < pattern.Length; i++) {
-				if (token.IndexOf(pattern[i]) > -1) {
-					flag = true;
+			bool needsEnclosing = false;
+			for (int i = 0; i < unsafeChars.Length; i++) {
+				if (token.IndexOf(unsafeChars[i]) > -1) {
+					needsEnclosing = true;
 					break;
 				}
 			}
 			if (!char.IsLetter(token, 0)) {
-				flag = true;
+				needsEnclosing = true;
 			}
-			if (flag) {
+			if (needsEnclosing) {
 				return SqlToken.EnsureEnclosed(token);
 			}
 			return token;
 		}
 
 		public static bool IsValidChar(char c) {
-			int num = Array.IndexOf(pattern, c);
-			return num == -1;
+			return Array.IndexOf(unsafeChars, c) == -1;
 		}
 
 		public static string RemoveSurroundsBrackets(string token) {

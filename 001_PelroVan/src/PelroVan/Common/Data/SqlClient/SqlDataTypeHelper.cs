@@ -263,13 +263,13 @@ namespace Pelrovan.Common.Data.SqlClient
             return String.Equals(dataTypeName1, dataTypeName2, StringComparison.OrdinalIgnoreCase);
         }
 
-        private static string GetDataTypeNameImpl(string dataType, out int pecisionIndex)
+        private static string GetDataTypeNameImpl(string dataType, out int precisionIndex)
         {
-            pecisionIndex = dataType.IndexOf("(");
+            precisionIndex = dataType.IndexOf("(");
 
-            if (pecisionIndex > -1)
+            if (precisionIndex > -1)
             {
-                return dataType.Substring(0, pecisionIndex);
+                return dataType.Substring(0, precisionIndex);
             }
 
             return dataType;
@@ -280,17 +280,17 @@ namespace Pelrovan.Common.Data.SqlClient
             int fromPrecisionIndex;
             string dataTypeNameFrom = GetDataTypeNameImpl(dataTypeFrom, out fromPrecisionIndex);
 
-            int toprecisionIndex;
-            string dataTypeNameTo = GetDataTypeNameImpl(dataTypeTo, out toprecisionIndex);
+            int toPrecisionIndex;
+            string dataTypeNameTo = GetDataTypeNameImpl(dataTypeTo, out toPrecisionIndex);
 
             if (CanCastBetween(dataTypeNameFrom, dataTypeNameTo) == false)
             {
                 return false;
             }
 
-            return !checkPrecision || fromPrecisionIndex <= -1 || toprecisionIndex <= -1
+            return !checkPrecision || fromPrecisionIndex <= -1 || toPrecisionIndex <= -1
                     ? true
-                    : HasHigherOrEqualPrecision(dataTypeFrom.Substring(fromPrecisionIndex), dataTypeTo.Substring(toprecisionIndex));
+                    : HasHigherOrEqualPrecision(dataTypeFrom.Substring(fromPrecisionIndex), dataTypeTo.Substring(toPrecisionIndex));
         }
 
         private static bool HasHigherOrEqualPrecision(string fromPrecision, string toPrecision)

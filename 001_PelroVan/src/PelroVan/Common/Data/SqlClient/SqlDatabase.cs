@@ -151,9 +151,9 @@ namespace Pelrovan.Common.Data.SqlClient {
 			}
 
 			try {
-				using (SqlExecuter SqlExecuter = new SqlExecuter(m_connectionString)) {
+				using (SqlExecuter sqlExecuter = new SqlExecuter(m_connectionString)) {
 					List<string> tables = new List<string>();
-					DataTable dt = SqlExecuter.ExecuteStatement(
+					DataTable dt = sqlExecuter.ExecuteStatement(
 							string.Format("select Table_Name from {0}.INFORMATION_SCHEMA.TABLES WHERE Table_Type ='BASE TABLE' ORDER BY Table_Name", QuoteName(m_name)), CommandBehavior.Default);
 					for (int i = 0; i < dt.Rows.Count; i++) {
 						tables.Add(dt.Rows[i]["Table_Name"].ToString());
@@ -171,9 +171,9 @@ namespace Pelrovan.Common.Data.SqlClient {
 				throw new ArgumentNullException("connectionString", "The Connection String Property has not been initialized");
 			}
 			try {
-				using (SqlExecuter SqlExecuter = new SqlExecuter(m_connectionString)) {
+				using (SqlExecuter sqlExecuter = new SqlExecuter(m_connectionString)) {
 					List<string> views = new List<string>();
-					DataTable dt = SqlExecuter.ExecuteStatement(
+					DataTable dt = sqlExecuter.ExecuteStatement(
 							string.Format("select Table_Name from {0}.INFORMATION_SCHEMA.TABLES WHERE Table_Type ='VIEW' ORDER BY Table_Name", QuoteName(m_name)), CommandBehavior.Default);
 					for (int i = 0; i < dt.Rows.Count; i++) {
 						views.Add(dt.Rows[i]["Table_Name"].ToString());
@@ -187,8 +187,8 @@ namespace Pelrovan.Common.Data.SqlClient {
 		}
 
 		public void RunScript(string sqlStatement) {
-			using (SqlExecuter SqlExecuter = new SqlExecuter(m_connectionString)) {
-				SqlExecuter.ExecuteNonQuery(sqlStatement);
+			using (SqlExecuter sqlExecuter = new SqlExecuter(m_connectionString)) {
+				sqlExecuter.ExecuteNonQuery(sqlStatement);
 			}
 		}
 
@@ -211,8 +211,8 @@ namespace Pelrovan.Common.Data.SqlClient {
 			if (string.IsNullOrEmpty(tableName)) {
 				return false;
 			}
-			using (SqlExecuter SqlExecuter = new SqlExecuter(m_connectionString)) {
-				return SqlExecuter.TableExists(tableName);
+			using (SqlExecuter sqlExecuter = new SqlExecuter(m_connectionString)) {
+				return sqlExecuter.TableExists(tableName);
 			}
 		}
 
@@ -220,14 +220,14 @@ namespace Pelrovan.Common.Data.SqlClient {
 			if (string.IsNullOrEmpty(viewName)) {
 				return false;
 			}
-			using (SqlExecuter SqlExecuter = new SqlExecuter(m_connectionString)) {
-				return SqlExecuter.ViewExists(viewName);
+			using (SqlExecuter sqlExecuter = new SqlExecuter(m_connectionString)) {
+				return sqlExecuter.ViewExists(viewName);
 			}
 		}
 
 		public bool DropTable(string tableName) {
-			using (SqlExecuter SqlExecuter = new SqlExecuter(m_connectionString)) {
-				return SqlExecuter.DropTable(tableName);
+			using (SqlExecuter sqlExecuter = new SqlExecuter(m_connectionString)) {
+				return sqlExecuter.DropTable(tableName);
 			}
 		}
 

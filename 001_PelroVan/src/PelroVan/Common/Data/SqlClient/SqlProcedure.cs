@@ -236,7 +236,6 @@ namespace Pelrovan.Common.Data.SqlClient
         public virtual T ExecuteScalar<T>(string procedureName)
         {
 
-            T result;
             try
             {
                 if (Scope<TransactionMechanism>.Current != null)
@@ -250,11 +249,9 @@ namespace Pelrovan.Common.Data.SqlClient
                     object obj = m_command.ExecuteScalar();
                     if (obj == null || DBNull.Value.Equals(obj))
                     {
-                        result = default(T);
-                        return result;
+                        return default(T);
                     }
-                    result = (T)obj;
-                    return result;
+                    return (T)obj;
                 }
                 
                 using (var connection = ProviderFactory.CreateConnection<SqlConnection>(m_connectionString))
@@ -267,11 +264,9 @@ namespace Pelrovan.Common.Data.SqlClient
                     object obj = m_command.ExecuteScalar();
                     if (obj == null || DBNull.Value.Equals(obj))
                     {
-                        result = default(T);
-                        return result;
+                        return default(T);
                     }
-                    result = (T)obj;
-                    return result;
+                    return (T)obj;
                 }
             }
             catch (Exception ex)
@@ -283,7 +278,6 @@ namespace Pelrovan.Common.Data.SqlClient
         public virtual T ExecuteScalar<T>(string procedureName, List<SqlParameter> parameters)
         {
 
-            T result;
             try
             {
                 if (Scope<TransactionMechanism>.Current != null)
@@ -301,11 +295,9 @@ namespace Pelrovan.Common.Data.SqlClient
                     object obj = m_command.ExecuteScalar();
                     if (obj == null || DBNull.Value.Equals(obj))
                     {
-                        result = default(T);
-                        return result;
+                        return default(T);
                     }
-                    result = (T)obj;
-                    return result;
+                    return (T)obj;
                 }
                 
                 using (var connection = ProviderFactory.CreateConnection<SqlConnection>(m_connectionString))
@@ -322,11 +314,9 @@ namespace Pelrovan.Common.Data.SqlClient
                     object obj = m_command.ExecuteScalar();
                     if (obj == null || DBNull.Value.Equals(obj))
                     {
-                        result = default(T);
-                        return result;
+                        return default(T);
                     }
-                    result = (T)obj;
-                    return result;
+                    return (T)obj;
                 }
             }
             catch (Exception ex)
@@ -338,7 +328,6 @@ namespace Pelrovan.Common.Data.SqlClient
         public virtual T ExecuteScalar<T>(string procedureName, List<SqlParameter> parameters, int queryTimeout)
         {
 
-            T result;
             try
             {
                 if (Scope<TransactionMechanism>.Current != null)
@@ -356,11 +345,9 @@ namespace Pelrovan.Common.Data.SqlClient
                     object obj = m_command.ExecuteScalar();
                     if (obj == null || DBNull.Value.Equals(obj))
                     {
-                        result = default(T);
-                        return result;
+                        return default(T);
                     }
-                    result = (T)obj;
-                    return result;
+                    return (T)obj;
                 }
                 
                 using (var connection = ProviderFactory.CreateConnection<SqlConnection>(m_connectionString))
@@ -377,11 +364,9 @@ namespace Pelrovan.Common.Data.SqlClient
                     object obj = m_command.ExecuteScalar();
                     if (obj == null || DBNull.Value.Equals(obj))
                     {
-                        result = default(T);
-                        return result;
+                        return default(T);
                     }
-                    result = (T)obj;
-                    return result;
+                    return (T)obj;
                 }
             }
             catch (Exception ex)

@@ -11,12 +11,12 @@ namespace Pelrovan.Common.Data.SqlClient
 			{
 				foreach (System.Data.DataRow row in table.Rows)
 				{
-					var connectionString = row["ServerName"].ToString();
+					var serverName = row["ServerName"].ToString();
 
 					if (!string.IsNullOrEmpty(row["InstanceName"] as string))
-						connectionString += @"\" + row["InstanceName"].ToString();
+						serverName += @"\" + row["InstanceName"].ToString();
 
-					yield return connectionString;
+					yield return serverName;
 				}
 			}
 		}

@@ -522,7 +522,7 @@ namespace Pelrovan.Common.Data.SqlClient
             if (String.IsNullOrEmpty(backupFilePath))
                 throw new ArgumentNullException("filePath");
 
-            bool dideCreateNewDB = false;
+            bool backupFileListEmpty = false;
 
             DataTable dtFileList = null;
             DataTable dtBackUpHeader  = null;
@@ -542,7 +542,7 @@ namespace Pelrovan.Common.Data.SqlClient
 
                 if (dtFileList.Rows.Count == 0)
                 {
-                    dideCreateNewDB = true;
+                    backupFileListEmpty = true;
                     throw new PelroVanException("Unable to get file info." + Environment.NewLine + "Note that the file needs to be available on the same host as the database.");
                 }
 
@@ -611,7 +611,7 @@ namespace Pelrovan.Common.Data.SqlClient
                 // Put the database back in multi-user mode.
                 try
                 {
-                    if (dideCreateNewDB == false)
+                    if (backupFileListEmpty == false)
                     {
                         // start 1 hour of waiting for all connections to be closed/stopped/killed.
                         using (SqlExecuter executer = new SqlExecuter(m_connStringBuilder.ToString()))
@@ -869,8 +869,8 @@ namespace Pelrovan.Common.Data.SqlClient
             }
             catch (Exception ex)
             {
-                string errorMessge = "Unable to get databases on the SQL Server." + Environment.NewLine + "Error executing the stored procedure 'sp_helpdb' ; " + ex.Message ;
-                throw new PelroVanException(m_namespaceName, m_className, "GetServerDatabaseList", errorMessge, ex.Message, ex);
+                string errorMessage = "Unable to get databases on the SQL Server." + Environment.NewLine + "Error executing the stored procedure 'sp_helpdb' ; " + ex.Message ;
+                throw new PelroVanException(m_namespaceName, m_className, "GetServerDatabaseList", errorMessage, ex.Message, ex);
             }
         }
 
@@ -1032,7 +1032,7 @@ namespace Pelrovan.Common.Data.SqlClient
                     daDataAdapter.SelectCommand.CommandTimeout = iTimeOut;
                 }
 
-                SqlCommandBuilder oCmd = new SqlCommandBuilder(daDataAdapter);
+                new SqlCommandBuilder(daDataAdapter);
 
                 DataTable table = new DataTable();
                 daDataAdapter.Fill(table);
@@ -1045,9 +1045,9 @@ namespace Pelrovan.Common.Data.SqlClient
             }
             catch (Exception ex)
             {
-                string sMethod = "An error occurred in GetDataTable(ref SqlConnection oCon, ref SqlDataAdapter daDataAdapter, string sSql, int iTimeOut, ref SqlTransaction oTrans ";
+                string errorMessage = "An error occurred in GetDataTable(ref SqlConnection oCon, ref SqlDataAdapter daDataAdapter, string sSql, int iTimeOut, ref SqlTransaction oTrans ";
 
-                throw new PelroVanException(m_namespaceName, m_className, "GetDataTable(ref SqlConnection oCon, ref SqlDataAdapter daDataAdapter, string sSql, int iTimeOut, ref SqlTransaction oTrans ", sMethod, ex.Message, ex);
+                throw new PelroVanException(m_namespaceName, m_className, "GetDataTable(ref SqlConnection oCon, ref SqlDataAdapter daDataAdapter, string sSql, int iTimeOut, ref SqlTransaction oTrans ", errorMessage, ex.Message, ex);
             }
 
         }

@@ -99,18 +99,18 @@ namespace Pelrovan.Common.Data.SqlClient
         /// <summary>
         /// Initializes a new instance of the <see cref="SqlTable"/> class.
         /// </summary>
-        public SqlTable(string masterDbconnectionString)
+        public SqlTable(string connectionString)
         {
-            m_connectionString = masterDbconnectionString;
+            m_connectionString = connectionString;
         }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="SqlTable"/> class.
         /// </summary>
         /// <param name="name">The table name</param>
-        /// <param name="masterDbConnectionString">The master db connection string.</param>
-        public SqlTable(string name, string masterDbConnectionString)
-            : this(masterDbConnectionString)
+        /// <param name="connectionString">The connection string of the table's database.</param>
+        public SqlTable(string name, string connectionString)
+            : this(connectionString)
         {
             m_name = name;
         }
