@@ -39,7 +39,7 @@ namespace System
             return double.TryParse(value, out x) ? x : default(Nullable<double>);
         }
 
-        public static Nullable<double> ToDobule(this string value, NumberStyles numberStyle, IFormatProvider provider)
+        public static Nullable<double> ToDouble(this string value, NumberStyles numberStyle, IFormatProvider provider)
         {
             double x = 0;
             // The caller fixes the style and culture, e.g. NumberStyles.Float with

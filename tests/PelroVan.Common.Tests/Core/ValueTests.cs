@@ -18,7 +18,7 @@ namespace PelroVan.Common.Tests.Core
             Assert.Null("3000000000".ToInt());
             Assert.Equal(3000000000L, "3000000000".ToInt64());
             Assert.Null("yes".ToBool());
-            Assert.Equal(1.5, "1,5".ToDobule(NumberStyles.Float, new CultureInfo("de-DE")));
+            Assert.Equal(1.5, "1,5".ToDouble(NumberStyles.Float, new CultureInfo("de-DE")));
             Assert.Equal("x", "  ".Coalesce("x"));
             Assert.True("B".EqualsAny(StringComparison.OrdinalIgnoreCase, "a", "b"));
 

@@ -74,9 +74,9 @@ namespace Pelrovan.Common
                 // Example: a delegate throwing InvalidOperationException("bad") with methodName
                 // Load gives Message bad and a PelroVanMessage that starts "An error occurred in
                 // method Load;", then a line break and the BuildExceptionString text.
-                string erValue = string.Format("An error occurred in method {0};", methodName) +
+                string msg = string.Format("An error occurred in method {0};", methodName) +
                                  Environment.NewLine + e.BuildExceptionString();
-                throw new PelroVanException(namespaceName, className, methodName, erValue, e.Message, e);
+                throw new PelroVanException(namespaceName, className, methodName, msg, e.Message, e);
             }
         }
 
@@ -96,8 +96,8 @@ namespace Pelrovan.Common
             {
                 // The caller's text replaces the fixed header; everything else matches the
                 // overload above.
-                string erValue = onExceptionText + Environment.NewLine + e.BuildExceptionString();
-                throw new PelroVanException(namespaceName, className, methodName, erValue, e.Message, e);
+                string msg = onExceptionText + Environment.NewLine + e.BuildExceptionString();
+                throw new PelroVanException(namespaceName, className, methodName, msg, e.Message, e);
             }
         }
 

@@ -27,8 +27,7 @@ namespace Pelrovan.Common
                 // Rewinds to the start, because Serialize leaves the position at the end, where
                 // Deserialize would find nothing to read.
                 ms.Seek(0, SeekOrigin.Begin);
-                var itemToReturn = (T) formatter.Deserialize(ms);
-                return itemToReturn;
+                return (T) formatter.Deserialize(ms);
             }
         }
     }

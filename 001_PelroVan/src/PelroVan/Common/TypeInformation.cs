@@ -267,14 +267,14 @@ namespace Pelrovan.Common
             int classnameIndex = splittedFullType[0].Split('[')[0].LastIndexOf('.');
 
             // Everything after the '.' belongs to the class name.
-            string typename = splittedFullType[0].Substring(classnameIndex + 1);
+            string classname = splittedFullType[0].Substring(classnameIndex + 1);
 
             // Get the namespace; a name without a '.' has an empty one
             string namespaceName = splittedFullType[0].Substring(0, Math.Max(0, classnameIndex));
 
             TypeInformation typeInfo = new TypeInformation();
 
-            typeInfo.Classname = typename;
+            typeInfo.Classname = classname;
             typeInfo.Namespace = namespaceName;
 
             return (typeInfo);

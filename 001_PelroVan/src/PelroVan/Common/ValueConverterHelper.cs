@@ -481,9 +481,9 @@ namespace Pelrovan.Common
         {
             if (value == null)
             {
-                // Zero with a scale of 1, that is 0.0. The value goes unused because the parser
+                // The value goes unused because the parser
                 // reports failure and the caller substitutes its own fallback.
-                result = new decimal(0, 0, 0, false, 1);
+                result = 0.0m;
                 return (false);
             }
 

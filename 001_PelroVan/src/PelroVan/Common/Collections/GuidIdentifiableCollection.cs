@@ -76,7 +76,7 @@ namespace Pelrovan.Common.Collections
 
         #region ICollection<T> Members
 
-        #region IGuidIdentifiableCollection<T> Members
+        #region List helpers
 
         public void Add(T item)
         {

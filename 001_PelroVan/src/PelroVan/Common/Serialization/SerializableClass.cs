@@ -88,8 +88,8 @@ namespace PelroVan.Common.Serialization
 		/// </summary>
 		public byte[] BinarySerializeToByte()
 		{
-			BinarySerializer<SerializableClass<T>> b = new BinarySerializer<SerializableClass<T>>();
-			return b.ToByte(this);
+			BinarySerializer<SerializableClass<T>> binarySerializer = new BinarySerializer<SerializableClass<T>>();
+			return binarySerializer.ToByte(this);
 		}
 
 		/// <summary>
@@ -97,21 +97,21 @@ namespace PelroVan.Common.Serialization
 		/// </summary>
 		public static T BinaryDeserialize(byte[] bytes)
 		{
-			BinarySerializer<T> b = new BinarySerializer<T>();
-			return b.DeserializeFromByte(bytes);
+			BinarySerializer<T> binarySerializer = new BinarySerializer<T>();
+			return binarySerializer.DeserializeFromByte(bytes);
 			
 		}
 
 		public void BinarySerializeToFile(string filePath)
 		{
-			BinarySerializer<SerializableClass<T>> b = new BinarySerializer<SerializableClass<T>>();
-			b.ToFile(this, filePath);
+			BinarySerializer<SerializableClass<T>> binarySerializer = new BinarySerializer<SerializableClass<T>>();
+			binarySerializer.ToFile(this, filePath);
 		}
 
 		public static T BinaryDeserializeFromFile(string filePath)
 		{
-			BinarySerializer<T> b = new BinarySerializer<T>();
-			return b.DeserializeFromFile(filePath);
+			BinarySerializer<T> binarySerializer = new BinarySerializer<T>();
+			return binarySerializer.DeserializeFromFile(filePath);
 		}
 
 		/// <summary>

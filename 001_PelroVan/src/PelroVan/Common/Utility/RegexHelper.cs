@@ -22,11 +22,9 @@ namespace Pelrovan.Common.Utility
 
             const string pattern = @"[\\/:*?<>|\""]";
 
-            string retVal = Regex.Replace( inputString, 
-                                           pattern, 
-                                           replacement );
-
-            return retVal;
+            return Regex.Replace( inputString, 
+                                  pattern, 
+                                  replacement );
         }
         #endregion Public Static Methods
     }

@@ -229,9 +229,7 @@ namespace Pelrovan.Common.Xml
 
             Type targetVariableType = targetType.GetGenericArguments()[0];
 
-            Object obj = ConvertFromXml(value, targetVariableType.FullName);
-
-            return Activator.CreateInstance(targetType, obj);
+            return Activator.CreateInstance(targetType, ConvertFromXml(value, targetVariableType.FullName));
         }
     }
 }

@@ -142,9 +142,9 @@ namespace Pelrovan.Extensions.System
             return result;
         }
 
-        private static string BuildSubExceptionString(Exception subException, bool includeStackTrace, string name)
+        private static string BuildSubExceptionString(Exception subException, bool includeStackTrace, string label)
         {
-            // A SqlException anywhere in the chain gets the SQL header without the name label, and
+            // A SqlException anywhere in the chain gets the SQL header without the label, and
             // its stack trace follows a blank line.
             if (subException is SqlException)
             {
@@ -158,7 +158,7 @@ namespace Pelrovan.Extensions.System
                 return builder.ToString();
             }
 
-            StringBuilder result = new StringBuilder(name);
+            StringBuilder result = new StringBuilder(label);
             result.AppendLine();
             result.AppendLine(subException.Message);
 

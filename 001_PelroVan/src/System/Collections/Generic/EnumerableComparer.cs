@@ -31,13 +31,13 @@ namespace System.Collections.Generic
             {
                 while (true)
                 {
-                    bool m1 = e1.MoveNext();
-                    bool m2 = e2.MoveNext();
-                    if (!(m1 || m2))
+                    bool xHasItem = e1.MoveNext();
+                    bool yHasItem = e2.MoveNext();
+                    if (!(xHasItem || yHasItem))
                         return 0;
-                    if (!m1)
+                    if (!xHasItem)
                         return -1;
-                    if (!m2)
+                    if (!yHasItem)
                         return 1;
                     var compResult = comp.Compare(e1.Current, e2.Current);
                     if (compResult != 0)

@@ -87,9 +87,9 @@ namespace System.Collections.Generic
         {
             foreach (T item in sequence)
             {
-                foreach (U item2 in second)
+                foreach (U secondItem in second)
                 {
-                    if (comparer(item, item2))
+                    if (comparer(item, secondItem))
                     {
                         yield return item;
                     }
@@ -104,9 +104,9 @@ namespace System.Collections.Generic
         {
             foreach (T item in sequence)
             {
-                foreach (T item2 in second)
+                foreach (T secondItem in second)
                 {
-                    if (comparer(item, item2))
+                    if (comparer(item, secondItem))
                     {
                         yield return item;
                     }
@@ -126,7 +126,7 @@ namespace System.Collections.Generic
         {
             // Digit runs become BigInteger, of any length, so that they compare by value; other
             // pieces stay strings.
-            Func<string, object> maybeToInt32 = str =>
+            Func<string, object> maybeToBigInteger = str =>
             {
                 BigInteger i;
                 if (BigInteger.TryParse(str, out i))
@@ -139,7 +139,7 @@ namespace System.Collections.Generic
             // "file2" becomes ["file", 2, ""].
             Func<T, IEnumerable<object>> projection = t =>
                 Regex.Split(getter(t).Replace(" ", ""), "([0-9]+)")
-                .Select(maybeToInt32);
+                .Select(maybeToBigInteger);
 
             // EnumerableComparer compares the pieces position by position, so "file2" sorts before
             // "file10" because 2 < 10, where plain string order would put "file10" first.

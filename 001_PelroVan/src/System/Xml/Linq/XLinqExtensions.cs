@@ -57,26 +57,26 @@ namespace System.Xml.Linq
         /// Reads the element's text content; an empty element gives "". XmlConvert rejects that
         /// with a FormatException for numeric T, while string T returns "".
         /// </summary>
-        public static T Value<T>(this XElement instace)
+        public static T Value<T>(this XElement instance)
         {
-            if (instace == null)
+            if (instance == null)
             {
                 throw new NullReferenceException("Cannot perform ValueAs<T> conversion. XElement not set to an instance of an object.");
             }
 
-            return ConvertT<T>.Convert(instace.Value);
+            return ConvertT<T>.Convert(instance.Value);
         }
 
-        public static T ValueOrDefault<T>(this XElement instace)
+        public static T ValueOrDefault<T>(this XElement instance)
         {
             // An element with no content, such as <Count/>, returns default(T) (0 for int, null
             // for int?) instead of being parsed.
-            if (instace == null || instace.IsEmpty)
+            if (instance == null || instance.IsEmpty)
             {
                 return default(T);
             }
 
-            return ConvertT<T>.Convert(instace.Value);
+            return ConvertT<T>.Convert(instance.Value);
         }
 
         /// <summary>
@@ -302,7 +302,7 @@ namespace System.Xml.Linq
                     {
                         return ConvertT<T>.InnerConvertU<U>.CreateConverter<U>("ToInt16");
                     }
-                    if ((typeof(long) == type) || (typeof(long) == type))
+                    if (typeof(long) == type)
                     {
                         return ConvertT<T>.InnerConvertU<U>.CreateConverter<U>("ToInt64");
                     }
@@ -330,11 +330,11 @@ namespace System.Xml.Linq
                     {
                         return ConvertT<T>.InnerConvertU<U>.CreateConverter<U>("ToUInt32");
                     }
-                    if ((typeof(ulong) == type) || (typeof(ulong) == type))
+                    if (typeof(ulong) == type)
                     {
                         return ConvertT<T>.InnerConvertU<U>.CreateConverter<U>("ToUInt64");
                     }
-                    if ((typeof(float) == type) || (typeof(float) == type))
+                    if (typeof(float) == type)
                     {
                         return ConvertT<T>.InnerConvertU<U>.CreateConverter<U>("ToSingle");
                     }

@@ -275,13 +275,13 @@ namespace PelroVan.Common.Analysis.DataObjects
 			}
 			else
 			{
-				int? i = null;
-				int d;
-				if (int.TryParse(obj.ToString(), out d))
+				int? result = null;
+				int parsed;
+				if (int.TryParse(obj.ToString(), out parsed))
 				{
-					i = d;
+					result = parsed;
 				}
-				return i;
+				return result;
 			}
 		}
 
@@ -298,13 +298,13 @@ namespace PelroVan.Common.Analysis.DataObjects
 			}
 			else
 			{
-				long? i = null;
-				long d;
-				if (long.TryParse(obj.ToString(), out d))
+				long? result = null;
+				long parsed;
+				if (long.TryParse(obj.ToString(), out parsed))
 				{
-					i = d;
+					result = parsed;
 				}
-				return i;
+				return result;
 			}
 		}
 
@@ -373,8 +373,7 @@ namespace PelroVan.Common.Analysis.DataObjects
 			else
 			{
 
-				TP? val = (TP?)obj;
-				return val;
+				return (TP?)obj;
 			}
 
 		}
@@ -393,8 +392,7 @@ namespace PelroVan.Common.Analysis.DataObjects
       }
       else
       {
-        TP val = (TP)obj;
-        return val;
+        return (TP)obj;
       }
     }
 		/// <summary>
@@ -435,8 +433,7 @@ namespace PelroVan.Common.Analysis.DataObjects
 			}
 			else
 			{
-				string str = obj.ToString();
-				return str;
+				return obj.ToString();
 			}
 		}
 
@@ -455,8 +452,7 @@ namespace PelroVan.Common.Analysis.DataObjects
             }
             else
             {
-                string str = obj.ToString();
-                return str;
+                return obj.ToString();
             }
         }
 
@@ -469,8 +465,7 @@ namespace PelroVan.Common.Analysis.DataObjects
 		{
 			if (obj != null)
 			{
-				byte[] b = obj as byte[];
-				return b;
+				return obj as byte[];
 			}
 			else
 			{
