@@ -58,8 +58,10 @@ namespace SqlServerStandIn
                 new SqlRule(Catalog + @"INFORMATION_SCHEMA\s*\.\s*TABLE_CONSTRAINTS\b", (m, s) => string.Format(
                     "(SELECT DISTINCT CONSTRAINT_CATALOG, CONSTRAINT_SCHEMA, CONSTRAINT_NAME, TABLE_CATALOG, TABLE_SCHEMA, TABLE_NAME, 'PRIMARY KEY' AS CONSTRAINT_TYPE FROM (" + KeyColumns + "))",
                     CatalogName(m, s), Schema(m, s))),
-                new SqlRule(@"\bCOLUMNPROPERTY\s*\(\s*object_id\s*\(\s*(?<t>[^()]+?)\s*\)\s*,\s*(?<c>[^(),]+?)\s*,\s*'IsIdentity'\s*\)",
-                    "(SELECT count(*) FROM sqlite_master m WHERE m.type = 'table' AND m.name = ${t} AND m.sql LIKE '%AUTOINCREMENT%' AND EXISTS (SELECT 1 FROM pragma_table_info(m.name) p WHERE p.name = ${c} AND p.pk = 1))"),
+                // object_id of a bare, a schema-qualified ('dbo.' || name) or a quoted ('[dbo].[name]') table name
+                new SqlRule(@"\bCOLUMNPROPERTY\s*\(\s*object_id\s*\(\s*(?<t>[^()]+?)\s*\)\s*,\s*(?<c>[^(),]+?)\s*,\s*'IsIdentity'\s*\)", (m, s) => string.Format(
+                    "(SELECT count(*) FROM sqlite_master m WHERE m.type = 'table' AND ({0}) IN (m.name, 'dbo.' || m.name, '[dbo].[' || m.name || ']') AND m.sql LIKE '%AUTOINCREMENT%' AND EXISTS (SELECT 1 FROM pragma_table_info(m.name) p WHERE p.name = {1} AND p.pk = 1))",
+                    Regex.Replace(m.Groups["t"].Value, @"\+(?=(?:[^']*'[^']*')*[^']*\z)", "||"), m.Groups["c"].Value)),
             });
         }
 

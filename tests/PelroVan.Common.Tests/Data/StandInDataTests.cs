@@ -125,12 +125,15 @@ namespace PelroVan.Common.Tests.Data
             string target = NewDatabase();
             using (var executer = new SqlExecuter(target))
             {
-                executer.ExecuteNonQuery("DELETE FROM Items");
+                executer.ExecuteNonQuery("CREATE TABLE Copy (RowNo int IDENTITY(1,1) NOT NULL, Id int NOT NULL, Name nvarchar(50) NULL, Price decimal(18,2) NULL)");
                 string defaults = SqlExecuter.CreateTableDefaultValuesScript("Copy", "Items", source).ToString();
                 Assert.Contains("ALTER TABLE [dbo].[Copy] ADD  CONSTRAINT [DF_Copy_Price]  DEFAULT 0 FOR [Price]", defaults);
 
-                SqlExecuter.CopyDataFromSource(target, "Items", source, "Items");
-                Assert.Equal(2, executer.GetCount("SELECT * FROM Items", 30));
+                // the identity column is left to the server, whether the table is named with its schema or not
+                Assert.True(executer.GetColumns("Copy")[0].IsIdentity);
+                Assert.True(executer.IsIdentityColumn("dbo.Copy", "RowNo"));
+                SqlExecuter.CopyDataFromSource(target, "Copy", source, "Items");
+                Assert.Equal(new[] { 1, 2 }, executer.ExecuteStatement("SELECT RowNo FROM Copy ORDER BY Id").Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[0])));
 
                 Assert.True(executer.DropView("vItems"));
                 Assert.True(executer.DropTable("dbo.Items"));
