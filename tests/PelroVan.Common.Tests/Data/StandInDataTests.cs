@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
@@ -252,17 +253,13 @@ namespace PelroVan.Common.Tests.Data
         [Fact]
         public void AsyncDataLoader_loads_in_the_background_and_reports_row_blocks()
         {
-            // the loader posts its events to the caller's context; without one they go to the thread pool
-            SynchronizationContext.SetSynchronizationContext(null);
             string cs = NewDatabase();
             new SqlExecuter(cs).ExecuteNonQuery("INSERT INTO Items (Id) VALUES (3), (4), (5)");
             var blocks = new List<int>();
             DataTable loaded = Load(cs, blocks);
             Assert.Equal(5, loaded.Rows.Count);
             Assert.Equal(new[] { "Id", "Name", "Price" }, loaded.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            // progress is posted and may arrive after completion
-            SpinWait.SpinUntil(() => { lock (blocks) return blocks.Count >= 2; }, 10000);
-            lock (blocks) Assert.Equal(new[] { 2, 4 }, blocks.OrderBy(b => b));
+            Assert.Equal(new[] { 2, 4 }, blocks);
 
             // the loader's worker thread reads through the transaction the caller opened for every thread
             TransactionMechanism transaction = ProviderFactory.CreateTransactionMechanism<SqlConnection, SqlTransaction>(cs);
@@ -284,18 +281,47 @@ namespace PelroVan.Common.Tests.Data
             }
         }
 
+        // The loader posts its events to the context that starts it: here, as in a window, one that runs them in order on one thread
         private static DataTable Load(string cs, List<int> blocks)
         {
             DataTable loaded = null;
+            using (var context = new OrderedContext())
             using (var done = new ManualResetEventSlim())
             using (var loader = new AsyncDataLoader(cs, 2, 30) { SqlExpression = "SELECT * FROM Items" })
             {
-                loader.RowBlockLoaded += (s, e) => { lock (blocks) blocks.Add(e.Data); };
+                loader.RowBlockLoaded += (s, e) => blocks.Add(e.Data);
                 loader.LoadCompleted += (s, e) => { loaded = e.Data; done.Set(); };
+                SynchronizationContext.SetSynchronizationContext(context);
                 loader.RunAsync();
+                SynchronizationContext.SetSynchronizationContext(null);
                 Assert.True(done.Wait(30000));
             }
             return loaded;
+        }
+
+        private sealed class OrderedContext : SynchronizationContext, IDisposable
+        {
+            private readonly BlockingCollection<Action> m_posts = new BlockingCollection<Action>();
+
+            public OrderedContext()
+            {
+                new Thread(() => { foreach (Action post in m_posts.GetConsumingEnumerable()) post(); }) { IsBackground = true }.Start();
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                m_posts.Add(() => d(state));
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return this;
+            }
+
+            public void Dispose()
+            {
+                m_posts.CompleteAdding();
+            }
         }
 
         [Fact]
